@@ -1,0 +1,13 @@
+using Questionnaire.Core.ViewModels;
+
+namespace Questionnaire.Core.Pages
+{
+public partial class QuestionPage : BasePage<QuestionViewModel>
+{
+    private sealed partial class ParentValueContext
+    {
+        internal object[] parentValues;
+        internal QuestionPage root;
+    }
+}
+}

@@ -1,0 +1,12 @@
+using Questionnaire.Core.ViewModels;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Questionnaire.Core.Pages
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class QuestionInteractivePage : BasePage<QuestionInteractiveViewModel>
+	{
+	}
+}

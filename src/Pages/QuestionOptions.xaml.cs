@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Questionnaire.Core.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class QuestionOptions : StackLayout
+    {
+        public QuestionOptions()
+        {
+            InitializeComponent();
+        }
+    }
+}

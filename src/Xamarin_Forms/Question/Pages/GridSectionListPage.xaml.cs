@@ -1,0 +1,33 @@
+using Questionnaire.Core.CustomControls;
+using Questionnaire.Core.Models;
+using Questionnaire.Core.ViewModels;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Questionnaire.Core.Pages
+{
+    public partial class GridSectionListPage : BasePage<SectionListViewModel>
+    {
+        async Task DoSection(SectionModel section)
+        {
+            await Navigation.PushAsync(new SectionDetailPage(), section);
+
+
+        }
+
+        void ButtonNA_Clicked(Object sender, EventArgs e)
+        {
+
+        }
+
+
+        public GridSectionListPage()
+        {
+            
+            InitializeComponent();
+           
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Syncfusion.XForms.ComboBox;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+namespace Questionnaire.Core.Pages
+{ 
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CustomDataTemplate : ResourceDictionary
+    {
+        public CustomDataTemplate()
+        {
+            InitializeComponent();
+        }
+    }
+}

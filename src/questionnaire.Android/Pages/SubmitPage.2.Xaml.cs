@@ -1,0 +1,13 @@
+using Questionnaire.Core.ViewModels;
+
+namespace Questionnaire.Core.Pages
+{
+    public partial class SubmitPage : BasePage<SubmitViewModel>
+    {
+        private sealed class SubmitContext
+        {
+            internal object[] parentValues;
+            internal SubmitPage root;
+        }
+    }
+}

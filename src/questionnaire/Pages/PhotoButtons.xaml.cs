@@ -1,0 +1,18 @@
+using Questionnaire.Core.CustomControls;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Questionnaire.Core.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PhotoButtons : StackLayout
+    {
+        public static readonly BindableProperty ListViewProperty = BindableProperty.Create(propertyName: "ExternalListView", returnType: typeof(ExtendedListView), declaringType: typeof(PhotoButtons), defaultValue: default(string), defaultBindingMode: BindingMode.OneWay);
+        public ExtendedListView ExternalListView { get; set; }
+
+        public PhotoButtons()
+        {
+            InitializeComponent();
+        }
+    }
+}

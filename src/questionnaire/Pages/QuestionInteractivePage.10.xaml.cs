@@ -1,0 +1,8 @@
+using Questionnaire.Core.ViewModels;
+
+namespace Questionnaire.Core.Pages
+{
+	public partial class QuestionInteractivePage : BasePage<QuestionInteractiveViewModel>
+	{
+	}
+}

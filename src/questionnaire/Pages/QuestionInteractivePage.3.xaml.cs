@@ -1,0 +1,14 @@
+using Questionnaire.Core.Controls;
+using Questionnaire.Core.Services;
+using Questionnaire.Core.ViewModels;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Questionnaire.Core.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class QuestionInteractivePage : BasePage<QuestionInteractiveViewModel>
+    {
+    }
+}

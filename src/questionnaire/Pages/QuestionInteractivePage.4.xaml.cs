@@ -1,0 +1,10 @@
+using Questionnaire.Core.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Questionnaire.Core.Pages
+{
+    public partial class QuestionInteractivePage : BasePage<QuestionInteractiveViewModel>
+    {
+    }
+}
