@@ -15,7 +15,7 @@ namespace Questionnaire.Core.Models
 
 		public CouchbaseContext UserSession { get { return _param; } }
 
-		public event System.EventHandler<ListEventArgs<TQueryModel>> DisplayListChanged;
+		public event System.EventHandler<CollectionEventArgs<TQueryModel>> DisplayListChanged;
 
 		public MultiSelectModel(CouchbaseContext session) : base(session) { }
 
@@ -50,7 +50,7 @@ namespace Questionnaire.Core.Models
 						items = itr.GetArray(arrayName);
 					}
 
-                    var listArgs = new ListEventArgs<TQueryModel>(query.EnumerateItems(items));
+                    var listArgs = new CollectionEventArgs<TQueryModel>(query.EnumerateItems(items));
                     DisplayListChanged?.Invoke(this, listArgs);
                 }
 

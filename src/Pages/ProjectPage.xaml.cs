@@ -85,35 +85,6 @@ namespace Questionnaire.Core.Pages
         #endregion
 
         #region Cancel Swipe Template
-        DataTemplate CreateCancelSwipeTemplate()
-        {
-            return new DataTemplate(() =>
-            {
-                var cancelButton = new Xamarin.Forms.Button
-                {
-                    Text = "Cancel/NRI",
-                    Style = FindStyle("SwipeButtonTextStyle")
-                };
-                cancelButton.SetBinding(Xamarin.Forms.Button.CommandProperty, new Xamarin.Forms.Binding("BindingContext.CancelProjectCommand", source: MainListView));
-                cancelButton.SetBinding(Xamarin.Forms.Button.CommandParameterProperty, new Xamarin.Forms.Binding("."));
-
-                var innerGrid = new Grid { Style = FindStyle("SwipeCellGridStyle") };
-                innerGrid.Children.Add(cancelButton);
-
-                var outerGrid = new Grid { Style = FindStyle("SwipeCellGridStyle") };
-                outerGrid.Children.Add(innerGrid);
-
-                var cancelStackLayout = new StackLayout
-                {
-                    Style = FindStyle("SwipeStackLayoutStyle"),
-                    Orientation = StackOrientation.Vertical,
-                    VerticalOptions = LayoutOptions.Center
-                };
-                cancelStackLayout.Children.Add(outerGrid);
-                return cancelStackLayout;
-            });
-        }
-
         Style FindStyle(string key)
         {
             object value;

@@ -1448,7 +1448,7 @@ namespace Questionnaire.Core.Models
                                     var mutableImage = mutableImagesArray.GetDictionary(i);
                                     if (!SelectedImage.TagUpdateOnly)
                                     {
-                                        var imageBlob = new Blob("mine", SelectedImage.Content);
+                                        imageBlob = new Blob("mine", SelectedImage.Content);
                                         mutableImage.SetBlob("content", imageBlob);
                                     }
                                     mutableImage.SetString("updatedId", SelectedImage.UpdatedId);

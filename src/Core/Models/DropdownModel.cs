@@ -19,7 +19,7 @@ namespace Questionnaire.Core.Models
         private IQuery _query;
         private ListenerToken _cancelToken;
 
-        public event EventHandler<ListEventArgs<TQueryModel>> DisplayListChanged;
+        public event EventHandler<CollectionEventArgs<TQueryModel>> DisplayListChanged;
     
         public DropdownModel(CouchbaseContext session) :
             base(session)
@@ -60,7 +60,7 @@ namespace Questionnaire.Core.Models
                             array = questionnaire.GetArray(arrayName);
                         }
 
-                        var evt = new ListEventArgs<TQueryModel>(query.EnumerateItems(array));
+                        var evt = new CollectionEventArgs<TQueryModel>(query.EnumerateItems(array));
                         DisplayListChanged?.Invoke(this, evt);
                     }
 

@@ -18,8 +18,8 @@ namespace Questionnaire.Core.Models
         private IQuery _query;
         private ListenerToken _cancelToken;
 
-        public event EventHandler<ListEventArgs<LookupCommentCellModel>> PredefinedCommentChanged;
-        public event EventHandler<ListEventArgs<FailedReasonListCellModel>> PredefinedFailedReasonChanged;
+        public event EventHandler<CollectionEventArgs<LookupCommentCellModel>> PredefinedCommentChanged;
+        public event EventHandler<CollectionEventArgs<FailedReasonListCellModel>> PredefinedFailedReasonChanged;
 
         public QuestionSupplementModel(CouchbaseContext session) :
             base(session)

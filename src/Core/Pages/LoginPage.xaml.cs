@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Questionnaire.Core.ViewModels;
-using Questionnaire.Core.Helpers;
 
 namespace Questionnaire.Core.Pages
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using Database;
 using Questionnaire.Core.Helper;
 using Questionnaire.Core.Models;
 using Questionnaire.Core.Util;

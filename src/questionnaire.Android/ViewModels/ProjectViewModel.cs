@@ -1326,7 +1326,7 @@ namespace Questionnaire.Core.ViewModels
 			{
 				string uid = string.Format("{0} - {1}", MessageList.Count + 1, msg);
 				MessageList.Add(new MessageModel { Message = msg, TextColor = textColor});
-				CtrlMsgList.ScrollTo(uid, ScrollToPosition.End, false);
+				CtrlMsgList.ScrollTo(uid, Xamarin.Forms.ScrollToPosition.End, false);
 			});
 		}
 

@@ -1,7 +1,6 @@
 using System;
 
 using Couchbase.Lite;
-using Questionnaire.Core.Helpers;
 
 namespace Questionnaire.Core.Models
 {

@@ -37,7 +37,7 @@ namespace Questionnaire.Core.Models
 
         public CouchbaseContext UserSession => _param;
         //Tasks Adder Events
-        public event EventHandler<ListEventArgs<TQueryModel>> SectionsChanged;
+        public event EventHandler<CollectionEventArgs<TQueryModel>> SectionsChanged;
 
         public event EventHandler<TQueryModel> SectionChanged;
 
@@ -56,7 +56,7 @@ namespace Questionnaire.Core.Models
                 {
                     var test = row.GetArray("sections");
                     var input = query.EnumerateItems(test);
-                    var lea = new ListEventArgs<TQueryModel>(input);
+                    var lea = new CollectionEventArgs<TQueryModel>(input);
                     SectionsChanged?.Invoke(this, lea);
                 }
 

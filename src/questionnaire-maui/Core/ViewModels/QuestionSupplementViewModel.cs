@@ -514,7 +514,7 @@ namespace Questionnaire.Core.ViewModels
         {
             var ms = new MemoryStream(Helpers.CreateBlankPdf());
 
-            PdfViewModel viewModel = new PdfViewModel(Model.UserSession, ms, 1);
+            PdfViewModel viewModel = new PdfViewModel(Model.UserSession, ms, 1, "");
             viewModel.Saving += (sender, e) =>
             {
                 ms = null;

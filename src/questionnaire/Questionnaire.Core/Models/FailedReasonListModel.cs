@@ -18,7 +18,7 @@ namespace Questionnaire.Core.Models {
             }
         }
 
-        public event EventHandler<ListEventArgs<TQueryModel>> PredefinedFailedReasonChanged;
+        public event EventHandler<CollectionEventArgs<TQueryModel>> PredefinedFailedReasonChanged;
 
         public FailedReasonListModel(CouchbaseContext session) : base(session) { }
 
@@ -39,7 +39,7 @@ namespace Questionnaire.Core.Models {
                         }
                     }
                     var failedReasonsArr = foundQuestion.GetArray("failedReasonList");
-                    var eventArgs = new ListEventArgs<TQueryModel>(query.EnumerateItems(failedReasonsArr));
+                    var eventArgs = new CollectionEventArgs<TQueryModel>(query.EnumerateItems(failedReasonsArr));
                     PredefinedFailedReasonChanged?.Invoke(this, eventArgs);
                 }
 

@@ -86,7 +86,7 @@ namespace Questionnaire.Core.Util
             return mediaInfo;
         }
 
-        public static byte[] ResizeImageIOS(byte[] imageData, float minLength)
+        public static byte[] ResizeImageIOS(this byte[] imageData, float minLength)
         {
             return imageData;
         }

@@ -318,7 +318,7 @@ namespace Questionnaire.Core.ViewModels
             await Model.FetchSectionsAsync(Query);
         }
 
-        void Model_SectionsChanged(object sender, ListEventArgs<SectionCellModel> args)
+        void Model_SectionsChanged(object sender, CollectionEventArgs<SectionCellModel> args)
         {
             Device.BeginInvokeOnMainThread(() =>
             {

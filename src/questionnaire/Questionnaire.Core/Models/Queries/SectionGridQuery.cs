@@ -29,5 +29,15 @@ namespace Questionnaire.Core.Models
             
             return new QuestionCellModel(item, "", true, false);
         }
+
+        public override System.Collections.Generic.IEnumerable<QuestionCellModel> EnumerateItems(IArray items)
+        {
+            for (var i = 0; i < (items?.Count ?? 0); i++)
+            {
+                var question = QuestionItem(items.GetDictionary(i));
+                if (question != null)
+                    yield return question;
+            }
+        }
     }
 }

@@ -1,0 +1,485 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Acr.UserDialogs;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Syncfusion.ListView.XForms;
+using Syncfusion.XForms.PopupLayout;
+
+namespace Example
+{
+    // Plays the phone: launches MainActivity as Android would, prints the screen after every command and turns
+    // typed commands into the user's touches.
+    public sealed class ConsoleHost
+    {
+        readonly TextWriter _out;
+
+        public ConsoleHost(TextWriter output)
+        {
+            _out = output;
+        }
+
+        public void Run(TextReader commands)
+        {
+            HostLoop.Install();
+            HostLoop.BusyChecks.Add(() => Couchbase.Lite.Support.Droid.Busy);
+            Safely(() => Android.App.ActivityHost.LaunchMainActivity(typeof(questionnaire.Droid.MainActivity).Assembly));
+            Idle();
+            Print();
+            string line;
+            while ((line = commands.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("//"))
+                {
+                    continue;
+                }
+
+                _out.WriteLine("> " + line);
+                if (line == "quit")
+                {
+                    break;
+                }
+
+                Safely(() => Execute(line));
+                Idle();
+                Print();
+            }
+
+            _out.Flush();
+        }
+
+        void Safely(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                _out.WriteLine("ERROR: " + (ex.InnerException ?? ex).Message);
+            }
+        }
+
+        void Idle()
+        {
+            HostLoop.RunUntilIdle();
+            foreach (var message in UserDialogs.TakeMessages())
+            {
+                _out.WriteLine(message);
+            }
+        }
+
+        void Execute(string line)
+        {
+            var parts = line.Split(new[] { ' ' }, 2);
+            var rest = parts.Length > 1 ? parts[1] : "";
+            switch (parts[0])
+            {
+                case "show":
+                case "wait":
+                    return;
+                case "answer":
+                    if (UserDialogs.Pending == null || !UserDialogs.Pending.Answer(rest))
+                    {
+                        _out.WriteLine("?? no dialog takes " + rest);
+                    }
+
+                    return;
+                case "back":
+                    Back();
+                    return;
+                case "type":
+                    var typed = rest.Split(new[] { ' ' }, 2);
+                    var input = FindInput(typed[0]);
+                    if (input == null)
+                    {
+                        _out.WriteLine("?? no entry " + typed[0] + " on screen");
+                        return;
+                    }
+
+                    input.SendTextInput(typed.Length > 1 ? typed[1] : "");
+                    return;
+                case "tap":
+                case "hold":
+                case "swipe":
+                    Touch(parts[0], rest);
+                    return;
+                default:
+                    _out.WriteLine("?? unknown command " + parts[0]);
+                    return;
+            }
+        }
+
+        void Back()
+        {
+            var app = Application.Current;
+            if (app.ModalStack.Count > 0)
+            {
+                app.MainPage.Navigation.PopModalAsync();
+                return;
+            }
+
+            var page = TopPage();
+            if (!page.SendBackButtonPressed() && app.MainPage is NavigationPage navigation && navigation.Stack.Count > 1)
+            {
+                navigation.PopAsync();
+            }
+        }
+
+        void Touch(string kind, string rest)
+        {
+            var target = rest;
+            var direction = SwipeDirection.Left;
+            if (kind == "swipe")
+            {
+                var words = rest.Split(' ');
+                target = words[0];
+                direction = words.Length > 1 && words[1] == "right" ? SwipeDirection.Right : SwipeDirection.Left;
+            }
+
+            var hash = target.IndexOf('#');
+            if (hash >= 0)
+            {
+                var slash = target.IndexOf('/', hash);
+                var list = FindList(target.Substring(0, hash));
+                var index = int.Parse(slash < 0 ? target.Substring(hash + 1) : target.Substring(hash + 1, slash - hash - 1)) - 1;
+                if (list == null)
+                {
+                    _out.WriteLine("?? no list on screen");
+                    return;
+                }
+
+                if (slash >= 0)
+                {
+                    var inner = FindIn(ItemViews(list, index), target.Substring(slash + 1));
+                    if (inner == null || !Tap(inner))
+                    {
+                        _out.WriteLine("?? no " + target + " on screen");
+                    }
+
+                    return;
+                }
+
+                if (list is SfListView sf)
+                {
+                    if (kind == "hold")
+                    {
+                        sf.RaiseItemHolding(index);
+                    }
+                    else if (kind == "swipe")
+                    {
+                        sf.Swipe(index, direction);
+                    }
+                    else
+                    {
+                        sf.RaiseItemTapped(index);
+                    }
+                }
+                else
+                {
+                    ((ListView)list).RaiseItemTapped(index);
+                }
+
+                return;
+            }
+
+            var element = Find(target);
+            if (element == null || !Tap(element))
+            {
+                _out.WriteLine("?? no " + target + " on screen");
+            }
+        }
+
+        static bool Tap(Element element)
+        {
+            switch (element)
+            {
+                case Button button:
+                    button.SendClicked();
+                    return true;
+                case ImageButton imageButton:
+                    imageButton.SendClicked();
+                    return true;
+                case MenuItem item:
+                    item.Activate();
+                    return true;
+            }
+
+            for (var e = element; e != null; e = e.Parent)
+            {
+                if (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                {
+                    foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                    {
+                        tap.SendTapped(view);
+                    }
+
+                    return true;
+                }
+
+                if (e is Cell && e.Parent is View list)
+                {
+                    var index = Cells(list).ToList().IndexOf((Cell)e);
+                    if (list is SfListView sf)
+                    {
+                        sf.RaiseItemTapped(index);
+                    }
+                    else
+                    {
+                        ((ListView)list).RaiseItemTapped(index);
+                    }
+
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        static Page TopPage()
+        {
+            var app = Application.Current;
+            if (app.ModalStack.Count > 0)
+            {
+                return app.ModalStack.Last();
+            }
+
+            return app.MainPage is NavigationPage navigation ? navigation.CurrentPage : app.MainPage;
+        }
+
+        IEnumerable<Element> Roots()
+        {
+            foreach (var popup in SfPopupLayout.OpenPopups.ToList())
+            {
+                yield return popup.PopupView;
+            }
+
+            var page = TopPage();
+            if (page == null)
+            {
+                yield break;
+            }
+
+            var titleView = NavigationPage.GetTitleView(page);
+            if (titleView != null)
+            {
+                yield return titleView;
+            }
+
+            foreach (var item in page.ToolbarItems)
+            {
+                yield return item;
+            }
+
+            yield return page;
+        }
+
+        static IEnumerable<Element> Walk(Element element)
+        {
+            if (element == null || (element is VisualElement visual && !visual.IsVisible))
+            {
+                yield break;
+            }
+
+            yield return element;
+            foreach (var child in element.LogicalChildren.ToList())
+            {
+                foreach (var e in Walk(child))
+                {
+                    yield return e;
+                }
+            }
+        }
+
+        Element Find(string target)
+        {
+            return Roots().Select(root => FindIn(root, target)).FirstOrDefault(e => e != null);
+        }
+
+        static Element FindIn(Element root, string target)
+        {
+            return Walk(root).FirstOrDefault(e => Names(e).Contains(target));
+        }
+
+        static IEnumerable<string> Names(Element e)
+        {
+            yield return e.StyleId;
+            yield return e.AutomationId;
+            switch (e)
+            {
+                case Button button:
+                    yield return button.Text;
+                    break;
+                case Label label:
+                    yield return LabelText(label);
+                    break;
+                case InputView input:
+                    yield return input.Placeholder;
+                    break;
+                case MenuItem item:
+                    yield return item.Text;
+                    break;
+                case ImageButton imageButton:
+                    yield return SourceName(imageButton.Source);
+                    break;
+            }
+        }
+
+        // An entry by its own name, or the first entry after the label that names it.
+        InputView FindInput(string target)
+        {
+            foreach (var root in Roots())
+            {
+                var found = false;
+                foreach (var e in Walk(root))
+                {
+                    if (e is InputView input && (found || Names(e).Contains(target)))
+                    {
+                        return input;
+                    }
+
+                    found |= e is Label && Names(e).Contains(target);
+                }
+            }
+
+            return null;
+        }
+
+        View FindList(string name)
+        {
+            return Roots().SelectMany(Walk).OfType<View>()
+                .FirstOrDefault(v => (v is SfListView || v is ListView) && (name.Length == 0 || Names(v).Contains(name)));
+        }
+
+        static IEnumerable<Cell> Cells(View list)
+        {
+            return list is SfListView sf ? sf.RealizedCells : ((ListView)list).RealizedCells;
+        }
+
+        static Element ItemViews(View list, int index)
+        {
+            if (list is SfListView sf && sf.SwipeView != null && sf.DisplayItems.ToList().IndexOf(sf.SwipedItem) == index)
+            {
+                return sf.SwipeView;
+            }
+
+            return Cells(list).ElementAtOrDefault(index);
+        }
+
+        void Print()
+        {
+            var page = TopPage();
+            if (page == null)
+            {
+                _out.WriteLine("== (no page) ==");
+                return;
+            }
+
+            _out.WriteLine("== " + (string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title) + " ==");
+            var titleView = NavigationPage.GetTitleView(page);
+            if (titleView != null)
+            {
+                PrintTree(titleView, 1);
+                _out.WriteLine("  ----");
+            }
+
+            foreach (var item in page.ToolbarItems)
+            {
+                _out.WriteLine("  [" + item.Text + "]");
+            }
+
+            PrintTree(page, 0);
+            foreach (var popup in SfPopupLayout.OpenPopups.ToList())
+            {
+                _out.WriteLine("-- popup: " + popup.PopupView.HeaderTitle + " --");
+                PrintTree(popup.PopupView, 1);
+            }
+
+            if (UserDialogs.LoadingText != null)
+            {
+                _out.WriteLine("LOADING: " + UserDialogs.LoadingText);
+            }
+
+            var dialog = UserDialogs.Pending;
+            if (dialog != null)
+            {
+                _out.WriteLine("DIALOG " + dialog);
+            }
+        }
+
+        void PrintTree(Element element, int depth)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+            {
+                return;
+            }
+
+            var text = Describe(element);
+            if (text != null)
+            {
+                _out.WriteLine(new string(' ', depth * 2) + text);
+            }
+
+            if (element is SfListView || element is ListView)
+            {
+                var list = (View)element;
+                var cells = Cells(list).ToList();
+                for (int i = 0; i < cells.Count; i++)
+                {
+                    var texts = Walk(cells[i]).Select(Describe).Where(t => t != null).ToList();
+                    _out.WriteLine(new string(' ', depth * 2 + 2) + "#" + (i + 1) + " " + string.Join(" | ", texts));
+                    var swipe = ItemViews(list, i);
+                    if (swipe != cells[i])
+                    {
+                        _out.WriteLine(new string(' ', depth * 2 + 4) + "swiped: " + string.Join(" | ", Walk(swipe).Select(Describe).Where(t => t != null)));
+                    }
+                }
+
+                return;
+            }
+
+            foreach (var child in element.LogicalChildren.ToList())
+            {
+                PrintTree(child, text == null ? depth : depth + 1);
+            }
+        }
+
+        static string Describe(Element element)
+        {
+            switch (element)
+            {
+                case Label label:
+                    var text = LabelText(label);
+                    return string.IsNullOrEmpty(text) ? null : "Label: " + text;
+                case Entry entry:
+                    return "Entry " + (entry.StyleId ?? entry.AutomationId ?? entry.Placeholder) + ": " + (entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "******" : entry.Text);
+                case Editor editor:
+                    return "Editor " + (editor.StyleId ?? editor.AutomationId ?? editor.Placeholder) + ": " + editor.Text;
+                case Button button:
+                    return "[" + button.Text + "]";
+                case ImageButton imageButton:
+                    return "[ImageButton " + (imageButton.AutomationId ?? SourceName(imageButton.Source)) + "]";
+                case Switch toggle:
+                    return toggle.IsToggled ? "[x]" : "[ ]";
+                case SfListView _:
+                case ListView _:
+                    return "List " + (element.StyleId ?? "");
+            }
+
+            return null;
+        }
+
+        static string LabelText(Label label)
+        {
+            return label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
+        }
+
+        static string SourceName(ImageSource source)
+        {
+            return source is FileImageSource file ? file.File : null;
+        }
+    }
+}

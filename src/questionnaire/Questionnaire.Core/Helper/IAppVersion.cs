@@ -1,0 +1,8 @@
+namespace Questionnaire.Core.Helper
+{
+    public interface IAppVersion
+    {
+        string GetVersion();
+        string GetDeviceAndVersion();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Questionnaire.Core.Interface
+{
+    public interface IPicturePicker
+    {
+        Task<PictureWithJpegInfo> GetImageStreamAsync();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Questionnaire.Core.Services
+{
+    public interface ICloseApplication
+    {
+        void Close();
+    }
+}

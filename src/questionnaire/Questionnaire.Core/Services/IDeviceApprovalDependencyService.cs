@@ -1,0 +1,7 @@
+namespace Questionnaire.Core.Services
+{
+    public interface IDeviceApprovalDependencyService
+    {
+        void RequestCamera();
+    }
+}

@@ -1,0 +1,204 @@
+// Stand-in for the office task runner: prepares the Azure blob container and queues, then answers the app's queue messages.
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Azure.Storage.Blobs;
+using Azure.Storage.Blobs.Models;
+using Azure.Storage.Queues;
+using Azure.Storage.Queues.Models;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Onyx.Office
+{
+    public sealed class OfficeStorage
+    {
+        private readonly string _connectionString;
+        private readonly OfficeData _data;
+
+        public BlobContainerClient Container { get; private set; }
+
+        public OfficeStorage(string connectionString, OfficeData data)
+        {
+            _connectionString = connectionString;
+            _data = data;
+            Container = new BlobContainerClient(connectionString, OfficeNames.Container);
+        }
+
+        public QueueClient Queue(string name)
+        {
+            return new QueueClient(_connectionString, name);
+        }
+
+        // A fresh office: the container holds only the master data, and the queues it serves are empty.
+        public void Prepare()
+        {
+            Container.CreateIfNotExists();
+            foreach (var blob in Container.GetBlobs(BlobTraits.None, BlobStates.None, OfficeNames.DocPrefix, default).ToList())
+            {
+                Container.DeleteBlobIfExists(blob.Name);
+            }
+            foreach (var doc in OfficeNames.MasterDataDocs)
+            {
+                var path = Path.Combine(_data.DataDir, doc + ".json");
+                if (File.Exists(path))
+                {
+                    Container.GetBlobClient(doc + ".json").Upload(path, overwrite: true);
+                    Log.Write($"blob {OfficeNames.Container}/{doc}.json uploaded");
+                }
+            }
+            var queues = new[] { OfficeNames.QueueName(OfficeNames.TaskRunnerQueue) }.Concat(_data.Users.Select(u => u.InboxQueue));
+            foreach (var name in queues.Distinct())
+            {
+                var queue = Queue(name);
+                queue.CreateIfNotExists();
+                queue.ClearMessages();
+                Log.Write($"queue {name} ready");
+            }
+        }
+
+        public void Send(string queueName, JObject message)
+        {
+            var text = message.ToString(Formatting.None);
+            Queue(queueName).SendMessage(Convert.ToBase64String(Encoding.UTF8.GetBytes(text)));
+            Log.Write($"sent to {queueName}: {text}");
+        }
+    }
+
+    public sealed class TaskRunner
+    {
+        private const int PollMs = 250;
+        private const int MaxMessages = 32;
+
+        private readonly OfficeStorage _storage;
+        private readonly OfficeData _data;
+        private readonly QueueClient _queue;
+
+        public TaskRunner(OfficeStorage storage, OfficeData data)
+        {
+            _storage = storage;
+            _data = data;
+            _queue = storage.Queue(OfficeNames.QueueName(OfficeNames.TaskRunnerQueue));
+        }
+
+        public void Run()
+        {
+            Log.Write("task runner polling queue " + _queue.Name);
+            while (true)
+            {
+                try
+                {
+                    QueueMessage[] messages = _queue.ReceiveMessages(MaxMessages, TimeSpan.FromSeconds(30)).Value;
+                    foreach (var message in messages)
+                    {
+                        Handle(message.MessageText);
+                        _queue.DeleteMessage(message.MessageId, message.PopReceipt);
+                    }
+                    if (messages.Length == 0)
+                    {
+                        Thread.Sleep(PollMs);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Log.Write("task runner: " + ex.Message);
+                    Thread.Sleep(2000);
+                }
+            }
+        }
+
+        void Handle(string messageText)
+        {
+            var text = Decode(messageText);
+            JObject message;
+            try
+            {
+                // The app writes single-quoted pseudo-JSON, which JObject.Parse accepts.
+                message = JObject.Parse(text);
+            }
+            catch (JsonReaderException)
+            {
+                Log.Write("unreadable message deleted: " + text);
+                return;
+            }
+
+            var action = (string)message["action"];
+            try
+            {
+                switch (action)
+                {
+                    case "inquire inspections":
+                        InquireInspections(message);
+                        break;
+
+                    default:
+                        Log.Write($"'{action}' not handled by the stand-in, deleted: {message.ToString(Formatting.None)}");
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Write($"'{action}' failed: {ex.Message}");
+            }
+        }
+
+        static string Decode(string messageText)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(Convert.FromBase64String(messageText));
+            }
+            catch (FormatException)
+            {
+                return messageText;
+            }
+        }
+
+        // Every inspection assigned to the inspector that has not gone out yet (its blob is not in the container):
+        // upload its attachments and its JSON, then tell the inspector's queue to add it.
+        void InquireInspections(JObject message)
+        {
+            var inspectorId = (int?)message["inspectorId"];
+            var user = _data.Users.FirstOrDefault(u => u.InspectorId == inspectorId);
+            if (user == null)
+            {
+                Log.Write($"inquire inspections: no user has inspectorId {inspectorId}");
+                return;
+            }
+
+            int sent = 0;
+            foreach (var inspection in _data.Inspections.Where(i => string.Equals(i.Inspector, user.Name, StringComparison.OrdinalIgnoreCase)))
+            {
+                var blob = _storage.Container.GetBlobClient(OfficeNames.InspectionBlob(inspection.Id));
+                if (blob.Exists())
+                {
+                    continue;
+                }
+                foreach (var name in inspection.AttachmentNames())
+                {
+                    var path = _data.FilePath(name);
+                    if (File.Exists(path))
+                    {
+                        _storage.Container.GetBlobClient(OfficeNames.FileBlob(inspection.Id, name)).Upload(path, overwrite: true);
+                    }
+                    else
+                    {
+                        Log.Write($"inspection {inspection.Id}: attachment {name} missing from {Path.GetDirectoryName(path)}");
+                    }
+                }
+                blob.Upload(inspection.FilePath, overwrite: true);
+                Log.Write($"blob {OfficeNames.Container}/{blob.Name} uploaded");
+                _storage.Send(user.InboxQueue, new JObject
+                {
+                    ["action"] = "add",
+                    ["qqi_Id"] = inspection.Id,
+                    ["inspector"] = user.Name
+                });
+                sent++;
+            }
+            Log.Write($"inquire inspections from {user.Name}: {sent} new inspection(s)");
+        }
+    }
+}

@@ -1,0 +1,230 @@
+// Stand-in for Xamarin.Forms.Core services (Device, Command, MessagingCenter, DependencyService/DependencyAttribute).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Input;
+using Xamarin.Forms.Internals;
+
+namespace Xamarin.Forms
+{
+    public static class Device
+    {
+        public const string iOS = "iOS";
+        public const string Android = "Android";
+
+        public static string RuntimePlatform => Android;
+
+        /// <summary>Runs the action on the host's main loop (inline when no loop was installed).</summary>
+        public static void BeginInvokeOnMainThread(Action action) => HostLoop.Post(action);
+
+        /// <summary>Calls <paramref name="callback"/> on the main loop every interval while it returns true.</summary>
+        public static void StartTimer(TimeSpan interval, Func<bool> callback)
+        {
+            Timer timer = null;
+            timer = new Timer(_ => HostLoop.Post(() =>
+            {
+                if (callback())
+                {
+                    timer.Change(interval, Timeout.InfiniteTimeSpan);
+                }
+                else
+                {
+                    timer.Dispose();
+                }
+            }), null, interval, Timeout.InfiniteTimeSpan);
+        }
+
+        /// <summary>Android's sizes (dp) for the named font sizes.</summary>
+        public static double GetNamedSize(NamedSize size, Type targetElementType)
+        {
+            switch (size)
+            {
+                case NamedSize.Micro:
+                    return 10;
+                case NamedSize.Small:
+                    return 14;
+                case NamedSize.Medium:
+                    return 17;
+                case NamedSize.Large:
+                    return 22;
+                case NamedSize.Body:
+                case NamedSize.Subtitle:
+                    return 16;
+                case NamedSize.Caption:
+                    return 12;
+                case NamedSize.Header:
+                    return 96;
+                case NamedSize.Title:
+                    return 24;
+                default:
+                    return typeof(InputView).IsAssignableFrom(targetElementType) ? 18 : 14;
+            }
+        }
+    }
+
+    public class Command : ICommand
+    {
+        private readonly Action<object> _execute;
+        private readonly Func<object, bool> _canExecute;
+
+        public Command(Action<object> execute, Func<object, bool> canExecute = null)
+        {
+            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+            _canExecute = canExecute;
+        }
+
+        public Command(Action execute) : this(o => execute())
+        {
+        }
+
+        public Command(Action execute, Func<bool> canExecute) : this(o => execute(), o => canExecute())
+        {
+        }
+
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
+
+        public void Execute(object parameter) => _execute(parameter);
+
+        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>A command whose parameter must be a T (null only for reference and nullable types), else it neither runs nor can execute.</summary>
+    public sealed class Command<T> : Command
+    {
+        public Command(Action<T> execute) : base(o =>
+        {
+            if (IsValid(o))
+            {
+                execute((T)o);
+            }
+        })
+        {
+        }
+
+        public Command(Action<T> execute, Func<T, bool> canExecute) : base(o =>
+        {
+            if (IsValid(o))
+            {
+                execute((T)o);
+            }
+        }, o => IsValid(o) && canExecute((T)o))
+        {
+        }
+
+        private static bool IsValid(object o) => o is T || (o == null && (!typeof(T).IsValueType || Nullable.GetUnderlyingType(typeof(T)) != null));
+    }
+
+    /// <summary>Messages by (name, sender type, argument type); a subscription may be limited to one sender. Subscribers are held weakly.</summary>
+    public static class MessagingCenter
+    {
+        private sealed class Subscription
+        {
+            public WeakReference Subscriber;
+            public object Source;
+            public Action<object, object> Callback;
+        }
+
+        private static readonly Dictionary<(string, Type, Type), List<Subscription>> _subscriptions = new Dictionary<(string, Type, Type), List<Subscription>>();
+
+        public static void Send<TSender, TArgs>(TSender sender, string message, TArgs args) where TSender : class
+        {
+            if (sender == null)
+            {
+                throw new ArgumentNullException(nameof(sender));
+            }
+            List<Subscription> targets;
+            lock (_subscriptions)
+            {
+                if (!_subscriptions.TryGetValue((message, typeof(TSender), typeof(TArgs)), out var list))
+                {
+                    return;
+                }
+                list.RemoveAll(s => !s.Subscriber.IsAlive);
+                targets = list.ToList();
+            }
+            foreach (var subscription in targets.Where(s => s.Subscriber.IsAlive && (s.Source == null || ReferenceEquals(s.Source, sender))))
+            {
+                subscription.Callback(sender, args);
+            }
+        }
+
+        public static void Subscribe<TSender, TArgs>(object subscriber, string message, Action<TSender, TArgs> callback, TSender source = null) where TSender : class
+        {
+            if (subscriber == null || callback == null)
+            {
+                throw new ArgumentNullException(subscriber == null ? nameof(subscriber) : nameof(callback));
+            }
+            lock (_subscriptions)
+            {
+                var key = (message, typeof(TSender), typeof(TArgs));
+                if (!_subscriptions.TryGetValue(key, out var list))
+                {
+                    _subscriptions[key] = list = new List<Subscription>();
+                }
+                list.Add(new Subscription { Subscriber = new WeakReference(subscriber), Source = source, Callback = (s, a) => callback((TSender)s, (TArgs)a) });
+            }
+        }
+
+        public static void Unsubscribe<TSender, TArgs>(object subscriber, string message) where TSender : class
+        {
+            lock (_subscriptions)
+            {
+                if (_subscriptions.TryGetValue((message, typeof(TSender), typeof(TArgs)), out var list))
+                {
+                    list.RemoveAll(s => !s.Subscriber.IsAlive || s.Subscriber.Target == subscriber);
+                }
+            }
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public class DependencyAttribute : Attribute
+    {
+        public DependencyAttribute(Type implementorType)
+        {
+            Implementor = implementorType;
+        }
+
+        internal Type Implementor { get; }
+    }
+
+    /// <summary>Finds implementations through [assembly: Dependency(typeof(X))] in the loaded assemblies; one shared instance per service.</summary>
+    public static class DependencyService
+    {
+        private static readonly List<Type> _types = new List<Type>();
+        private static readonly Dictionary<Type, object> _instances = new Dictionary<Type, object>();
+        private static readonly HashSet<Assembly> _scanned = new HashSet<Assembly>();
+
+        public static T Get<T>() where T : class
+        {
+            lock (_types)
+            {
+                if (_instances.TryGetValue(typeof(T), out var existing))
+                {
+                    return (T)existing;
+                }
+                var type = Find(typeof(T));
+                if (type == null)
+                {
+                    return null;
+                }
+                var instance = (T)Activator.CreateInstance(type, true);
+                _instances[typeof(T)] = instance;
+                return instance;
+            }
+        }
+
+        private static Type Find(Type service)
+        {
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && _scanned.Add(a)))
+            {
+                _types.AddRange(assembly.GetCustomAttributes<DependencyAttribute>().Select(a => a.Implementor));
+            }
+            return _types.FirstOrDefault(service.IsAssignableFrom);
+        }
+    }
+}

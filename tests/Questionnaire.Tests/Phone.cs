@@ -1,0 +1,56 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Questionnaire.Tests
+{
+    // A fresh phone: the console host in its own process (the app keeps singletons, as on a device), with its own
+    // device storage, driven by typed commands.
+    public sealed class Phone : IDisposable
+    {
+        public string DataDir { get; } = Path.Combine(Path.GetTempPath(), "onyx-test-" + Guid.NewGuid().ToString("N"));
+
+        public string Run(params string[] commands)
+        {
+            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"))
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.Environment["ONYX_DATA_DIR"] = DataDir;
+            start.Environment["ONYX_GATEWAY_DIR"] = Path.Combine(DataDir, "gateway");
+            using (var process = Process.Start(start))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                process.StandardInput.WriteLine(string.Join("\n", commands));
+                process.StandardInput.WriteLine("quit");
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit(120000);
+                return output + error.Result;
+            }
+        }
+
+        public string SignIn(params string[] then)
+        {
+            var commands = new[] { "type Username inspector1@onyx.example", "type Password secret1", "tap Login" };
+            return Run(Concat(commands, then));
+        }
+
+        static string[] Concat(string[] a, string[] b)
+        {
+            var all = new string[a.Length + b.Length];
+            a.CopyTo(all, 0);
+            b.CopyTo(all, a.Length);
+            return all;
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(DataDir))
+            {
+                Directory.Delete(DataDir, true);
+            }
+        }
+    }
+}
