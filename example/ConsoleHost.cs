@@ -23,6 +23,7 @@ namespace Example
 
         public void Run(TextReader commands)
         {
+            Console.SetError(_out);
             HostLoop.Install();
             HostLoop.BusyChecks.Add(() => Couchbase.Lite.Support.Droid.Busy);
             Safely(() => Android.App.ActivityHost.LaunchMainActivity(typeof(questionnaire.Droid.MainActivity).Assembly));
@@ -79,7 +80,9 @@ namespace Example
             switch (parts[0])
             {
                 case "show":
+                    return;
                 case "wait":
+                    HostLoop.RunUntilIdle(1500);
                     return;
                 case "answer":
                     if (UserDialogs.Pending == null || !UserDialogs.Pending.Answer(rest))
@@ -406,7 +409,7 @@ namespace Example
             var dialog = UserDialogs.Pending;
             if (dialog != null)
             {
-                _out.WriteLine("DIALOG " + dialog);
+                _out.WriteLine("DIALOG " + dialog.Kind + ": " + dialog.Title + ": " + dialog.Message + " [" + string.Join("/", dialog.Options) + "]");
             }
         }
 

@@ -156,8 +156,8 @@ namespace Onyx.Office
             }
         }
 
-        // Every inspection assigned to the inspector that has not gone out yet (its blob is not in the container):
-        // upload its attachments and its JSON, then tell the inspector's queue to add it.
+        // Every inspection assigned to the inspector: upload its attachments and its JSON, then tell the inspector's
+        // queue to add it (a device that has it already reports a duplicate).
         void InquireInspections(JObject message)
         {
             var inspectorId = (int?)message["inspectorId"];
@@ -172,10 +172,6 @@ namespace Onyx.Office
             foreach (var inspection in _data.Inspections.Where(i => string.Equals(i.Inspector, user.Name, StringComparison.OrdinalIgnoreCase)))
             {
                 var blob = _storage.Container.GetBlobClient(OfficeNames.InspectionBlob(inspection.Id));
-                if (blob.Exists())
-                {
-                    continue;
-                }
                 foreach (var name in inspection.AttachmentNames())
                 {
                     var path = _data.FilePath(name);
@@ -198,7 +194,7 @@ namespace Onyx.Office
                 });
                 sent++;
             }
-            Log.Write($"inquire inspections from {user.Name}: {sent} new inspection(s)");
+            Log.Write($"inquire inspections from {user.Name}: {sent} inspection(s)");
         }
     }
 }

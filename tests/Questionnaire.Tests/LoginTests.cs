@@ -19,6 +19,18 @@ namespace Questionnaire.Tests
         }
 
         [Fact]
+        public void UnreachableServerShowsTheErrorAndStaysOnLogin()
+        {
+            using (var phone = new Phone { OfficeUrl = "http://127.0.0.1:9" })
+            {
+                var output = phone.SignIn();
+
+                Assert.Contains("Label: Connection refused", Phone.Screen(output, "tap Login"));
+                Assert.Contains("== LoginPage ==", Phone.Screen(output, "tap Login"));
+            }
+        }
+
+        [Fact]
         public void SignInSavesUserOpensDatabaseAndStaysSignedInAfterRestart()
         {
             using (var phone = new Phone())

@@ -10,6 +10,8 @@ namespace Questionnaire.Tests
     {
         public string DataDir { get; } = Path.Combine(Path.GetTempPath(), "onyx-test-" + Guid.NewGuid().ToString("N"));
 
+        public string OfficeUrl { get; set; }
+
         public string Run(params string[] commands)
         {
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"))
@@ -20,6 +22,10 @@ namespace Questionnaire.Tests
             };
             start.Environment["ONYX_DATA_DIR"] = DataDir;
             start.Environment["ONYX_GATEWAY_DIR"] = Path.Combine(DataDir, "gateway");
+            if (OfficeUrl != null)
+            {
+                start.Environment["ONYX_OFFICE_URL"] = OfficeUrl;
+            }
             using (var process = Process.Start(start))
             {
                 var error = process.StandardError.ReadToEndAsync();
@@ -35,6 +41,20 @@ namespace Questionnaire.Tests
         {
             var commands = new[] { "type Username inspector1@onyx.example", "type Password secret1", "tap Login" };
             return Run(Concat(commands, then));
+        }
+
+        // Signed in, with the office's inspections fetched: the first refresh asks the office, the second collects its
+        // answers from the inspector's queue.
+        public string Refreshed(params string[] then)
+        {
+            return SignIn(Concat(new[] { "tap refresh.png", "wait", "tap refresh.png" }, then));
+        }
+
+        public static string Screen(string output, string command)
+        {
+            var at = output.LastIndexOf("> " + command);
+            var end = output.IndexOf("\n> ", at + 1);
+            return end < 0 ? output.Substring(at) : output.Substring(at, end - at);
         }
 
         static string[] Concat(string[] a, string[] b)

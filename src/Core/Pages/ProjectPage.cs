@@ -58,6 +58,7 @@ namespace Questionnaire.Core.Pages {
 			LeftSwipeTemplate = leftSwipeTemplate;
 
 			Resources = resources;
+			resources.MergedDictionaries.Add(Application.Current.Resources);
 			resources.Add("ReplicationErrorBGColorConverter", replicationErrorConverter);
 			resources.Add("SFItemTappedConverter", itemTappedConverter);
 			resources.Add("SFItemHoldingEventArgsConverter", itemHoldingConverter);

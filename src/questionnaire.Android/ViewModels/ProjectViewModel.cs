@@ -388,6 +388,10 @@ namespace Questionnaire.Core.ViewModels
             BtnMaintenance = Helpers.CreatePopupButton("Maintenance");
             layout.Children.Add(BtnMaintenance);
 
+            var btnReplication = Helpers.CreatePopupButton("Replication Status");
+            btnReplication.Clicked += BtnReplication_Clicked;
+            layout.Children.Add(btnReplication);
+
             BtnCopyToDevice = Helpers.CreatePopupButton("Copy Inspections To This Tablet");
             layout.Children.Add(BtnCopyToDevice);
 

@@ -53,7 +53,7 @@ namespace Questionnaire.Core.Pages
             var pageType = typeof(BasePage<>).Assembly.GetTypes()
                 .Where(t => !t.IsAbstract && typeof(BasePage<>).MakeGenericType(modelType).IsAssignableFrom(t))
                 .OrderBy(t => t.Name == pageName ? 0 : 1)
-                .First();
+                .FirstOrDefault() ?? throw new InvalidOperationException("No page shows " + modelType.Name);
             var withModel = pageType.GetConstructor(new[] { modelType });
             if (withModel != null)
             {

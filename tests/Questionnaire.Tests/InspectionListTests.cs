@@ -1,0 +1,81 @@
+using System.IO;
+using Xunit;
+
+namespace Questionnaire.Tests
+{
+    // Needs the office stand-in and Azurite (stubs/Office/start.sh).
+    public class InspectionListTests
+    {
+        [Fact]
+        public void RefreshBringsTheInspectorsOpenInspections()
+        {
+            using (var phone = new Phone())
+            {
+                var screen = Phone.Screen(phone.Refreshed("show"), "show");
+
+                Assert.Contains("12 Oak Lane - Roof", screen);
+                Assert.Contains("14 Oak Lane - Framing", screen);
+                Assert.Contains("7 Birch Court - Foundation", screen);
+                Assert.DoesNotContain("48 Elm Street", screen);
+                Assert.DoesNotContain("Maple", File.ReadAllText(Path.Combine(phone.DataDir, "inspector1@onyx.example", "questionnaire.cblite2", "db.json")));
+            }
+        }
+
+        [Fact]
+        public void MenuSortsAndTogglesOpenAndCompleted()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "tap hamburgerwhite.png", "tap Sort by Scheduled Date",
+                    "tap hamburgerwhite.png", "tap Completed Inspections");
+
+                var byId = Phone.Screen(output, "tap Sort by ID");
+                Assert.True(byId.IndexOf("Label: 101") < byId.IndexOf("Label: 103") && byId.IndexOf("Label: 103") < byId.IndexOf("Label: 104"));
+                var byDate = Phone.Screen(output, "tap Sort by Scheduled Date");
+                Assert.True(byDate.IndexOf("On 2026-03-02") < byDate.IndexOf("On 2026-03-03") && byDate.IndexOf("Label: 104") < byDate.IndexOf("Label: 103"));
+                var completed = Phone.Screen(output, "tap Completed Inspections");
+                Assert.Contains("48 Elm Street - Final", completed);
+                Assert.DoesNotContain("Oak Lane", completed);
+            }
+        }
+
+        [Fact]
+        public void TappingAnInspectionRecordsItsStartAndRequestsTheSections()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "tap MainListView#1");
+
+                Assert.Contains("SectionListViewModel", Phone.Screen(output, "tap MainListView#1"));
+                var db = File.ReadAllText(Path.Combine(phone.DataDir, "inspector1@onyx.example", "questionnaire.cblite2", "db.json"));
+                Assert.Contains("inspectionStarted", db);
+            }
+        }
+
+        [Fact]
+        public void InspectionsThatCannotOpenSayWhy()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "tap MainListView#2", "tap MainListView#3");
+
+                Assert.Contains("ALERT: Error!: This inspection is in a sampling group", Phone.Screen(output, "tap MainListView#2"));
+                Assert.Contains("ALERT: Error!: The app must be upgraded for this inspection.", Phone.Screen(output, "tap MainListView#3"));
+            }
+        }
+
+        [Fact]
+        public void SwipeAndLongPressReachTheirViewModels()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "swipe MainListView#1 left", "tap MainListView#1/Cancel/NRI",
+                    "hold MainListView#1", "tap Transfer Inspection To Other", "hold MainListView#1", "tap Text CM ETA");
+
+                Assert.Contains("SubmitViewModel", Phone.Screen(output, "tap MainListView#1/Cancel/NRI"));
+                Assert.Contains("TransferInspectionViewModel", Phone.Screen(output, "tap Transfer Inspection To Other"));
+                Assert.Contains("TextCMViewModel", Phone.Screen(output, "tap Text CM ETA"));
+            }
+        }
+    }
+}
