@@ -397,7 +397,7 @@ namespace Example
             PrintTree(page, 0);
             foreach (var popup in SfPopupLayout.OpenPopups.ToList())
             {
-                _out.WriteLine("-- popup: " + popup.PopupView.HeaderTitle + " --");
+                _out.WriteLine("-- popup" + (popup.PopupView.ShowHeader ? ": " + popup.PopupView.HeaderTitle : "") + " --");
                 PrintTree(popup.PopupView, 1);
             }
 

@@ -40,6 +40,21 @@ namespace Questionnaire.Tests
         }
 
         [Fact]
+        public void MenuEntriesReachTheirJobs()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.SignIn("tap hamburgerwhite.png", "tap Cleanup Request", "tap hamburgerwhite.png", "tap Replication Status",
+                    "tap GatewayListView#1", "tap Start Replication", "wait", "back", "tap hamburgerwhite.png", "tap Login");
+
+                Assert.Contains("ALERT: Information: Cleanup request has been submitted.", Phone.Screen(output, "tap Cleanup Request"));
+                Assert.Contains("activity = Stopped", Phone.Screen(output, "wait"));
+                Assert.True(File.Exists(Path.Combine(phone.DataDir, "gateway", "127.0.0.1_4984", "questionnaire", "masterdata.json")));
+                Assert.Contains("Label: inspector1@onyx.example", Phone.Screen(output, "tap Login"));
+            }
+        }
+
+        [Fact]
         public void TappingAnInspectionRecordsItsStartAndRequestsTheSections()
         {
             using (var phone = new Phone())

@@ -162,7 +162,7 @@ namespace Questionnaire.Core.Models
 
         public bool IsReplicationActive()
         {
-            if (Replicator.Status.Activity == ReplicatorActivityLevel.Stopped ||
+            if (Replicator == null || Replicator.Status.Activity == ReplicatorActivityLevel.Stopped ||
                 Replicator.Status.Activity == ReplicatorActivityLevel.Offline)
             {
                 return false;
