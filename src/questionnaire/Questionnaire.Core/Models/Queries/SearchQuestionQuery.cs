@@ -13,7 +13,11 @@ namespace Questionnaire.Core.Models
 
         private string SearchText { get; }
 
-        public SearchQuestionQuery(CouchbaseContext userSession, long qqi_Id, string searchText) : base(userSession, qqi_Id, "")
+        public SearchQuestionQuery(CouchbaseContext userSession, long qqi_Id, string searchText) : this(userSession, qqi_Id, searchText, "")
+        {
+        }
+
+        protected SearchQuestionQuery(CouchbaseContext userSession, long qqi_Id, string searchText, string sortedBy) : base(userSession, qqi_Id, sortedBy)
         {
             SearchText = searchText ?? "";
             SectionList = Helpers.GetSections(UserSession.DocDatabase, Qqi_Id);
@@ -71,7 +75,7 @@ namespace Questionnaire.Core.Models
             }
         }
 
-        private bool IsFound(DictionaryObject item)
+        protected virtual bool IsFound(DictionaryObject item)
         {
             if (SearchText == TooManyImages)
             {
