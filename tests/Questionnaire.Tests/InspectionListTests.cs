@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Text;
+using Azure.Storage.Queues;
 using Xunit;
 
 namespace Questionnaire.Tests
@@ -18,6 +21,27 @@ namespace Questionnaire.Tests
                 Assert.Contains("7 Birch Court - Foundation", screen);
                 Assert.DoesNotContain("48 Elm Street", screen);
                 Assert.DoesNotContain("Maple", File.ReadAllText(Path.Combine(phone.DataDir, "inspector1@onyx.example", "questionnaire.cblite2", "db.json")));
+            }
+        }
+
+        [Fact]
+        public void QueueActionsFromTheOfficeChangeTheLocalInspections()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Refreshed();
+                var queue = new QueueClient("UseDevelopmentStorage=true", "inspector1onyxexample");
+                foreach (var message in new[] { "{'action':'reviewed','qqi_Id':104}", "{'action':'remove','qqi_Id':103}" })
+                {
+                    queue.SendMessage(Convert.ToBase64String(Encoding.UTF8.GetBytes(message)));
+                }
+
+                var output = phone.Run("tap refresh.png", "tap hamburgerwhite.png", "tap Completed Inspections");
+
+                var refreshed = Phone.Screen(output, "tap refresh.png");
+                Assert.Contains("Inspection 104 was successfully processed.", refreshed);
+                Assert.Contains("Inspection 103 was deleted.", refreshed);
+                Assert.Contains("7 Birch Court - Foundation", Phone.Screen(output, "tap Completed Inspections"));
             }
         }
 
