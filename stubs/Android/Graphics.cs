@@ -1,5 +1,4 @@
-// Stand-in for Xamarin.Android's Android.Graphics (Bitmap, BitmapFactory, Color, Canvas; pixels held by SkiaSharp),
-// Android.Views.View and Android.Widget.RadioButton (the native side of a Forms renderer).
+// Stand-in for Xamarin.Android's Android.Graphics (Bitmap, BitmapFactory, Color; pixels held by SkiaSharp).
 using System;
 using System.IO;
 using Android.Content;
@@ -24,10 +23,6 @@ namespace Android.Graphics
         {
             return _argb;
         }
-    }
-
-    public class Canvas
-    {
     }
 
     public sealed class Bitmap : IDisposable
@@ -112,46 +107,5 @@ namespace Android.Graphics
                 return bitmap == null ? null : new Bitmap(bitmap, opts?.InMutable == true);
             }
         }
-    }
-}
-
-namespace Android.Views
-{
-    public class View : IDisposable
-    {
-        public View(Context context)
-        {
-            Context = context;
-        }
-
-        public Context Context { get; }
-
-        public virtual void Draw(Android.Graphics.Canvas canvas)
-        {
-        }
-
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        protected virtual void Dispose(bool disposing)
-        {
-        }
-    }
-}
-
-namespace Android.Widget
-{
-    public class RadioButton : Android.Views.View
-    {
-        public RadioButton(Context context) : base(context)
-        {
-        }
-
-        public bool Checked { get; set; }
-
-        public string Text { get; set; }
     }
 }

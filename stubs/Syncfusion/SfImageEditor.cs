@@ -55,10 +55,6 @@ namespace Syncfusion.SfImageEditor.XForms
         public bool Cancel { get; set; }
     }
 
-    public class ItemSelectedEventArgs : EventArgs
-    {
-    }
-
     public class SfImageEditor : View
     {
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(SfImageEditor), null);
@@ -68,8 +64,6 @@ namespace Syncfusion.SfImageEditor.XForms
 
         public event EventHandler<ImageSavingEventArgs> ImageSaving;
 
-        public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
 
         public bool EnableAutoSelectText { get; set; }
@@ -77,9 +71,6 @@ namespace Syncfusion.SfImageEditor.XForms
         public ImageEditorElements RotatableElements { get; set; }
 
         public PanningMode PanningMode { get; set; }
-
-        /// <summary>For the host: how many views and texts lie on the image.</summary>
-        public int ItemCount => _customViews.Count + _texts.Count;
 
         /// <summary>Where unsaved-by-the-app images go (the device's pictures folder).</summary>
         public static string PicturesFolder => Path.Combine(Environment.GetEnvironmentVariable("ONYX_DATA_DIR")
@@ -93,10 +84,6 @@ namespace Syncfusion.SfImageEditor.XForms
         public void AddText(string text, TextSettings textSettings)
         {
             _texts.Add(new KeyValuePair<string, TextSettings>(text, textSettings ?? new TextSettings()));
-            if (EnableAutoSelectText)
-            {
-                ItemSelected?.Invoke(this, new ItemSelectedEventArgs());
-            }
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for Syncfusion.SfListView.XForms (SfListView, its DataSource and layouts, its event args): items realized from templates for the console host.
+// Stand-in for Syncfusion.SfListView.XForms (SfListView, its DataSource, its event args): items realized from templates for the console host.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -67,25 +67,6 @@ namespace Syncfusion.ListView.XForms
     }
 
     /// <summary>The app compares ScrollStateChangedEventArgs.ScrollState with this name.</summary>
-    public enum ScrollStatusType
-    {
-        Idle,
-        Dragging,
-        Fling,
-        Programmatic
-    }
-
-    public abstract class LayoutBase : BindableObject
-    {
-    }
-
-    public class GridLayout : LayoutBase
-    {
-        public static readonly BindableProperty SpanCountProperty = BindableProperty.Create(nameof(SpanCount), typeof(int), typeof(GridLayout), 2);
-
-        public int SpanCount { get => (int)GetValue(SpanCountProperty); set => SetValue(SpanCountProperty, value); }
-    }
-
     public class ItemTappedEventArgs : EventArgs
     {
         public object ItemData { get; internal set; }
@@ -95,46 +76,7 @@ namespace Syncfusion.ListView.XForms
         public Point Position { get; internal set; }
     }
 
-    public class ItemDoubleTappedEventArgs : ItemTappedEventArgs
-    {
-    }
-
     public class ItemHoldingEventArgs : ItemTappedEventArgs
-    {
-    }
-
-    public class SwipeStartedEventArgs : EventArgs
-    {
-        public object ItemData { get; internal set; }
-
-        public int ItemIndex { get; internal set; }
-
-        public SwipeDirection SwipeDirection { get; internal set; }
-
-        public bool Cancel { get; set; }
-    }
-
-    public class SwipeEndedEventArgs : EventArgs
-    {
-        public object ItemData { get; internal set; }
-
-        public int ItemIndex { get; internal set; }
-
-        public SwipeDirection SwipeDirection { get; internal set; }
-
-        public double SwipeOffset { get; set; }
-    }
-
-    public class ItemSwipingEventArgs : EventArgs
-    {
-    }
-
-    public class ScrollStateChangedEventArgs : EventArgs
-    {
-        public ScrollStatusType ScrollState { get; internal set; }
-    }
-
-    public class TouchEventArgs : EventArgs
     {
     }
 
@@ -156,14 +98,9 @@ namespace Syncfusion.ListView.XForms
         public static readonly BindableProperty LeftSwipeTemplateProperty = BindableProperty.Create(nameof(LeftSwipeTemplate), typeof(DataTemplate), typeof(SfListView), null);
         public static readonly BindableProperty RightSwipeTemplateProperty = BindableProperty.Create(nameof(RightSwipeTemplate), typeof(DataTemplate), typeof(SfListView), null);
         public static readonly BindableProperty AllowSwipingProperty = BindableProperty.Create(nameof(AllowSwiping), typeof(bool), typeof(SfListView), false);
-        public static readonly BindableProperty SwipeOffsetProperty = BindableProperty.Create(nameof(SwipeOffset), typeof(double), typeof(SfListView), 200d);
         public static readonly BindableProperty AutoFitModeProperty = BindableProperty.Create(nameof(AutoFitMode), typeof(AutoFitMode), typeof(SfListView), AutoFitMode.None);
         public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(SelectionMode), typeof(SfListView), SelectionMode.Single);
         public static readonly BindableProperty ItemSizeProperty = BindableProperty.Create(nameof(ItemSize), typeof(double), typeof(SfListView), 40d);
-        public static readonly BindableProperty ItemSpacingProperty = BindableProperty.Create(nameof(ItemSpacing), typeof(Thickness), typeof(SfListView), default(Thickness));
-        public static readonly BindableProperty HeaderSizeProperty = BindableProperty.Create(nameof(HeaderSize), typeof(double), typeof(SfListView), 40d);
-        public static readonly BindableProperty LayoutManagerProperty = BindableProperty.Create(nameof(LayoutManager), typeof(LayoutBase), typeof(SfListView), null,
-            propertyChanged: (b, o, n) => { if (n != null) SetInheritedBindingContext((BindableObject)n, ((SfListView)b).BindingContext); });
 
         private readonly List<Cell> _cells = new List<Cell>();
         private readonly List<object> _items = new List<object>();
@@ -177,13 +114,7 @@ namespace Syncfusion.ListView.XForms
 
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
 
-        public event EventHandler<ItemDoubleTappedEventArgs> ItemDoubleTapped;
-
         public event EventHandler<ItemHoldingEventArgs> ItemHolding;
-
-        public event EventHandler<SwipeStartedEventArgs> SwipeStarted;
-
-        public event EventHandler<SwipeEndedEventArgs> SwipeEnded;
 
         public event EventHandler<ListViewLoadedEventArgs> Loaded;
 
@@ -197,19 +128,11 @@ namespace Syncfusion.ListView.XForms
 
         public bool AllowSwiping { get => (bool)GetValue(AllowSwipingProperty); set => SetValue(AllowSwipingProperty, value); }
 
-        public double SwipeOffset { get => (double)GetValue(SwipeOffsetProperty); set => SetValue(SwipeOffsetProperty, value); }
-
         public AutoFitMode AutoFitMode { get => (AutoFitMode)GetValue(AutoFitModeProperty); set => SetValue(AutoFitModeProperty, value); }
 
         public SelectionMode SelectionMode { get => (SelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
 
         public double ItemSize { get => (double)GetValue(ItemSizeProperty); set => SetValue(ItemSizeProperty, value); }
-
-        public Thickness ItemSpacing { get => (Thickness)GetValue(ItemSpacingProperty); set => SetValue(ItemSpacingProperty, value); }
-
-        public double HeaderSize { get => (double)GetValue(HeaderSizeProperty); set => SetValue(HeaderSizeProperty, value); }
-
-        public LayoutBase LayoutManager { get => (LayoutBase)GetValue(LayoutManagerProperty); set => SetValue(LayoutManagerProperty, value); }
 
         public Syncfusion.DataSource.DataSource DataSource => _dataSource;
 
@@ -251,11 +174,6 @@ namespace Syncfusion.ListView.XForms
             ItemTapped?.Invoke(this, Fill(new ItemTappedEventArgs(), index));
         }
 
-        public void RaiseItemDoubleTapped(int index)
-        {
-            ItemDoubleTapped?.Invoke(this, Fill(new ItemDoubleTappedEventArgs(), index));
-        }
-
         public void RaiseItemHolding(int index)
         {
             ItemHolding?.Invoke(this, Fill(new ItemHoldingEventArgs(), index));
@@ -273,12 +191,6 @@ namespace Syncfusion.ListView.XForms
             }
             ResetSwipe();
             var item = _items[index];
-            var started = new SwipeStartedEventArgs { ItemData = item, ItemIndex = index, SwipeDirection = direction };
-            SwipeStarted?.Invoke(this, started);
-            if (started.Cancel)
-            {
-                return null;
-            }
             var content = Load(direction == SwipeDirection.Right ? LeftSwipeTemplate : RightSwipeTemplate, item);
             SwipeView = content as View ?? (content as ViewCell)?.View;
             if (SwipeView != null)
@@ -287,8 +199,6 @@ namespace Syncfusion.ListView.XForms
                 OnChildAdded(SwipeView);
             }
             SwipedItem = item;
-            var offset = direction == SwipeDirection.Right ? SwipeOffset : -SwipeOffset;
-            SwipeEnded?.Invoke(this, new SwipeEndedEventArgs { ItemData = item, ItemIndex = index, SwipeDirection = direction, SwipeOffset = offset });
             return SwipeView;
         }
 
@@ -302,22 +212,11 @@ namespace Syncfusion.ListView.XForms
             }
         }
 
-        protected override void OnBindingContextChanged()
-        {
-            base.OnBindingContextChanged();
-            if (LayoutManager != null)
-            {
-                SetInheritedBindingContext(LayoutManager, BindingContext);
-            }
-        }
-
         private T Fill<T>(T args, int index) where T : ItemTappedEventArgs
         {
-            var span = (LayoutManager as GridLayout)?.SpanCount ?? 1;
-            span = Math.Max(1, span);
             args.ItemData = _items[index];
             args.ItemIndex = index;
-            args.Position = new Point(index % span * ItemSize, (index / span + 0.5) * ItemSize);
+            args.Position = new Point(0, (index + 0.5) * ItemSize);
             return args;
         }
 
@@ -401,13 +300,9 @@ namespace Syncfusion.ListView.XForms
             return cell;
         }
 
-        /// <summary>The template's content for the item (a DataTemplateSelector picks per item); null for an empty template.</summary>
+        /// <summary>The template's content for the item; null for an empty template.</summary>
         private object Load(DataTemplate template, object item)
         {
-            if (template is DataTemplateSelector selector)
-            {
-                template = selector.SelectTemplate(item, this);
-            }
             return template != null && ((IDataTemplate)template).LoadTemplate != null ? template.CreateContent() : null;
         }
     }

@@ -48,8 +48,6 @@ namespace Syncfusion.SfPdfViewer.XForms
 
         public event EventHandler<TouchInteractionEventArgs> Tapped;
 
-        public event EventHandler<DocumentSaveInitiatedEventArgs> DocumentSaveInitiated;
-
         public Stream InputFileStream { get => (Stream)GetValue(InputFileStreamProperty); set => SetValue(InputFileStreamProperty, value); }
 
         public int PageCount { get; private set; }
@@ -104,12 +102,6 @@ namespace Syncfusion.SfPdfViewer.XForms
         public void SendTapped(int pageNumber, Point position)
         {
             Tapped?.Invoke(this, new TouchInteractionEventArgs(pageNumber, position));
-        }
-
-        /// <summary>For the host: the toolbar's save button.</summary>
-        public void SendSaveClicked()
-        {
-            DocumentSaveInitiated?.Invoke(this, new DocumentSaveInitiatedEventArgs { SaveStream = SaveDocument() });
         }
     }
 }

@@ -29,12 +29,6 @@ namespace Syncfusion.XForms.PopupLayout
 {
     using Syncfusion.XForms.Core;
 
-    public enum AppearanceMode
-    {
-        OneButton,
-        TwoButton
-    }
-
     /// <summary>
     /// A popup over the page. Show raises Opening (cancelable), realizes PopupView's content and lists the popup in
     /// <see cref="OpenPopups"/>; Dismiss raises Closing (cancelable) and takes it out again.
@@ -136,9 +130,7 @@ namespace Syncfusion.XForms.PopupLayout
         public static readonly BindableProperty ShowHeaderProperty = BindableProperty.Create(nameof(ShowHeader), typeof(bool), typeof(PopupView), true);
         public static readonly BindableProperty ShowFooterProperty = BindableProperty.Create(nameof(ShowFooter), typeof(bool), typeof(PopupView), true);
         public static readonly BindableProperty ShowCloseButtonProperty = BindableProperty.Create(nameof(ShowCloseButton), typeof(bool), typeof(PopupView), false);
-        public static readonly BindableProperty AppearanceModeProperty = BindableProperty.Create(nameof(AppearanceMode), typeof(AppearanceMode), typeof(PopupView), AppearanceMode.OneButton);
         public static readonly BindableProperty AcceptButtonTextProperty = BindableProperty.Create(nameof(AcceptButtonText), typeof(string), typeof(PopupView), "ACCEPT");
-        public static readonly BindableProperty DeclineButtonTextProperty = BindableProperty.Create(nameof(DeclineButtonText), typeof(string), typeof(PopupView), "DECLINE");
         public static readonly BindableProperty AcceptCommandProperty = BindableProperty.Create(nameof(AcceptCommand), typeof(ICommand), typeof(PopupView), null);
 
         public string HeaderTitle { get => (string)GetValue(HeaderTitleProperty); set => SetValue(HeaderTitleProperty, value); }
@@ -151,11 +143,7 @@ namespace Syncfusion.XForms.PopupLayout
 
         public bool ShowCloseButton { get => (bool)GetValue(ShowCloseButtonProperty); set => SetValue(ShowCloseButtonProperty, value); }
 
-        public AppearanceMode AppearanceMode { get => (AppearanceMode)GetValue(AppearanceModeProperty); set => SetValue(AppearanceModeProperty, value); }
-
         public string AcceptButtonText { get => (string)GetValue(AcceptButtonTextProperty); set => SetValue(AcceptButtonTextProperty, value); }
-
-        public string DeclineButtonText { get => (string)GetValue(DeclineButtonTextProperty); set => SetValue(DeclineButtonTextProperty, value); }
 
         public ICommand AcceptCommand { get => (ICommand)GetValue(AcceptCommandProperty); set => SetValue(AcceptCommandProperty, value); }
 
@@ -187,10 +175,6 @@ namespace Syncfusion.XForms.PopupLayout
             if (ShowFooter)
             {
                 var footer = new StackLayout { Orientation = StackOrientation.Horizontal };
-                if (AppearanceMode == AppearanceMode.TwoButton)
-                {
-                    footer.Children.Add(FooterButton(DeclineButtonText, layout.Dismiss));
-                }
                 footer.Children.Add(FooterButton(AcceptButtonText, () =>
                 {
                     var command = AcceptCommand;

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Platform.Android (FormsAppCompatActivity, Forms.Init, ViewRenderer, ExportRenderer): the
+// Stand-in for Xamarin.Forms.Platform.Android (FormsAppCompatActivity, Forms.Init): the
 // Android side of Xamarin.Forms. "Showing" a page means the console host prints Application.Current.MainPage.
 using System;
 using System.ComponentModel;
@@ -18,20 +18,6 @@ namespace Xamarin.Forms
             Context = activity;
             IsInitialized = true;
         }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class ExportRendererAttribute : Attribute
-    {
-        public ExportRendererAttribute(Type handler, Type target)
-        {
-            Handler = handler;
-            Target = target;
-        }
-
-        public Type Handler { get; }
-
-        public Type Target { get; }
     }
 }
 
@@ -71,68 +57,6 @@ namespace Xamarin.Forms.Platform.Android
         {
             _application?.SendSleep();
             base.OnPause();
-        }
-    }
-
-    public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
-    {
-        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
-        {
-            OldElement = oldElement;
-            NewElement = newElement;
-        }
-
-        public TElement OldElement { get; }
-
-        public TElement NewElement { get; }
-    }
-
-    public abstract class ViewRenderer<TView, TNativeView> : global::Android.Views.View
-        where TView : View where TNativeView : global::Android.Views.View
-    {
-        protected ViewRenderer(Context context) : base(context)
-        {
-        }
-
-        public TView Element { get; private set; }
-
-        public TNativeView Control { get; private set; }
-
-        public void SetElement(TView element)
-        {
-            var old = Element;
-            if (old != null)
-            {
-                old.PropertyChanged -= OnElementPropertyChanged;
-            }
-            Element = element;
-            if (element != null)
-            {
-                element.PropertyChanged += OnElementPropertyChanged;
-            }
-            OnElementChanged(new ElementChangedEventArgs<TView>(old, element));
-        }
-
-        protected void SetNativeControl(TNativeView control)
-        {
-            Control = control;
-        }
-
-        protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e)
-        {
-        }
-
-        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && Element != null)
-            {
-                Element.PropertyChanged -= OnElementPropertyChanged;
-            }
-            base.Dispose(disposing);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Core layouts (Layout, Layout<T>, Grid and its definitions, StackLayout, ContentView, Frame, ScrollView, AbsoluteLayout).
+// Stand-in for Xamarin.Forms.Core layouts (Layout, Layout<T>, Grid and its definitions, StackLayout, ContentView, Frame).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -142,10 +142,6 @@ namespace Xamarin.Forms
         public double Spacing { get => (double)GetValue(SpacingProperty); set => SetValue(SpacingProperty, value); }
     }
 
-    public class AbsoluteLayout : Layout<View>
-    {
-    }
-
     [ContentProperty("Content")]
     public class ContentView : Layout
     {
@@ -168,16 +164,5 @@ namespace Xamarin.Forms
         public float CornerRadius { get => (float)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
 
         internal override Thickness CreateDefaultPadding() => new Thickness(20);
-    }
-
-    [ContentProperty("Content")]
-    public class ScrollView : Layout
-    {
-        public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ScrollView), null,
-            propertyChanged: (b, o, n) => ((Element)b).Swap((Element)o, (Element)n));
-
-        public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
-
-        public override IReadOnlyList<Element> LogicalChildren => One(Content);
     }
 }

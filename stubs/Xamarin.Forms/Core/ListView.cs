@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Core lists and templates (ItemsView, ListView, Cell/ViewCell/TextCell, DataTemplate/DataTemplateSelector, MenuItem/ToolbarItem).
+// Stand-in for Xamarin.Forms.Core lists and templates (ItemsView, ListView, Cell/ViewCell, DataTemplate, MenuItem/ToolbarItem).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -70,21 +70,6 @@ namespace Xamarin.Forms
             }
             return content;
         }
-    }
-
-    public abstract class DataTemplateSelector : DataTemplate
-    {
-        public DataTemplate SelectTemplate(object item, BindableObject container)
-        {
-            var template = OnSelectTemplate(item, container);
-            if (template is DataTemplateSelector)
-            {
-                throw new NotSupportedException("DataTemplateSelector.OnSelectTemplate must not return another DataTemplateSelector");
-            }
-            return template;
-        }
-
-        protected abstract DataTemplate OnSelectTemplate(object item, BindableObject container);
     }
 
     public abstract class ItemsView<TVisual> : View where TVisual : BindableObject
@@ -218,13 +203,8 @@ namespace Xamarin.Forms
 
         private void Insert(int index, object item)
         {
-            var template = ItemTemplate;
-            if (template is DataTemplateSelector selector)
-            {
-                template = selector.SelectTemplate(item, this);
-            }
-            var content = template?.CreateContent();
-            var cell = content as Cell ?? (content is View view ? new ViewCell { View = view } : new TextCell { Text = item?.ToString() });
+            var content = ItemTemplate?.CreateContent();
+            var cell = content as Cell ?? new ViewCell { View = content as View ?? new Label { Text = item?.ToString() } };
             cell.BindingContext = item;
             _items.Insert(index, item);
             _cells.Insert(index, cell);
@@ -278,14 +258,6 @@ namespace Xamarin.Forms
         }
 
         public override IReadOnlyList<Element> LogicalChildren => One(_view);
-    }
-
-    /// <summary>The cell a ListView shows for an item when it has no ItemTemplate.</summary>
-    public class TextCell : Cell
-    {
-        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TextCell), null);
-
-        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
     }
 
     public class MenuItem : Element

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Core services (Device, Command, MessagingCenter, DependencyService/DependencyAttribute).
+// Stand-in for Xamarin.Forms.Core services (Device, Command, DependencyService/DependencyAttribute).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -116,69 +116,6 @@ namespace Xamarin.Forms
         }
 
         private static bool IsValid(object o) => o is T || (o == null && (!typeof(T).IsValueType || Nullable.GetUnderlyingType(typeof(T)) != null));
-    }
-
-    /// <summary>Messages by (name, sender type, argument type); a subscription may be limited to one sender. Subscribers are held weakly.</summary>
-    public static class MessagingCenter
-    {
-        private sealed class Subscription
-        {
-            public WeakReference Subscriber;
-            public object Source;
-            public Action<object, object> Callback;
-        }
-
-        private static readonly Dictionary<(string, Type, Type), List<Subscription>> _subscriptions = new Dictionary<(string, Type, Type), List<Subscription>>();
-
-        public static void Send<TSender, TArgs>(TSender sender, string message, TArgs args) where TSender : class
-        {
-            if (sender == null)
-            {
-                throw new ArgumentNullException(nameof(sender));
-            }
-            List<Subscription> targets;
-            lock (_subscriptions)
-            {
-                if (!_subscriptions.TryGetValue((message, typeof(TSender), typeof(TArgs)), out var list))
-                {
-                    return;
-                }
-                list.RemoveAll(s => !s.Subscriber.IsAlive);
-                targets = list.ToList();
-            }
-            foreach (var subscription in targets.Where(s => s.Subscriber.IsAlive && (s.Source == null || ReferenceEquals(s.Source, sender))))
-            {
-                subscription.Callback(sender, args);
-            }
-        }
-
-        public static void Subscribe<TSender, TArgs>(object subscriber, string message, Action<TSender, TArgs> callback, TSender source = null) where TSender : class
-        {
-            if (subscriber == null || callback == null)
-            {
-                throw new ArgumentNullException(subscriber == null ? nameof(subscriber) : nameof(callback));
-            }
-            lock (_subscriptions)
-            {
-                var key = (message, typeof(TSender), typeof(TArgs));
-                if (!_subscriptions.TryGetValue(key, out var list))
-                {
-                    _subscriptions[key] = list = new List<Subscription>();
-                }
-                list.Add(new Subscription { Subscriber = new WeakReference(subscriber), Source = source, Callback = (s, a) => callback((TSender)s, (TArgs)a) });
-            }
-        }
-
-        public static void Unsubscribe<TSender, TArgs>(object subscriber, string message) where TSender : class
-        {
-            lock (_subscriptions)
-            {
-                if (_subscriptions.TryGetValue((message, typeof(TSender), typeof(TArgs)), out var list))
-                {
-                    list.RemoveAll(s => !s.Subscriber.IsAlive || s.Subscriber.Target == subscriber);
-                }
-            }
-        }
     }
 
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]

@@ -26,14 +26,12 @@ namespace Xamarin.Forms
         public static readonly BindableProperty HeightProperty = BindableProperty.CreateReadOnly(nameof(Height), typeof(double), typeof(VisualElement), -1d);
         private static VisualElement _focused;
         private readonly OwnedCollection<Behavior> _behaviors;
-        private readonly OwnedCollection<Effect> _effects;
         private ResourceDictionary _resources;
         private Style _appliedStyle;
 
         public VisualElement()
         {
             _behaviors = new OwnedCollection<Behavior>(b => b.AttachTo(this), b => b.DetachFrom(this));
-            _effects = new OwnedCollection<Effect>(e => e.Element = this, e => e.Element = null);
         }
 
         public event EventHandler<FocusEventArgs> Focused;
@@ -55,7 +53,6 @@ namespace Xamarin.Forms
         public double Width => (double)GetValue(WidthProperty);
         public double Height => (double)GetValue(HeightProperty);
         public IList<Behavior> Behaviors => _behaviors;
-        public IList<Effect> Effects => _effects;
         public INavigation Navigation => new NavigationProxy(this);
         public bool IsResourcesCreated => _resources != null;
 
@@ -312,35 +309,6 @@ namespace Xamarin.Forms
 
         protected virtual void OnDetachingFrom(T bindable)
         {
-        }
-    }
-
-    /// <summary>A platform effect: nothing draws here, the element just carries it.</summary>
-    public abstract class Effect
-    {
-        internal Effect()
-        {
-        }
-
-        public Element Element { get; internal set; }
-        public string ResolveId { get; internal set; }
-    }
-
-    public class RoutingEffect : Effect
-    {
-        protected RoutingEffect(string effectId)
-        {
-            ResolveId = effectId;
-        }
-    }
-
-    public static class ViewExtensions
-    {
-        /// <summary>No animation on a console: the element takes the final scale at once; false means "not cancelled".</summary>
-        public static Task<bool> ScaleTo(this VisualElement view, double scale, uint length = 250, Easing easing = null)
-        {
-            view.Scale = scale;
-            return Task.FromResult(false);
         }
     }
 }

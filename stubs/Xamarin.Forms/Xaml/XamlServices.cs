@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Xaml (service interfaces, Xaml.Internals providers, attributes, XamlParseException, VisualDiagnostics) as called by the app's XamlC-style files and by the XAML loader.
+// Stand-in for Xamarin.Forms.Xaml (markup-extension service interfaces, Xaml.Internals providers, XamlParseException) as the XAML loader uses them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -78,63 +78,6 @@ namespace Xamarin.Forms.Xaml
         private static string Format(string message, IXmlLineInfo info)
         {
             return info != null && info.HasLineInfo() ? $"Position {info.LineNumber}:{info.LinePosition}. {message}" : message;
-        }
-    }
-
-    [Flags]
-    public enum XamlCompilationOptions
-    {
-        Skip = 1 << 0,
-        Compile = 1 << 1
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false)]
-    public sealed class XamlCompilationAttribute : Attribute
-    {
-        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions)
-        {
-            XamlCompilationOptions = xamlCompilationOptions;
-        }
-
-        public XamlCompilationOptions XamlCompilationOptions { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
-    public sealed class XamlFilePathAttribute : Attribute
-    {
-        public XamlFilePathAttribute(string filePath = "")
-        {
-            FilePath = filePath;
-        }
-
-        public string FilePath { get; }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, Inherited = false, AllowMultiple = true)]
-    public sealed class XamlResourceIdAttribute : Attribute
-    {
-        public XamlResourceIdAttribute(string resourceId, string path, Type type)
-        {
-            ResourceId = resourceId;
-            Path = path;
-            Type = type;
-        }
-
-        public string ResourceId { get; set; }
-
-        public string Path { get; set; }
-
-        public Type Type { get; set; }
-    }
-}
-
-namespace Xamarin.Forms.Xaml.Diagnostics
-{
-    public static class VisualDiagnostics
-    {
-        /// <summary>Xamarin.Forms keeps this only for an attached XAML debugger; nothing here reads it.</summary>
-        public static void RegisterSourceInfo(object target, Uri uri, int lineNumber, int linePosition)
-        {
         }
     }
 }
