@@ -30,12 +30,6 @@ namespace Acr.UserDialogs
         public string CancelText { get; set; } = "Cancel";
     }
 
-    // The loading indicator Loading() put on screen; Dispose takes it away.
-    public interface IProgressDialog : IDisposable
-    {
-        string Title { get; set; }
-    }
-
     public interface IUserDialogs
     {
         IDisposable Alert(string message, string title = null, string okText = null);
@@ -49,8 +43,6 @@ namespace Acr.UserDialogs
         void ShowLoading(string title = null, MaskType? maskType = null);
 
         void HideLoading();
-
-        IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null);
     }
 
     // A dialog waiting for the user: Kind is "confirm"; Options are the button texts.
@@ -213,50 +205,6 @@ namespace Acr.UserDialogs
             public void HideLoading()
             {
                 LoadingText = null;
-            }
-
-            public IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null)
-            {
-                var dialog = new ProgressDialog { Title = title ?? "Loading" };
-                if (show)
-                {
-                    dialog.Show();
-                }
-                return dialog;
-            }
-        }
-
-        private sealed class ProgressDialog : IProgressDialog
-        {
-            private string _title;
-            private bool _showing;
-
-            public string Title
-            {
-                get => _title;
-                set
-                {
-                    _title = value;
-                    if (_showing)
-                    {
-                        LoadingText = value;
-                    }
-                }
-            }
-
-            public void Show()
-            {
-                _showing = true;
-                LoadingText = _title;
-            }
-
-            public void Dispose()
-            {
-                if (_showing)
-                {
-                    _showing = false;
-                    LoadingText = null;
-                }
             }
         }
 

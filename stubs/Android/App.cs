@@ -53,14 +53,6 @@ namespace Android.App
         {
         }
 
-        protected virtual void OnPause()
-        {
-        }
-
-        protected virtual void OnStop()
-        {
-        }
-
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
         }
@@ -100,9 +92,6 @@ namespace Android.App
 
         internal void Resume() => OnResume();
 
-        internal void Pause() => OnPause();
-
-        internal void Stop() => OnStop();
     }
 
     public static class ActivityHost
@@ -128,20 +117,6 @@ namespace Android.App
             activity.Start();
             activity.Resume();
             return activity;
-        }
-
-        // The user leaves the app (home button): OnPause then OnStop.
-        public static void Pause()
-        {
-            Current?.Pause();
-            Current?.Stop();
-        }
-
-        // The user comes back to the app: OnStart then OnResume.
-        public static void Resume()
-        {
-            Current?.Start();
-            Current?.Resume();
         }
     }
 }

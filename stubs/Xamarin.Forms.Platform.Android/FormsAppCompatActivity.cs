@@ -26,7 +26,6 @@ namespace Xamarin.Forms.Platform.Android
     public class FormsAppCompatActivity : global::Android.App.Activity
     {
         private Application _application;
-        private bool _resumed;
 
         // Layout resource ids (Resource.Layout.*) for the tab bar and the toolbar of navigation pages.
         public static int TabLayoutResource { get; set; }
@@ -41,22 +40,6 @@ namespace Xamarin.Forms.Platform.Android
                 Application.Current = application;
             }
             application.SendStart();
-        }
-
-        protected override void OnResume()
-        {
-            base.OnResume();
-            if (_resumed)
-            {
-                _application?.SendResume();
-            }
-            _resumed = true;
-        }
-
-        protected override void OnPause()
-        {
-            _application?.SendSleep();
-            base.OnPause();
         }
     }
 }

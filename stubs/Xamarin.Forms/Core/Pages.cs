@@ -1,10 +1,8 @@
 // Stand-in for Xamarin.Forms.Core pages and navigation (Page, ContentPage, NavigationPage, INavigation) and Application (MainPage, Resources, Properties, lifecycle).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
 
 namespace Xamarin.Forms
 {
@@ -265,7 +263,7 @@ namespace Xamarin.Forms
         private readonly List<Page> _modalStack = new List<Page>();
         private Page _mainPage;
         private ResourceDictionary _resources;
-        private Dictionary<string, object> _properties;
+        private readonly Dictionary<string, object> _properties = new Dictionary<string, object>();
         private bool _started;
 
         public Application()
@@ -347,7 +345,7 @@ namespace Xamarin.Forms
             }
         }
 
-        public IDictionary<string, object> Properties => _properties ?? (_properties = LoadProperties());
+        public IDictionary<string, object> Properties => _properties;
 
         /// <summary>The page the user sees: the top modal page, else MainPage, down through NavigationPages to their current page.</summary>
         public Page VisiblePage
@@ -361,31 +359,6 @@ namespace Xamarin.Forms
                 }
                 return page;
             }
-        }
-
-        /// <summary>The folder Properties are kept in: ONYX_DATA_DIR, else LocalApplicationData/onyx.</summary>
-        public static string DataDirectory
-        {
-            get
-            {
-                var dir = Environment.GetEnvironmentVariable("ONYX_DATA_DIR");
-                return string.IsNullOrEmpty(dir) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "onyx") : dir;
-            }
-        }
-
-        private static string PropertiesFile => Path.Combine(DataDirectory, "application-properties.json");
-
-        public Task SavePropertiesAsync()
-        {
-            if (_properties == null)
-            {
-                return Task.CompletedTask;
-            }
-            Directory.CreateDirectory(DataDirectory);
-            var stored = _properties.Where(p => p.Value != null).ToDictionary(p => p.Key,
-                p => new[] { p.Value.GetType().AssemblyQualifiedName, JsonConvert.SerializeObject(p.Value) });
-            File.WriteAllText(PropertiesFile, JsonConvert.SerializeObject(stored, Formatting.Indented));
-            return Task.CompletedTask;
         }
 
         public Task PushModalAsync(Page page)
@@ -426,17 +399,6 @@ namespace Xamarin.Forms
             (_modalStack.LastOrDefault() ?? _mainPage)?.SendAppearing();
         }
 
-        public void SendSleep()
-        {
-            OnSleep();
-            SavePropertiesAsync();
-        }
-
-        public void SendResume()
-        {
-            OnResume();
-        }
-
         /// <summary>The hardware back button: the top modal page or MainPage handles it; an unhandled modal page is closed. False: leave the app.</summary>
         public bool SendBackButtonPressed()
         {
@@ -466,25 +428,6 @@ namespace Xamarin.Forms
         private void OnResourcesValuesChanged(object sender, EventArgs e)
         {
             OnAncestryChanged();
-        }
-
-        private static Dictionary<string, object> LoadProperties()
-        {
-            var result = new Dictionary<string, object>();
-            if (!File.Exists(PropertiesFile))
-            {
-                return result;
-            }
-            var stored = JsonConvert.DeserializeObject<Dictionary<string, string[]>>(File.ReadAllText(PropertiesFile));
-            foreach (var pair in stored ?? new Dictionary<string, string[]>())
-            {
-                var type = Type.GetType(pair.Value[0]);
-                if (type != null)
-                {
-                    result[pair.Key] = JsonConvert.DeserializeObject(pair.Value[1], type);
-                }
-            }
-            return result;
         }
     }
 }
