@@ -110,12 +110,10 @@ namespace Xamarin.Forms
             public object CreatedDefault;
             public BindingExpression Binding;
             public bool BindingFromStyle;
-            public string DynamicKey;
         }
 
         private readonly Dictionary<BindableProperty, Slot> _slots = new Dictionary<BindableProperty, Slot>();
         private object _inheritedContext;
-        private int _dynamicCount;
 
         public event PropertyChangedEventHandler PropertyChanged;
         public event EventHandler BindingContextChanged;
@@ -166,31 +164,12 @@ namespace Xamarin.Forms
             {
                 throw new InvalidOperationException($"The BindableProperty \"{property.PropertyName}\" is readonly.");
             }
-            SetValueCore(property, value, FromLocal, null, false);
-        }
-
-        public void ClearValue(BindableProperty property)
-        {
-            if (property.IsReadOnly)
-            {
-                throw new InvalidOperationException($"The BindableProperty \"{property.PropertyName}\" is readonly.");
-            }
-            ClearValueCore(property);
+            SetValueCore(property, value, FromLocal, null);
         }
 
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)
         {
             SetBindingCore(targetProperty, binding, false);
-        }
-
-        public void RemoveBinding(BindableProperty property)
-        {
-            if (_slots.TryGetValue(property, out var slot) && slot.Binding != null)
-            {
-                slot.Binding.Unapply();
-                slot.Binding = null;
-                slot.BindingFromStyle = false;
-            }
         }
 
         public static void SetInheritedBindingContext(BindableObject bindable, object value)
@@ -206,7 +185,7 @@ namespace Xamarin.Forms
             {
                 return;
             }
-            bindable.SetValueCore(BindingContextProperty, value, FromInherited, null, false);
+            bindable.SetValueCore(BindingContextProperty, value, FromInherited, null);
         }
 
         protected void ApplyBindings()
@@ -227,40 +206,6 @@ namespace Xamarin.Forms
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        internal virtual bool TryFindResourceForDynamic(string key, out object value)
-        {
-            value = null;
-            return Application.Current != null && Application.Current.Resources.TryGetValue(key, out value);
-        }
-
-        internal void SetDynamicResourceCore(BindableProperty property, string key)
-        {
-            var slot = GetSlot(property);
-            slot.DynamicKey = key;
-            _dynamicCount++;
-            ResolveDynamic(property, slot);
-        }
-
-        internal void RefreshDynamicResources()
-        {
-            if (_dynamicCount == 0)
-            {
-                return;
-            }
-            foreach (var pair in _slots.Where(p => p.Value.DynamicKey != null).ToList())
-            {
-                ResolveDynamic(pair.Key, pair.Value);
-            }
-        }
-
-        private void ResolveDynamic(BindableProperty property, Slot slot)
-        {
-            if (TryFindResourceForDynamic(slot.DynamicKey, out var value))
-            {
-                SetValueCore(property, value, FromLocal, null, true);
-            }
-        }
-
         internal void SetValueFromStyle(BindableProperty property, object value)
         {
             if (value is BindingBase binding)
@@ -268,7 +213,7 @@ namespace Xamarin.Forms
                 SetBindingCore(property, binding, true);
                 return;
             }
-            SetValueCore(property, value, FromStyle, null, false);
+            SetValueCore(property, value, FromStyle, null);
         }
 
         internal void ClearStyleValue(BindableProperty property)
@@ -315,7 +260,7 @@ namespace Xamarin.Forms
             expression.Apply();
         }
 
-        internal void SetValueCore(BindableProperty property, object value, byte source, BindingExpression fromBinding, bool fromDynamic)
+        internal void SetValueCore(BindableProperty property, object value, byte source, BindingExpression fromBinding)
         {
             var slot = GetSlot(property);
             if (source == FromStyle && slot.IsSet && slot.Source == FromLocal)
@@ -344,10 +289,6 @@ namespace Xamarin.Forms
             {
                 throw new ArgumentException("Value is an invalid value for " + property.PropertyName, nameof(value));
             }
-            if (source == FromLocal && fromBinding == null && !fromDynamic)
-            {
-                slot.DynamicKey = null;
-            }
             var old = GetValue(property);
             var same = Equals(old, value);
             if (!same)
@@ -371,7 +312,6 @@ namespace Xamarin.Forms
             }
             var old = slot.Value;
             slot.IsSet = false;
-            slot.DynamicKey = null;
             if (property == BindingContextProperty)
             {
                 slot.IsSet = true;

@@ -156,7 +156,7 @@ namespace Xamarin.Forms
             _applying = true;
             try
             {
-                _target.SetValueCore(_property, converted, BindableObject.FromLocal, this, false);
+                _target.SetValueCore(_property, converted, BindableObject.FromLocal, this);
             }
             finally
             {

@@ -78,11 +78,6 @@ namespace Xamarin.Forms
             return null;
         }
 
-        public void SetDynamicResource(BindableProperty property, string key)
-        {
-            SetDynamicResourceCore(property, key);
-        }
-
         /// <summary>Looks a resource up in this element's and its parents' Resources, then in Application.Current.Resources.</summary>
         public bool TryGetResource(string key, out object value)
         {
@@ -104,12 +99,7 @@ namespace Xamarin.Forms
             return false;
         }
 
-        internal override bool TryFindResourceForDynamic(string key, out object value)
-        {
-            return TryGetResource(key, out value);
-        }
-
-        /// <summary>The parent chain or the resources above changed: re-resolve dynamic resources and implicit styles below.</summary>
+        /// <summary>The parent chain or the resources above changed: re-resolve implicit styles below.</summary>
         internal void OnAncestryChanged()
         {
             OnResourcesChanged();
@@ -121,7 +111,6 @@ namespace Xamarin.Forms
 
         internal virtual void OnResourcesChanged()
         {
-            RefreshDynamicResources();
         }
 
         protected virtual void OnParentSet()

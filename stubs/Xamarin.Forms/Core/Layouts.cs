@@ -56,11 +56,7 @@ namespace Xamarin.Forms
         public ColumnDefinitionCollection ColumnDefinitions { get => (ColumnDefinitionCollection)GetValue(ColumnDefinitionsProperty); set => SetValue(ColumnDefinitionsProperty, value); }
         public double ColumnSpacing { get => (double)GetValue(ColumnSpacingProperty); set => SetValue(ColumnSpacingProperty, value); }
 
-        public static int GetRow(BindableObject bindable) => (int)bindable.GetValue(RowProperty);
-
         public static void SetRow(BindableObject bindable, int value) => bindable.SetValue(RowProperty, value);
-
-        public static int GetColumn(BindableObject bindable) => (int)bindable.GetValue(ColumnProperty);
 
         public static void SetColumn(BindableObject bindable, int value) => bindable.SetValue(ColumnProperty, value);
 

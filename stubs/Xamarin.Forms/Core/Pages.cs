@@ -133,13 +133,7 @@ namespace Xamarin.Forms
         public override IReadOnlyList<Element> LogicalChildren => _stack;
         internal override Page CurrentChildPage => CurrentPage;
 
-        public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
-
-        public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
-
         public static View GetTitleView(BindableObject bindable) => (View)bindable.GetValue(TitleViewProperty);
-
-        public static void SetTitleView(BindableObject bindable, View value) => bindable.SetValue(TitleViewProperty, value);
 
         public Task PushAsync(Page page, bool animated = true)
         {

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Core value types and enums (Color, Thickness, LayoutOptions, GridLength, Point/Size/Rectangle, Keyboard, Easing...).
+// Stand-in for Xamarin.Forms.Core value types and enums (Color, Thickness, LayoutOptions, GridLength, Point/Size/Rectangle, Keyboard...).
 using System;
 using System.Globalization;
 using System.Linq;
@@ -41,7 +41,6 @@ namespace Xamarin.Forms
         public static readonly Color Green = FromRgb(0, 128, 0);
         public static readonly Color Gray = FromRgb(128, 128, 128);
         public static readonly Color LightGray = FromRgb(211, 211, 211);
-        public static readonly Color Silver = FromRgb(192, 192, 192);
         public static readonly Color LightBlue = FromRgb(173, 216, 230);
         public static readonly Color LightSkyBlue = FromRgb(135, 206, 250);
         public static readonly Color Teal = FromRgb(0, 128, 128);
@@ -249,61 +248,25 @@ namespace Xamarin.Forms
         Single
     }
 
-    [Flags]
-    public enum KeyboardFlags
-    {
-        None = 0,
-        CapitalizeSentence = 1,
-        Spellcheck = 2,
-        Suggestions = 4,
-        CapitalizeWord = 8,
-        CapitalizeCharacter = 16,
-        CapitalizeNone = 32,
-        All = -1
-    }
-
     [TypeConverter(typeof(KeyboardTypeConverter))]
     public class Keyboard
     {
         private readonly string _name;
 
-        internal Keyboard(string name, KeyboardFlags flags = KeyboardFlags.None)
+        internal Keyboard(string name)
         {
             _name = name;
-            Flags = flags;
         }
 
         public static Keyboard Plain { get; } = new Keyboard("Plain");
         public static Keyboard Default { get; } = new Keyboard("Default");
-        public static Keyboard Chat { get; } = new Keyboard("Chat");
         public static Keyboard Email { get; } = new Keyboard("Email");
-        public static Keyboard Numeric { get; } = new Keyboard("Numeric");
-        public static Keyboard Telephone { get; } = new Keyboard("Telephone");
         public static Keyboard Text { get; } = new Keyboard("Text");
         public static Keyboard Url { get; } = new Keyboard("Url");
-
-        public KeyboardFlags Flags { get; }
-
-        public static Keyboard Create(KeyboardFlags flags)
-        {
-            return new Keyboard("Custom", flags);
-        }
 
         public override string ToString()
         {
             return _name;
         }
-    }
-
-    public class Easing
-    {
-        private readonly Func<double, double> _function;
-
-        public Easing(Func<double, double> easingFunc)
-        {
-            _function = easingFunc ?? throw new ArgumentNullException(nameof(easingFunc));
-        }
-
-        public static readonly Easing SinInOut = new Easing(x => -Math.Cos(Math.PI * x) / 2 + 0.5);
     }
 }

@@ -19,23 +19,6 @@ namespace Xamarin.Forms
         /// <summary>Runs the action on the host's main loop (inline when no loop was installed).</summary>
         public static void BeginInvokeOnMainThread(Action action) => HostLoop.Post(action);
 
-        /// <summary>Calls <paramref name="callback"/> on the main loop every interval while it returns true.</summary>
-        public static void StartTimer(TimeSpan interval, Func<bool> callback)
-        {
-            Timer timer = null;
-            timer = new Timer(_ => HostLoop.Post(() =>
-            {
-                if (callback())
-                {
-                    timer.Change(interval, Timeout.InfiniteTimeSpan);
-                }
-                else
-                {
-                    timer.Dispose();
-                }
-            }), null, interval, Timeout.InfiniteTimeSpan);
-        }
-
         /// <summary>Android's sizes (dp) for the named font sizes.</summary>
         public static double GetNamedSize(NamedSize size, Type targetElementType)
         {
@@ -89,7 +72,6 @@ namespace Xamarin.Forms
 
         public void Execute(object parameter) => _execute(parameter);
 
-        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     /// <summary>A command whose parameter must be a T (null only for reference and nullable types), else it neither runs nor can execute.</summary>

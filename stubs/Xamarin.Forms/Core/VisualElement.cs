@@ -14,10 +14,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
         public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
         public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty AnchorYProperty = BindableProperty.Create(nameof(AnchorY), typeof(double), typeof(VisualElement), 0.5d);
         public static readonly BindableProperty FlowDirectionProperty = BindableProperty.Create(nameof(FlowDirection), typeof(FlowDirection), typeof(VisualElement), FlowDirection.MatchParent);
         public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement), null,
             propertyChanged: (b, o, n) => ((VisualElement)b).UpdateStyle());
@@ -43,10 +40,7 @@ namespace Xamarin.Forms
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
         public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
-        public double MinimumWidthRequest { get => (double)GetValue(MinimumWidthRequestProperty); set => SetValue(MinimumWidthRequestProperty, value); }
-        public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
         public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
-        public double AnchorY { get => (double)GetValue(AnchorYProperty); set => SetValue(AnchorYProperty, value); }
         public FlowDirection FlowDirection { get => (FlowDirection)GetValue(FlowDirectionProperty); set => SetValue(FlowDirectionProperty, value); }
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
         public bool IsFocused => (bool)GetValue(IsFocusedProperty);
@@ -101,7 +95,7 @@ namespace Xamarin.Forms
             }
             _focused?.Unfocus();
             _focused = this;
-            SetValueCore(IsFocusedProperty, true, FromLocal, null, false);
+            SetValueCore(IsFocusedProperty, true, FromLocal, null);
             Focused?.Invoke(this, new FocusEventArgs(this, true));
             return true;
         }
@@ -116,7 +110,7 @@ namespace Xamarin.Forms
             {
                 _focused = null;
             }
-            SetValueCore(IsFocusedProperty, false, FromLocal, null, false);
+            SetValueCore(IsFocusedProperty, false, FromLocal, null);
             Unfocused?.Invoke(this, new FocusEventArgs(this, false));
         }
 
@@ -124,8 +118,8 @@ namespace Xamarin.Forms
         internal void SetBounds(Rectangle bounds)
         {
             var changed = bounds.Width != Width || bounds.Height != Height;
-            SetValueCore(WidthProperty, bounds.Width, FromLocal, null, false);
-            SetValueCore(HeightProperty, bounds.Height, FromLocal, null, false);
+            SetValueCore(WidthProperty, bounds.Width, FromLocal, null);
+            SetValueCore(HeightProperty, bounds.Height, FromLocal, null);
             if (changed)
             {
                 OnSizeAllocated(bounds.Width, bounds.Height);
