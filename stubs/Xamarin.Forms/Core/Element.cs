@@ -99,6 +99,42 @@ namespace Xamarin.Forms
             return false;
         }
 
+        private ResourceDictionary _resources;
+
+        /// <summary>The Resources of a VisualElement or the Application: created on first use; changes reach the elements below.</summary>
+        internal ResourceDictionary OwnResources
+        {
+            get
+            {
+                if (_resources == null)
+                {
+                    OwnResources = new ResourceDictionary();
+                }
+                return _resources;
+            }
+            set
+            {
+                if (_resources == value)
+                {
+                    return;
+                }
+                if (_resources != null)
+                {
+                    _resources.ValuesChanged -= OnOwnResourcesChanged;
+                }
+                _resources = value;
+                if (_resources != null)
+                {
+                    _resources.ValuesChanged += OnOwnResourcesChanged;
+                }
+                OnAncestryChanged();
+            }
+        }
+
+        internal bool HasOwnResources => _resources != null;
+
+        private void OnOwnResourcesChanged(object sender, EventArgs e) => OnAncestryChanged();
+
         /// <summary>The parent chain or the resources above changed: re-resolve implicit styles below.</summary>
         internal void OnAncestryChanged()
         {

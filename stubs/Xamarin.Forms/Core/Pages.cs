@@ -256,7 +256,6 @@ namespace Xamarin.Forms
     {
         private readonly List<Page> _modalStack = new List<Page>();
         private Page _mainPage;
-        private ResourceDictionary _resources;
         private readonly Dictionary<string, object> _properties = new Dictionary<string, object>();
         private bool _started;
 
@@ -308,35 +307,12 @@ namespace Xamarin.Forms
 
         public IReadOnlyList<Page> ModalStack => _modalStack;
         public override IReadOnlyList<Element> LogicalChildren => One(_mainPage).Concat(_modalStack).ToList();
-        public bool IsResourcesCreated => _resources != null;
+        public bool IsResourcesCreated => HasOwnResources;
 
         public ResourceDictionary Resources
         {
-            get
-            {
-                if (_resources == null)
-                {
-                    Resources = new ResourceDictionary();
-                }
-                return _resources;
-            }
-            set
-            {
-                if (_resources == value)
-                {
-                    return;
-                }
-                if (_resources != null)
-                {
-                    _resources.ValuesChanged -= OnResourcesValuesChanged;
-                }
-                _resources = value;
-                if (_resources != null)
-                {
-                    _resources.ValuesChanged += OnResourcesValuesChanged;
-                }
-                OnAncestryChanged();
-            }
+            get => OwnResources;
+            set => OwnResources = value;
         }
 
         public IDictionary<string, object> Properties => _properties;
@@ -417,11 +393,6 @@ namespace Xamarin.Forms
 
         protected virtual void OnResume()
         {
-        }
-
-        private void OnResourcesValuesChanged(object sender, EventArgs e)
-        {
-            OnAncestryChanged();
         }
     }
 }

@@ -23,7 +23,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty HeightProperty = BindableProperty.CreateReadOnly(nameof(Height), typeof(double), typeof(VisualElement), -1d);
         private static VisualElement _focused;
         private readonly OwnedCollection<Behavior> _behaviors;
-        private ResourceDictionary _resources;
         private Style _appliedStyle;
 
         public VisualElement()
@@ -48,35 +47,12 @@ namespace Xamarin.Forms
         public double Height => (double)GetValue(HeightProperty);
         public IList<Behavior> Behaviors => _behaviors;
         public INavigation Navigation => new NavigationProxy(this);
-        public bool IsResourcesCreated => _resources != null;
+        public bool IsResourcesCreated => HasOwnResources;
 
         public ResourceDictionary Resources
         {
-            get
-            {
-                if (_resources == null)
-                {
-                    Resources = new ResourceDictionary();
-                }
-                return _resources;
-            }
-            set
-            {
-                if (_resources == value)
-                {
-                    return;
-                }
-                if (_resources != null)
-                {
-                    _resources.ValuesChanged -= OnOwnResourcesChanged;
-                }
-                _resources = value;
-                if (_resources != null)
-                {
-                    _resources.ValuesChanged += OnOwnResourcesChanged;
-                }
-                OnAncestryChanged();
-            }
+            get => OwnResources;
+            set => OwnResources = value;
         }
 
         /// <summary>False when the element cannot be used for a reason of its own (a Button whose Command cannot execute).</summary>
@@ -141,8 +117,6 @@ namespace Xamarin.Forms
                 UpdateStyle();
             }
         }
-
-        private void OnOwnResourcesChanged(object sender, EventArgs e) => OnAncestryChanged();
 
         private void UpdateStyle()
         {
