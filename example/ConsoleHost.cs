@@ -6,6 +6,7 @@ using Acr.UserDialogs;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Syncfusion.ListView.XForms;
+using Syncfusion.XForms.ComboBox;
 using Syncfusion.XForms.PopupLayout;
 
 namespace Example
@@ -103,7 +104,17 @@ namespace Example
                         return;
                     }
 
-                    input.SendTextInput(typed.Length > 1 ? typed[1] : "");
+                    if (input is SfComboBox combo)
+                    {
+                        if (!combo.SelectText(typed.Length > 1 ? typed[1] : ""))
+                        {
+                            _out.WriteLine("?? " + typed[0] + " has no entry " + (typed.Length > 1 ? typed[1] : ""));
+                        }
+
+                        return;
+                    }
+
+                    ((InputView)input).SendTextInput(typed.Length > 1 ? typed[1] : "");
                     return;
                 case "tap":
                 case "hold":
@@ -208,6 +219,9 @@ namespace Example
                     return true;
                 case MenuItem item:
                     item.Activate();
+                    return true;
+                case Switch toggle:
+                    toggle.IsToggled = !toggle.IsToggled;
                     return true;
             }
 
@@ -328,20 +342,23 @@ namespace Example
                 case ImageButton imageButton:
                     yield return SourceName(imageButton.Source);
                     break;
+                case Switch _:
+                    yield return "switch";
+                    break;
             }
         }
 
-        // An entry by its own name, or the first entry after the label that names it.
-        InputView FindInput(string target)
+        // An entry (or drop-down) by its own name, or the first one after the label that names it.
+        View FindInput(string target)
         {
             foreach (var root in Roots())
             {
                 var found = false;
                 foreach (var e in Walk(root))
                 {
-                    if (e is InputView input && (found || Names(e).Contains(target)))
+                    if ((e is InputView || e is SfComboBox) && (found || Names(e).Contains(target)))
                     {
-                        return input;
+                        return (View)e;
                     }
 
                     found |= e is Label && Names(e).Contains(target);
@@ -467,6 +484,8 @@ namespace Example
                     return "[ImageButton " + (imageButton.AutomationId ?? SourceName(imageButton.Source)) + "]";
                 case Switch toggle:
                     return toggle.IsToggled ? "[x]" : "[ ]";
+                case SfComboBox combo:
+                    return "ComboBox " + (combo.StyleId ?? combo.AutomationId) + ": " + combo.Text + " [" + string.Join("/", combo.DisplayTexts) + "]";
                 case SfListView _:
                 case ListView _:
                     return "List " + (element.StyleId ?? "");

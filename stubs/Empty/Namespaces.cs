@@ -1,9 +1,14 @@
-// Stand-in for namespaces the built app imports but takes nothing from (Xamarin.CommunityToolkit, Acr's Impl, and
+// Stand-in for namespaces the built app imports but takes nothing from (SignaturePad.Forms, Xamarin.CommunityToolkit, Acr's Impl, and
 // names that no file declares).
 // A namespace reaches another assembly only through a type in it, hence one internal anchor class in each.
 // Left out on purpose (declaring them would hide a type of the same name from the code inside the parent namespace):
 // Database, Service, Questionnaire.Android.*, Questionnaire.Core.Constants, Questionnaire.Core.Database.*, Questionnaire.Core.Helpers.*,
 // Questionnaire.Core.Models.Database, Questionnaire.Core.Models.Questionnaire, Questionnaire.Core.ViewModels.Questionnaire.
+namespace SignaturePad.Forms { internal static class NamespaceAnchor { } }
+namespace Xamarin.CommunityToolkit.Extensions { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Controls { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Models.DB { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Utils { internal static class NamespaceAnchor { } }
 namespace Xamarin.CommunityToolkit.ObjectModel { internal static class NamespaceAnchor { } }
 namespace Acr.UserDialogs.Impl { internal static class NamespaceAnchor { } }
 namespace Util { internal static class NamespaceAnchor { } }

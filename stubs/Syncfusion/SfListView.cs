@@ -66,6 +66,17 @@ namespace Syncfusion.ListView.XForms
         Right
     }
 
+    public abstract class LayoutBase : BindableObject
+    {
+    }
+
+    public class GridLayout : LayoutBase
+    {
+        public static readonly BindableProperty SpanCountProperty = BindableProperty.Create(nameof(SpanCount), typeof(int), typeof(GridLayout), 2);
+
+        public int SpanCount { get => (int)GetValue(SpanCountProperty); set => SetValue(SpanCountProperty, value); }
+    }
+
     /// <summary>The app compares ScrollStateChangedEventArgs.ScrollState with this name.</summary>
     public class ItemTappedEventArgs : EventArgs
     {
@@ -77,6 +88,10 @@ namespace Syncfusion.ListView.XForms
     }
 
     public class ItemHoldingEventArgs : ItemTappedEventArgs
+    {
+    }
+
+    public class ItemDoubleTappedEventArgs : ItemTappedEventArgs
     {
     }
 
@@ -101,6 +116,8 @@ namespace Syncfusion.ListView.XForms
         public static readonly BindableProperty AutoFitModeProperty = BindableProperty.Create(nameof(AutoFitMode), typeof(AutoFitMode), typeof(SfListView), AutoFitMode.None);
         public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(SelectionMode), typeof(SfListView), SelectionMode.Single);
         public static readonly BindableProperty ItemSizeProperty = BindableProperty.Create(nameof(ItemSize), typeof(double), typeof(SfListView), 40d);
+        public static readonly BindableProperty LayoutManagerProperty = BindableProperty.Create(nameof(LayoutManager), typeof(LayoutBase), typeof(SfListView), null,
+            propertyChanged: (b, o, n) => { if (n != null) SetInheritedBindingContext((BindableObject)n, ((SfListView)b).BindingContext); });
 
         private readonly List<Cell> _cells = new List<Cell>();
         private readonly List<object> _items = new List<object>();
@@ -115,6 +132,8 @@ namespace Syncfusion.ListView.XForms
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
 
         public event EventHandler<ItemHoldingEventArgs> ItemHolding;
+
+        public event EventHandler<ItemDoubleTappedEventArgs> ItemDoubleTapped;
 
         public event EventHandler<ListViewLoadedEventArgs> Loaded;
 
@@ -133,6 +152,8 @@ namespace Syncfusion.ListView.XForms
         public SelectionMode SelectionMode { get => (SelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
 
         public double ItemSize { get => (double)GetValue(ItemSizeProperty); set => SetValue(ItemSizeProperty, value); }
+
+        public LayoutBase LayoutManager { get => (LayoutBase)GetValue(LayoutManagerProperty); set => SetValue(LayoutManagerProperty, value); }
 
         public Syncfusion.DataSource.DataSource DataSource => _dataSource;
 
@@ -200,6 +221,15 @@ namespace Syncfusion.ListView.XForms
             }
             SwipedItem = item;
             return SwipeView;
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            if (LayoutManager != null)
+            {
+                SetInheritedBindingContext(LayoutManager, BindingContext);
+            }
         }
 
         protected override void OnParentSet()

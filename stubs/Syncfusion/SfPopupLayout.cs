@@ -30,7 +30,8 @@ namespace Syncfusion.XForms.PopupLayout
     using Syncfusion.XForms.Core;
 
     /// <summary>
-    /// A popup over the page. Show raises Opening (cancelable), realizes PopupView's content and lists the popup in
+    /// A popup over the page. Show realizes PopupView's content (its template's buttons exist when Opening is raised),
+    /// raises Opening (cancelable) and lists the popup in
     /// <see cref="OpenPopups"/>; Dismiss raises Closing (cancelable) and takes it out again.
     /// </summary>
     public class SfPopupLayout : ContentView
@@ -90,14 +91,15 @@ namespace Syncfusion.XForms.PopupLayout
             {
                 return;
             }
+            PopupView.Realize();
             var args = new CancelEventArgs();
             Opening?.Invoke(this, args);
             if (args.Cancel)
             {
+                PopupView.Content = null;
                 return;
             }
             Position = position;
-            PopupView.Realize();
             IsOpen = true;
             _openPopups.Add(this);
         }

@@ -85,7 +85,7 @@ namespace Questionnaire.Tests
             {
                 var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "tap MainListView#1");
 
-                Assert.Contains("SectionListViewModel", Phone.Screen(output, "tap MainListView#1"));
+                Assert.Contains("== GridSectionListPage ==", Phone.Screen(output, "tap MainListView#1"));
                 var db = File.ReadAllText(Path.Combine(phone.DataDir, "inspector1@onyx.example", "questionnaire.cblite2", "db.json"));
                 Assert.Contains("inspectionStarted", db);
             }

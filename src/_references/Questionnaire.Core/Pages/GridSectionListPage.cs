@@ -4,7 +4,7 @@ namespace Questionnaire.Core.Pages {
 	
 	public partial class GridSectionListPage : BasePage<Questionnaire.Core.ViewModels.SectionListViewModel> {
 		
-		private sealed partial class jl {
+		private sealed partial class RightSwipeTemplateLoader {
 			
 			internal object LoadDataTemplate() {
 				var rowLayout = new StackLayout();

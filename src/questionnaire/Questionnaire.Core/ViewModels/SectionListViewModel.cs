@@ -33,6 +33,7 @@ namespace Questionnaire.Core.ViewModels
         Button BtnAllQuestions;
         Button BtnSearch;
         Button BtnSubmit;
+        Button BtnCustomerSMS;
 
         SectionUpdateViewModel SectionViewModel;
 
@@ -443,6 +444,7 @@ namespace Questionnaire.Core.ViewModels
             BtnAllQuestions.Clicked += BtnAllQuestions_Clicked;
             BtnSearch.Clicked += BtnSearch_Clicked;
             BtnSubmit.Clicked += BtnSubmit_Clicked;
+            BtnCustomerSMS.Clicked += BtnCustomerSMS_Clicked;
         }
 
         void PopupLayout_Closing(object sender, Syncfusion.XForms.Core.CancelEventArgs e)
@@ -456,6 +458,7 @@ namespace Questionnaire.Core.ViewModels
             BtnAllQuestions.Clicked -= BtnAllQuestions_Clicked;
             BtnSearch.Clicked -= BtnSearch_Clicked;
             BtnSubmit.Clicked -= BtnSubmit_Clicked;
+            BtnCustomerSMS.Clicked -= BtnCustomerSMS_Clicked;
         }
 
         DataTemplate CreatePopupDataTemplate()
@@ -490,6 +493,9 @@ namespace Questionnaire.Core.ViewModels
 
                 BtnSubmit = Helpers.CreatePopupButton("Submit");
                 stackLayout.Children.Add(BtnSubmit);
+
+                BtnCustomerSMS = Helpers.CreatePopupButton("Customer SMS");
+                stackLayout.Children.Add(BtnCustomerSMS);
 
                 return stackLayout;
             });
