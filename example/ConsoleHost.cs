@@ -6,6 +6,7 @@ using Acr.UserDialogs;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Syncfusion.ListView.XForms;
+using Syncfusion.SfPicker.XForms;
 using Syncfusion.XForms.ComboBox;
 using Syncfusion.XForms.PopupLayout;
 
@@ -101,6 +102,16 @@ namespace Example
                     if (input == null)
                     {
                         _out.WriteLine("?? no entry " + typed[0] + " on screen");
+                        return;
+                    }
+
+                    if (input is SfPicker picker)
+                    {
+                        if (!picker.Select((typed.Length > 1 ? typed[1] : "").Split(' ')))
+                        {
+                            _out.WriteLine("?? " + typed[0] + " has no entry " + (typed.Length > 1 ? typed[1] : ""));
+                        }
+
                         return;
                     }
 
@@ -222,6 +233,9 @@ namespace Example
                     return true;
                 case Switch toggle:
                     toggle.IsToggled = !toggle.IsToggled;
+                    return true;
+                case SfPicker picker:
+                    picker.PressOk();
                     return true;
             }
 
@@ -356,7 +370,7 @@ namespace Example
                 var found = false;
                 foreach (var e in Walk(root))
                 {
-                    if ((e is InputView || e is SfComboBox) && (found || Names(e).Contains(target)))
+                    if ((e is InputView || e is SfComboBox || e is SfPicker) && (found || Names(e).Contains(target)))
                     {
                         return (View)e;
                     }
@@ -484,6 +498,8 @@ namespace Example
                     return "[ImageButton " + (imageButton.AutomationId ?? SourceName(imageButton.Source)) + "]";
                 case Switch toggle:
                     return toggle.IsToggled ? "[x]" : "[ ]";
+                case SfPicker picker:
+                    return "Picker " + picker.StyleId + ": " + (picker.SelectedItem is System.Collections.IEnumerable parts ? string.Join(" ", parts.Cast<object>()) : picker.SelectedItem) + (picker.IsOpen ? " [OK]" : "");
                 case SfComboBox combo:
                     return "ComboBox " + (combo.StyleId ?? combo.AutomationId) + ": " + combo.Text + " [" + string.Join("/", combo.DisplayTexts) + "]";
                 case SfListView _:

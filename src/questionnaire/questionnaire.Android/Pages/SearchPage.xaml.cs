@@ -2,7 +2,6 @@ using Questionnaire.Core.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using Questionnaire.Core.Models;
-using Questionnaire.Core.Helpers;
 using Questionnaire.Core.ViewModels;
 
 namespace Questionnaire.Core.Pages
