@@ -9,6 +9,8 @@ namespace Xamarin.CommunityToolkit.Extensions { internal static class NamespaceA
 namespace Questionnaire.Core.Controls { internal static class NamespaceAnchor { } }
 namespace Questionnaire.Core.Models.DB { internal static class NamespaceAnchor { } }
 namespace Questionnaire.Core.Utils { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Utility { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Resources { internal static class NamespaceAnchor { } }
 namespace Xamarin.CommunityToolkit.ObjectModel { internal static class NamespaceAnchor { } }
 namespace Acr.UserDialogs.Impl { internal static class NamespaceAnchor { } }
 namespace Util { internal static class NamespaceAnchor { } }

@@ -9,3 +9,4 @@ namespace Com.Syncfusion.Pdf.Graphics
 {
     public static class PdfBrushes { }
 }
+namespace Syncfusion.ListView.XForms.Control { internal static class NamespaceAnchor { } }

@@ -1,7 +1,6 @@
 using Couchbase.Lite;
 using Questionnaire.Core.Behaviors;
 using Questionnaire.Core.CustomControls;
-using Questionnaire.Core.Helpers;
 using Questionnaire.Core.ViewModels;
 using System.Runtime.CompilerServices;
 using Xamarin.Essentials;

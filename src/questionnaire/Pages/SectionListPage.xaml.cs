@@ -12,6 +12,7 @@ namespace Questionnaire.Core.Pages
         public SectionListPage(SectionListViewModel model) : base(model)
         {
             InitializeComponent();
+            JoinSwipeTemplates();
             ViewModel.Init(MainListView);
         }
 

@@ -78,6 +78,15 @@ namespace Xamarin.Forms
             return null;
         }
 
+        /// <summary>Sets the property to the resource found now (resources do not change after the app starts here).</summary>
+        public void SetDynamicResource(BindableProperty property, string key)
+        {
+            if (TryGetResource(key, out var value))
+            {
+                SetValue(property, value);
+            }
+        }
+
         /// <summary>Looks a resource up in this element's and its parents' Resources, then in Application.Current.Resources.</summary>
         public bool TryGetResource(string key, out object value)
         {

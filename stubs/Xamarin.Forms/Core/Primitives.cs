@@ -47,6 +47,7 @@ namespace Xamarin.Forms
         public static readonly Color LightYellow = FromRgb(255, 255, 224);
         public static readonly Color Yellow = FromRgb(255, 255, 0);
         public static readonly Color Purple = FromRgb(128, 0, 128);
+        public static readonly Color Orange = FromRgb(255, 165, 0);
 
         public double R { get; }
         public double G { get; }
