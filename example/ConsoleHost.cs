@@ -209,6 +209,9 @@ namespace Example
                 case MenuItem item:
                     item.Activate();
                     return true;
+                case Switch toggle:
+                    toggle.IsToggled = !toggle.IsToggled;
+                    return true;
             }
 
             for (var e = element; e != null; e = e.Parent)

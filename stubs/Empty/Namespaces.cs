@@ -1,5 +1,5 @@
-// Stand-in for namespaces the built app imports but takes nothing from (Xamarin.CommunityToolkit, Acr's Impl, and
-// names that no file declares).
+// Stand-in for namespaces the built app imports but takes nothing from (Xamarin.CommunityToolkit, Acr's Impl, SignaturePad,
+// MetaMedia (invented spellings), and names that no file declares).
 // A namespace reaches another assembly only through a type in it, hence one internal anchor class in each.
 // Left out on purpose (declaring them would hide a type of the same name from the code inside the parent namespace):
 // Database, Service, Questionnaire.Android.*, Questionnaire.Core.Constants, Questionnaire.Core.Database.*, Questionnaire.Core.Helpers.*,
@@ -8,3 +8,9 @@ namespace Xamarin.CommunityToolkit.ObjectModel { internal static class Namespace
 namespace Acr.UserDialogs.Impl { internal static class NamespaceAnchor { } }
 namespace Util { internal static class NamespaceAnchor { } }
 namespace Questionnaire.Core.Interfaces { internal static class NamespaceAnchor { } }
+namespace SignaturePad.Forms { internal static class NamespaceAnchor { } }
+namespace MetaMediaPlugin { internal static class NamespaceAnchor { } }
+namespace MetaMediaPlugin.Controls { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Data { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Merlin { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Sql { internal static class NamespaceAnchor { } }

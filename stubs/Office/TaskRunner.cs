@@ -133,6 +133,14 @@ namespace Onyx.Office
                         InquireInspections(message);
                         break;
 
+                    case "transferInspectionToOther":
+                        TransferInspection(message);
+                        break;
+
+                    case "swapInspections":
+                        SwapInspections(message);
+                        break;
+
                     default:
                         Log.Write($"'{action}' not handled by the stand-in, deleted: {message.ToString(Formatting.None)}");
                         break;
@@ -195,6 +203,30 @@ namespace Onyx.Office
                 sent++;
             }
             Log.Write($"inquire inspections from {user.Name}: {sent} inspection(s)");
+        }
+
+        // The inspection the app uploaded goes to the new inspector's queue and leaves the previous one's.
+        void TransferInspection(JObject message)
+        {
+            var qqi_Id = (long)message["qqi_Id"];
+            _storage.Send((string)message["newQueueName"], new JObject { ["action"] = "transferTo", ["qqi_Id"] = qqi_Id });
+            _storage.Send((string)message["prevQueueName"], new JObject { ["action"] = "remove", ["qqi_Id"] = qqi_Id });
+        }
+
+        // The two inspections trade their iKey and name; each learns the other's id.
+        void SwapInspections(JObject message)
+        {
+            foreach (var (me, other) in new[] { ("first", "second"), ("second", "first") })
+            {
+                _storage.Send((string)message["queueName"], new JObject
+                {
+                    ["action"] = "swapInspections",
+                    ["qqi_Id"] = message[me + "Qqi_Id"],
+                    ["swapQqi_Id"] = message[other + "Qqi_Id"],
+                    ["iKey"] = message[other + "IKey"],
+                    ["InspName"] = message[other + "InspName"]
+                });
+            }
         }
     }
 }

@@ -4,6 +4,8 @@ namespace Syncfusion.SfPopupLayout.XForms { internal static class NamespaceAncho
 namespace Syncfusion.Buttons.XForms { internal static class NamespaceAnchor { } }
 namespace Syncfusion.XForms.Buttons { internal static class NamespaceAnchor { } }
 namespace Syncfusion.SfPicker.XForms { internal static class NamespaceAnchor { } }
+namespace Syncfusion.SfProgressBar.XForms { internal static class NamespaceAnchor { } }
+namespace Syncfusion.SfAutoComplete.XForms { internal static class NamespaceAnchor { } }
 
 // Named by `using static` directives only.
 namespace Com.Syncfusion.Pdf.Graphics

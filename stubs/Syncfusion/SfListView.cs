@@ -76,6 +76,10 @@ namespace Syncfusion.ListView.XForms
         public Point Position { get; internal set; }
     }
 
+    public class ItemDoubleTappedEventArgs : ItemTappedEventArgs
+    {
+    }
+
     public class ItemHoldingEventArgs : ItemTappedEventArgs
     {
     }

@@ -263,6 +263,7 @@ namespace Xamarin.Forms
         public static Keyboard Email { get; } = new Keyboard("Email");
         public static Keyboard Text { get; } = new Keyboard("Text");
         public static Keyboard Url { get; } = new Keyboard("Url");
+        public static Keyboard Telephone { get; } = new Keyboard("Telephone");
 
         public override string ToString()
         {

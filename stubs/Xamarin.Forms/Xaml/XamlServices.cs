@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Xaml (markup-extension service interfaces, Xaml.Internals providers, XamlParseException) as the XAML loader uses them.
+// Stand-in for Xamarin.Forms.Xaml (markup-extension service interfaces, Xaml.Internals providers, XamlParseException, XamlCompilation) as the XAML loader and the pages use them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -79,6 +79,24 @@ namespace Xamarin.Forms.Xaml
         {
             return info != null && info.HasLineInfo() ? $"Position {info.LineNumber}:{info.LinePosition}. {message}" : message;
         }
+    }
+
+    [Flags]
+    public enum XamlCompilationOptions
+    {
+        Skip = 1 << 0,
+        Compile = 1 << 1
+    }
+
+    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false)]
+    public sealed class XamlCompilationAttribute : Attribute
+    {
+        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions)
+        {
+            XamlCompilationOptions = xamlCompilationOptions;
+        }
+
+        public XamlCompilationOptions XamlCompilationOptions { get; set; }
     }
 }
 

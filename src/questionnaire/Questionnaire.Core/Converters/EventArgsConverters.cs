@@ -32,8 +32,19 @@ namespace Questionnaire.Core.Converters
         protected override object ItemOf(object eventArgs) => (eventArgs as SfListView.ItemTappedEventArgs)?.ItemData;
     }
 
+    public class SFItemDoubleTappedEventArgsConverter : EventArgsConverter
+    {
+        protected override object ItemOf(object eventArgs) => (eventArgs as SfListView.ItemDoubleTappedEventArgs)?.ItemData;
+    }
+
     public class SFItemHoldingEventArgsConverter : EventArgsConverter
     {
         protected override object ItemOf(object eventArgs) => (eventArgs as SfListView.ItemHoldingEventArgs)?.ItemData;
+    }
+
+    // The Loaded event carries no item; the command gets the arguments themselves.
+    public class SFListViewLoadedEventArgsConverter : EventArgsConverter
+    {
+        protected override object ItemOf(object eventArgs) => eventArgs as SfListView.ListViewLoadedEventArgs;
     }
 }
