@@ -95,11 +95,18 @@ namespace Example
                     Back();
                     return;
                 case "type":
+                    // The entry's name may have spaces (a label): the shortest leading words that name an entry.
                     var typed = rest.Split(new[] { ' ' }, 2);
                     var input = FindInput(typed[0]);
+                    for (var space = rest.IndexOf(' '); input == null && space >= 0; space = rest.IndexOf(' ', space + 1))
+                    {
+                        typed = new[] { rest.Substring(0, space), rest.Substring(space + 1) };
+                        input = FindInput(typed[0]);
+                    }
+
                     if (input == null)
                     {
-                        _out.WriteLine("?? no entry " + typed[0] + " on screen");
+                        _out.WriteLine("?? no entry " + rest.Split(' ')[0] + " on screen");
                         return;
                     }
 

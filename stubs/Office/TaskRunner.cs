@@ -141,6 +141,11 @@ namespace Onyx.Office
                         SwapInspections(message);
                         break;
 
+                    case "correctionRequest":
+                        // The reviewed inspection goes back to the inspector, not submitted.
+                        _storage.Send((string)message["queueName"], new JObject { ["action"] = "reset", ["qqi_Id"] = message["qqi_Id"] });
+                        break;
+
                     default:
                         Log.Write($"'{action}' not handled by the stand-in, deleted: {message.ToString(Formatting.None)}");
                         break;

@@ -109,11 +109,11 @@ namespace Questionnaire.Tests
             using (var phone = new Phone())
             {
                 var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "swipe MainListView#1 left", "tap MainListView#1/Cancel/NRI",
-                    "hold MainListView#1", "tap Transfer Inspection To Other", "hold MainListView#1", "tap Text CM ETA");
+                    "hold MainListView#1", "tap Transfer Inspection To Other", "back", "hold MainListView#1", "tap Text CM ETA");
 
                 Assert.Contains("SubmitViewModel", Phone.Screen(output, "tap MainListView#1/Cancel/NRI"));
-                Assert.Contains("TransferInspectionViewModel", Phone.Screen(output, "tap Transfer Inspection To Other"));
-                Assert.Contains("TextCMViewModel", Phone.Screen(output, "tap Text CM ETA"));
+                Assert.Contains("== TransferInspectionPage ==", Phone.Screen(output, "tap Transfer Inspection To Other"));
+                Assert.Contains("== TextCMPage ==", Phone.Screen(output, "tap Text CM ETA"));
             }
         }
     }

@@ -392,6 +392,15 @@ namespace Questionnaire.Core.ViewModels
             btnReplication.Clicked += BtnReplication_Clicked;
             layout.Children.Add(btnReplication);
 
+            var btnAbout = Helpers.CreatePopupButton("About");
+            btnAbout.Clicked += (sender, e) =>
+            {
+                PopupMain.Dismiss();
+                PopupMain = null;
+                RequestNavigation(new AboutViewModel());
+            };
+            layout.Children.Add(btnAbout);
+
             BtnCopyToDevice = Helpers.CreatePopupButton("Copy Inspections To This Tablet");
             layout.Children.Add(BtnCopyToDevice);
 

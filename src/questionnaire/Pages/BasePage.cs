@@ -45,13 +45,15 @@ namespace Questionnaire.Core.Pages
         }
 
         // The page of a view model is the BasePage<ThatViewModel> named after it ("LoginViewModel" -> "LoginPage");
-        // a page key names a variant ("Grid" -> "GridSectionListPage").
+        // a page key names a variant ("Grid" -> "GridSectionListPage"). A plain page named after it (AboutPage) makes
+        // its own view model.
         static Page CreatePage(object viewModel, string pageKey)
         {
             var modelType = viewModel.GetType();
             var pageName = (pageKey ?? "") + modelType.Name.Replace("ViewModel", "Page");
             var pageType = typeof(BasePage<>).Assembly.GetTypes()
-                .Where(t => !t.IsAbstract && typeof(BasePage<>).MakeGenericType(modelType).IsAssignableFrom(t))
+                .Where(t => !t.IsAbstract && (typeof(BasePage<>).MakeGenericType(modelType).IsAssignableFrom(t)
+                    || (t.Name == pageName && typeof(Page).IsAssignableFrom(t))))
                 .OrderBy(t => t.Name == pageName ? 0 : 1)
                 .FirstOrDefault() ?? throw new InvalidOperationException("No page shows " + modelType.Name);
             var withModel = pageType.GetConstructor(new[] { modelType });

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Core layouts (Layout, Layout<T>, Grid and its definitions, StackLayout, ContentView, Frame).
+// Stand-in for Xamarin.Forms.Core layouts (Layout, Layout<T>, Grid and its definitions, StackLayout, ContentView, Frame, ScrollView).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -160,5 +160,16 @@ namespace Xamarin.Forms
         public float CornerRadius { get => (float)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
 
         internal override Thickness CreateDefaultPadding() => new Thickness(20);
+    }
+
+    [ContentProperty("Content")]
+    public class ScrollView : Layout
+    {
+        public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ScrollView), null,
+            propertyChanged: (b, o, n) => ((Element)b).Swap((Element)o, (Element)n));
+
+        public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+
+        public override IReadOnlyList<Element> LogicalChildren => One(Content);
     }
 }
