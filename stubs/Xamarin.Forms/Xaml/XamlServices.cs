@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Xaml (markup-extension service interfaces, XamlCompilation, Xaml.Internals providers, XamlParseException) as the XAML loader uses them.
+// Stand-in for Xamarin.Forms.Xaml (markup-extension service interfaces, Xaml.Internals providers, XamlParseException, XamlCompilation) as the XAML loader and the pages use them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
