@@ -97,7 +97,7 @@ namespace Example
                     return;
                 case "type":
                     var typed = rest.Split(new[] { ' ' }, 2);
-                    var input = FindInput(typed[0]);
+                    var input = typed[0].Contains('#') ? FindItemInput(typed[0]) : FindInput(typed[0]);
                     if (input == null)
                     {
                         _out.WriteLine("?? no entry " + typed[0] + " on screen");
@@ -329,6 +329,7 @@ namespace Example
             {
                 case Button button:
                     yield return button.Text;
+                    yield return SourceName(button.ImageSource);
                     break;
                 case Label label:
                     yield return LabelText(label);
@@ -366,6 +367,18 @@ namespace Example
             }
 
             return null;
+        }
+
+        // The entry (or the K-th one) inside list item N: "#N" or "#N/K".
+        View FindItemInput(string target)
+        {
+            var hash = target.IndexOf('#');
+            var parts = target.Substring(hash + 1).Split('/');
+            var list = FindList(target.Substring(0, hash));
+            var item = list == null ? null : ItemViews(list, int.Parse(parts[0]) - 1);
+            var inputs = item == null ? new List<View>() : Walk(item).Where(e => e is InputView || e is SfComboBox).Cast<View>().ToList();
+            var k = parts.Length > 1 ? int.Parse(parts[1]) - 1 : 0;
+            return k < inputs.Count ? inputs[k] : null;
         }
 
         View FindList(string name)
@@ -479,7 +492,7 @@ namespace Example
                 case Editor editor:
                     return "Editor " + (editor.StyleId ?? editor.AutomationId ?? editor.Placeholder) + ": " + editor.Text;
                 case Button button:
-                    return "[" + button.Text + "]";
+                    return "[" + (string.IsNullOrEmpty(button.Text) && button.ImageSource != null ? SourceName(button.ImageSource) : button.Text) + "]";
                 case ImageButton imageButton:
                     return "[ImageButton " + (imageButton.AutomationId ?? SourceName(imageButton.Source)) + "]";
                 case Switch toggle:

@@ -61,7 +61,7 @@ namespace Questionnaire.Core.Pages
 
                                     tapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty, new Binding
                                     {
-                                        Source = ((ContentPage)Application.Current.MainPage).FindByName("MainListView"),
+                                        Source = ((NavigationPage)Application.Current.MainPage).CurrentPage.FindByName("MainListView"),
                                         Path = "Parent.BindingContext.QuestionLabelCommand"
                                     });
 
@@ -106,7 +106,7 @@ namespace Questionnaire.Core.Pages
                                     gotoFailedButton.Style = (Style)this["ButtonImageStyle"];
                                     gotoFailedButton.SetBinding(Button.CommandProperty, new Binding
                                     {
-                                        Source = ((ContentPage)Application.Current.MainPage).FindByName("MainListView"),
+                                        Source = ((NavigationPage)Application.Current.MainPage).CurrentPage.FindByName("MainListView"),
                                         Path = "Parent.BindingContext.GotoFailedReasonCommand"
                                     });
 
@@ -120,7 +120,7 @@ namespace Questionnaire.Core.Pages
                                     noteButton.Style = (Style)this["ButtonImageStyle"];
                                     noteButton.SetBinding(Button.CommandProperty, new Binding
                                     {
-                                        Source = ((ContentPage)Application.Current.MainPage).FindByName("MainListView"),
+                                        Source = ((NavigationPage)Application.Current.MainPage).CurrentPage.FindByName("MainListView"),
                                         Path = "Parent.BindingContext.GotoNotesCommand"
                                     });
                                     noteButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
@@ -132,7 +132,7 @@ namespace Questionnaire.Core.Pages
                                     goToImageButton.SetBinding(Button.ImageProperty, "CameraImageFile");
                                     goToImageButton.SetBinding(Button.CommandProperty, new Binding
                                     {
-                                        Source = ((ContentPage)Application.Current.MainPage).FindByName("MainListView"),
+                                        Source = ((NavigationPage)Application.Current.MainPage).CurrentPage.FindByName("MainListView"),
                                         Path = "Parent.BindingContext.GotoImageCommand"
                                     });
                                     goToImageButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
@@ -203,7 +203,7 @@ namespace Questionnaire.Core.Pages
                                     };
                                     entryUnfocusBtnForEditor.SetBinding(Button.CommandProperty, new Binding
                                     {
-                                        Source = ((ContentPage)Application.Current.MainPage).FindByName("MainListView"),
+                                        Source = ((NavigationPage)Application.Current.MainPage).CurrentPage.FindByName("MainListView"),
                                         Path = "Parent.BindingContext.ShowDropdownCommand"
                                     });
 
@@ -237,7 +237,7 @@ namespace Questionnaire.Core.Pages
 
                                     buttonType2.SetBinding(Button.CommandProperty, new Binding
                                     {
-                                        Source = ((ContentPage)Application.Current.MainPage).FindByName("MainListView"),
+                                        Source = ((NavigationPage)Application.Current.MainPage).CurrentPage.FindByName("MainListView"),
                                         Path = "BindingContext.EntryUnfocusedCommand"
                                     });
                                     buttonType2.SetBinding(Button.CommandParameterProperty, new Binding("."));
@@ -252,7 +252,7 @@ namespace Questionnaire.Core.Pages
                                     questionCommentLayout2.SetBinding(Entry.TextProperty, new Binding("CommentText", BindingMode.TwoWay));
                                     questionCommentLayout2.SetBinding(VisualElement.IsEnabledProperty, new Binding
                                     {
-                                        Source = ((ContentPage)Application.Current.MainPage).FindByName("MainListView"),
+                                        Source = ((NavigationPage)Application.Current.MainPage).CurrentPage.FindByName("MainListView"),
                                         Path = "BindingContext.IsControlEnabled"
                                     });
                                     var entryUnfocus = new EventToCommandBehavior
@@ -263,7 +263,7 @@ namespace Questionnaire.Core.Pages
 
                                     entryUnfocus.SetBinding(EventToCommandBehavior.CommandProperty, new Binding
                                     {
-                                        Source = ((ContentPage)Application.Current.MainPage).FindByName("MainListView"),
+                                        Source = ((NavigationPage)Application.Current.MainPage).CurrentPage.FindByName("MainListView"),
                                         Path = "BindingContext.EntryUnfocusedCommand"
                                     });
 

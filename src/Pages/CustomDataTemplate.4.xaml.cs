@@ -9,7 +9,7 @@ namespace Questionnaire.Core.Pages
 {
     public partial class CustomDataTemplate : ResourceDictionary
     {
-        private sealed partial class FloatValueTemplate
+        private sealed partial class FormulaControlTemplateLoader
         {
             internal object LoadDataTemplate()
             {

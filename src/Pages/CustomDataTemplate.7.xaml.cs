@@ -5,7 +5,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Questionnaire.Core.Pages {
     public partial class CustomDataTemplate : ResourceDictionary {
-        object LoadDataTemplate () {
+        private sealed partial class FooterTemplateLoader {
+        internal object LoadDataTemplate () {
             var __rootview = new Frame ();
             var ViewCell = new ViewCell ();
             var nameScope = new NameScope ();
@@ -13,6 +14,7 @@ namespace Questionnaire.Core.Pages {
             __rootview.HeightRequest = 400;
             ViewCell.View = __rootview;
             return ViewCell;
+        }
         }
     }
 }

@@ -13,3 +13,7 @@ namespace Xamarin.CommunityToolkit.ObjectModel { internal static class Namespace
 namespace Acr.UserDialogs.Impl { internal static class NamespaceAnchor { } }
 namespace Util { internal static class NamespaceAnchor { } }
 namespace Questionnaire.Core.Interfaces { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Controls { internal static class NamespaceAnchor { } }
+namespace Utilities { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Parameters { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Resx { internal static class NamespaceAnchor { } }

@@ -4,6 +4,7 @@ namespace Syncfusion.SfPopupLayout.XForms { internal static class NamespaceAncho
 namespace Syncfusion.Buttons.XForms { internal static class NamespaceAnchor { } }
 namespace Syncfusion.XForms.Buttons { internal static class NamespaceAnchor { } }
 namespace Syncfusion.SfPicker.XForms { internal static class NamespaceAnchor { } }
+namespace Syncfusion.Data.Extensions { internal static class NamespaceAnchor { } }
 
 // Named by `using static` directives only.
 namespace Com.Syncfusion.Pdf.Graphics

@@ -330,9 +330,13 @@ namespace Syncfusion.ListView.XForms
             return cell;
         }
 
-        /// <summary>The template's content for the item; null for an empty template.</summary>
+        /// <summary>The template's content for the item (a DataTemplateSelector picks per item); null for an empty template.</summary>
         private object Load(DataTemplate template, object item)
         {
+            if (template is DataTemplateSelector selector)
+            {
+                template = selector.SelectTemplate(item, this);
+            }
             return template != null && ((IDataTemplate)template).LoadTemplate != null ? template.CreateContent() : null;
         }
     }

@@ -102,12 +102,13 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Open101.Concat(new[] { "tap hamburgerblack.png", "tap Customer SMS", "tap hamburgerblack.png", "tap Submit",
+                var output = phone.Refreshed(Open101.Concat(new[] { "tap hamburgerblack.png", "tap Customer SMS", "tap hamburgerblack.png", "tap Submit", "back",
                     "tap hamburgerblack.png", "tap All Questions" }).ToArray());
 
                 Assert.Contains("SMS composer: to +15550101: superintendent, I am going to 12 Oak Lane - Roof", Phone.Screen(output, "tap Customer SMS"));
                 // Mandatory questions are open: Submit falls back to the incomplete mandatory list (a question page).
-                Assert.Contains("QuestionViewModel", Phone.Screen(output, "tap Submit"));
+                Assert.Contains("== QuestionPage ==", Phone.Screen(output, "tap Submit"));
+                Assert.Contains("Site superintendent name", Phone.Screen(output, "tap Submit"));
                 Assert.Contains("QuestionInteractiveViewModel", Phone.Screen(output, "tap All Questions"));
             }
         }

@@ -8,7 +8,7 @@ namespace Questionnaire.Core.Pages {
     
     public partial class CustomDataTemplate : global::Xamarin.Forms.ResourceDictionary {
         
-        private sealed partial class kq {
+        private sealed partial class RadioControlTemplateLoader {
             
             internal object LoadDataTemplate() {
                 global::Xamarin.Forms.ViewCell 

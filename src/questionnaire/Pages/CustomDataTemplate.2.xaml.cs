@@ -6,7 +6,7 @@ namespace Questionnaire.Core.Pages
 {
     public partial class CustomDataTemplate : global::Xamarin.Forms.ResourceDictionary
     {
-        private sealed partial class kn
+        private sealed partial class CanvasViewControlTemplateLoader
         {
             internal object LoadDataTemplate()
             {

@@ -7,7 +7,7 @@ namespace Questionnaire.Core.Pages
 {
     public partial class CustomDataTemplate : ResourceDictionary {
 
-        private sealed partial class TimeQuestionTemplate {
+        private sealed partial class TimestampControlTemplateLoader {
 
             internal object LoadDataTemplate() {
                 var cell = new ViewCell();

@@ -6,7 +6,7 @@ namespace Questionnaire.Core.Pages
 {
 	public partial class CustomDataTemplate : ResourceDictionary
 	{
-		private sealed partial class ky
+		private sealed partial class UserDefinedControlTemplateLoader
 		{
 			internal object LoadDataTemplate ()
 			{

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Core lists and templates (ItemsView, ListView, Cell/ViewCell, DataTemplate, MenuItem/ToolbarItem).
+// Stand-in for Xamarin.Forms.Core lists and templates (ItemsView, ListView, Cell/ViewCell, DataTemplate/DataTemplateSelector, MenuItem/ToolbarItem).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -70,6 +70,21 @@ namespace Xamarin.Forms
             }
             return content;
         }
+    }
+
+    public abstract class DataTemplateSelector : DataTemplate
+    {
+        public DataTemplate SelectTemplate(object item, BindableObject container)
+        {
+            var template = OnSelectTemplate(item, container);
+            if (template is DataTemplateSelector)
+            {
+                throw new NotSupportedException("DataTemplateSelector.OnSelectTemplate must not return another DataTemplateSelector");
+            }
+            return template;
+        }
+
+        protected abstract DataTemplate OnSelectTemplate(object item, BindableObject container);
     }
 
     public abstract class ItemsView<TVisual> : View where TVisual : BindableObject

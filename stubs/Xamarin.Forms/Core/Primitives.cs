@@ -41,6 +41,7 @@ namespace Xamarin.Forms
         public static readonly Color Green = FromRgb(0, 128, 0);
         public static readonly Color Gray = FromRgb(128, 128, 128);
         public static readonly Color LightGray = FromRgb(211, 211, 211);
+        public static readonly Color Silver = FromRgb(192, 192, 192);
         public static readonly Color LightBlue = FromRgb(173, 216, 230);
         public static readonly Color LightSkyBlue = FromRgb(135, 206, 250);
         public static readonly Color Teal = FromRgb(0, 128, 128);
@@ -263,6 +264,7 @@ namespace Xamarin.Forms
         public static Keyboard Email { get; } = new Keyboard("Email");
         public static Keyboard Text { get; } = new Keyboard("Text");
         public static Keyboard Url { get; } = new Keyboard("Url");
+        public static Keyboard Numeric { get; } = new Keyboard("Numeric");
 
         public override string ToString()
         {

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Xaml (markup-extension service interfaces, XamlCompilation, Xaml.Internals providers, XamlParseException) as the XAML loader uses them.
+// Stand-in for Xamarin.Forms.Xaml (markup-extension service interfaces, XamlCompilation, VisualDiagnostics, Xaml.Internals providers, XamlParseException) as the XAML loader uses them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -97,6 +97,17 @@ namespace Xamarin.Forms.Xaml
         }
 
         public XamlCompilationOptions XamlCompilationOptions { get; set; }
+    }
+}
+
+namespace Xamarin.Forms.Xaml.Diagnostics
+{
+    public static class VisualDiagnostics
+    {
+        /// <summary>Xamarin.Forms keeps this only for an attached XAML debugger; nothing here reads it.</summary>
+        public static void RegisterSourceInfo(object target, Uri uri, int lineNumber, int linePosition)
+        {
+        }
     }
 }
 

@@ -4,7 +4,7 @@ using Xamarin.Forms.Internals;
 
 namespace Questionnaire.Core.Pages {
     public partial class CustomDataTemplate : global::Xamarin.Forms.ResourceDictionary {
-        private sealed partial class la {
+        private sealed partial class RangeTextControlTemplateLoader {
             internal object LoadDataTemplate() {
                 var viewCell = new ViewCell();
                 NameScope.SetNameScope(viewCell, new NameScope());
@@ -69,7 +69,7 @@ namespace Questionnaire.Core.Pages {
 
                     var fromEntry = new Entry();
                     Grid.SetColumn(fromEntry, 0);
-                    fromEntry.SetBinding(Entry.TextProperty, "RangeTextFrom", BindingMode.OneWay);
+                    fromEntry.SetBinding(Entry.TextProperty, "RangeTextFrom", BindingMode.TwoWay);
                     fromEntry.MaxLength = 50;
                     fromEntry.WidthRequest = 100d;
                     fromEntry.SetBinding(VisualElement.IsEnabledProperty,
@@ -105,7 +105,7 @@ namespace Questionnaire.Core.Pages {
 
                     var toEntry = new Entry();
                     Grid.SetColumn(toEntry, 3);
-                    toEntry.SetBinding(Entry.TextProperty, "RangeTextTo", BindingMode.OneWay);
+                    toEntry.SetBinding(Entry.TextProperty, "RangeTextTo", BindingMode.TwoWay);
                     toEntry.MaxLength = 50;
                     toEntry.WidthRequest = 100d;
                     toEntry.SetBinding(VisualElement.IsEnabledProperty,

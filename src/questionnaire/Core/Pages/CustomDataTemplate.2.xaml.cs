@@ -10,7 +10,7 @@ namespace Questionnaire.Core.Pages
 {
 	public partial class CustomDataTemplate : ResourceDictionary
 	{
-		private sealed partial class NumericQuestionTemplate
+		private sealed partial class FloatControlTemplateLoader
 		{
 			internal object LoadDataTemplate()
 			{

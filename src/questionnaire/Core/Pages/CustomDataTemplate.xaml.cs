@@ -7,7 +7,7 @@ namespace Questionnaire.Core.Pages
 {
     public partial class CustomDataTemplate : ResourceDictionary
     {
-        private sealed partial class TextEntryQuestionTemplate
+        private sealed partial class TextboxControlTemplateLoader
         {
             internal object LoadDataTemplate()
             {

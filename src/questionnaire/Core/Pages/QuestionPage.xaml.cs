@@ -18,6 +18,7 @@ namespace Questionnaire.Core.Pages
         public QuestionPage(QuestionViewModel model) : base(model)
         {
             InitializeComponent();
+            ShowQuestions();
             ViewModel.Init(MainListView);
             IsInitializing = false;
         }

@@ -5,6 +5,33 @@ using Xamarin.Forms;
 
 namespace Questionnaire.Core.Converters
 {
+    public class NegateBooleanConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !(value is bool flag && flag);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !(value is bool flag && flag);
+        }
+    }
+
+    // Visible only when the bound text (e.g. a unit of measure) has something to show.
+    public class NotVisibleIfBlankConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !string.IsNullOrWhiteSpace(value?.ToString());
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return BindableProperty.UnsetValue;
+        }
+    }
+
     // Visible when a count (e.g. SectionItem.ErrorCount) or a collection is above zero.
     public class VisibilityByCountConverter : IValueConverter
     {

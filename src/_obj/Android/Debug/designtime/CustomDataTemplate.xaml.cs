@@ -9,7 +9,7 @@ namespace Questionnaire.Core.Pages {
     /// CustomDataTemplate
     /// </summary>
     public partial class CustomDataTemplate : global::Xamarin.Forms.ResourceDictionary {
-        private sealed partial class QuestionCellTemplateLoader {
+        private sealed partial class GridControlTemplateLoader {
             internal object LoadDataTemplate() {
                 global::Xamarin.Forms.Frame view1;
                 global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(view1 = new global::Xamarin.Forms.Frame(), new global::System.Uri(@"/Users/devuser/Projects/FieldApp/questionnaire/Pages/CustomDataTemplate.xaml;assembly=questionnaire.Android", global::System.UriKind.Relative), 116, 22);

@@ -7,7 +7,7 @@ namespace Questionnaire.Core.Pages
 {
     public partial class CustomDataTemplate : ResourceDictionary
     {
-        private sealed partial class kt
+        private sealed partial class EditorControlTemplateLoader
         {
             internal object LoadDataTemplate()
             {

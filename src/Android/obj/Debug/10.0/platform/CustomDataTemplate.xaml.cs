@@ -9,7 +9,7 @@ namespace Questionnaire.Core.Pages {
 
     public partial class CustomDataTemplate : ResourceDictionary {
 
-        private sealed partial class QuestionCellTemplate {
+        private sealed partial class ImageControlTemplateLoader {
 
             internal object LoadDataTemplate() {
                 var viewCell = new ViewCell();
@@ -136,7 +136,7 @@ namespace Questionnaire.Core.Pages {
                 namespaces.Add("converter", "clr-namespace:Questionnaire.Core.Converters");
                 namespaces.Add("ia", "clr-namespace:IntelliAbb.Xamarin.Controls;assembly=IntelliAbb.Xamarin.Controls");
                 namespaces.Add("syncfusion1", "clr-namespace:Syncfusion.iOS.DataForm.Editors;assembly=Syncfusion.SfDataForm.XForms.iOS");
-                serviceProvider.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(namespaces, typeof(QuestionCellTemplate).GetTypeInfo().Assembly));
+                serviceProvider.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(namespaces, typeof(ImageControlTemplateLoader).GetTypeInfo().Assembly));
                 serviceProvider.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(line, column)));
 
                 return extension.ProvideValue(serviceProvider);

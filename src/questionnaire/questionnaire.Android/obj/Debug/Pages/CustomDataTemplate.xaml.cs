@@ -6,7 +6,7 @@ namespace Questionnaire.Core.Pages {
 
 	public partial class CustomDataTemplate : ResourceDictionary {
 
-		private sealed partial class CanvasQuestionTemplate {
+		private sealed partial class PdfControlTemplateLoader {
 
 			internal object LoadDataTemplate() {
 				var cell = new ViewCell();

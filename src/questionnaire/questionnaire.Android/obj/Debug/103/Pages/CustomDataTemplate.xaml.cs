@@ -6,7 +6,7 @@ using Questionnaire.Core.Behaviors;
 namespace Questionnaire.Core.Pages {
 	public partial class CustomDataTemplate : ResourceDictionary {
 
-		private sealed partial class kv {
+		private sealed partial class NumberControlTemplateLoader {
 
 			internal object LoadDataTemplate() {
 				var cell = new ViewCell();
