@@ -20,3 +20,7 @@ namespace MetaMediaPlugin.Controls { internal static class NamespaceAnchor { } }
 namespace Questionnaire.Core.Data { internal static class NamespaceAnchor { } }
 namespace Questionnaire.Core.Merlin { internal static class NamespaceAnchor { } }
 namespace Questionnaire.Core.Sql { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Controls { internal static class NamespaceAnchor { } }
+namespace Utilities { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Parameters { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Resx { internal static class NamespaceAnchor { } }

@@ -5,6 +5,7 @@ namespace Syncfusion.Buttons.XForms { internal static class NamespaceAnchor { } 
 namespace Syncfusion.XForms.Buttons { internal static class NamespaceAnchor { } }
 namespace Syncfusion.SfProgressBar.XForms { internal static class NamespaceAnchor { } }
 namespace Syncfusion.SfAutoComplete.XForms { internal static class NamespaceAnchor { } }
+namespace Syncfusion.Data.Extensions { internal static class NamespaceAnchor { } }
 
 // Named by `using static` directives only.
 namespace Com.Syncfusion.Pdf.Graphics

@@ -30,7 +30,7 @@ namespace Questionnaire.Tests
             using (var phone = new Phone())
             {
                 phone.Refreshed();
-                var queue = new QueueClient("UseDevelopmentStorage=true", "inspector1onyxexample");
+                var queue = new QueueClient(Phone.Storage, "inspector1onyxexample");
                 foreach (var message in new[] { "{'action':'reviewed','qqi_Id':104}", "{'action':'remove','qqi_Id':103}" })
                 {
                     queue.SendMessage(Convert.ToBase64String(Encoding.UTF8.GetBytes(message)));

@@ -12,9 +12,6 @@ namespace Questionnaire.Tests
     // Needs the office stand-in and Azurite (stubs/Office/start.sh).
     public class InspectionToolsTests
     {
-        static readonly string Storage = string.IsNullOrEmpty(Environment.GetEnvironmentVariable("AZURE_STORAGE_CONNECTION_STRING"))
-            ? "UseDevelopmentStorage=true" : Environment.GetEnvironmentVariable("AZURE_STORAGE_CONNECTION_STRING");
-
         static JToken Doc(Phone phone, string id, string database = "inspector1@onyx.example/questionnaire.cblite2")
         {
             return JObject.Parse(File.ReadAllText(Path.Combine(phone.DataDir, database, "db.json")))["docs"][id]?["body"];
@@ -23,7 +20,7 @@ namespace Questionnaire.Tests
         // A message from the office to the inspector's queue, as its task runner sends them.
         static void Tell(string message)
         {
-            new QueueClient(Storage, "inspector1onyxexample").SendMessage(Convert.ToBase64String(Encoding.UTF8.GetBytes(message)));
+            new QueueClient(Phone.Storage, "inspector1onyxexample").SendMessage(Convert.ToBase64String(Encoding.UTF8.GetBytes(message)));
         }
 
         [Fact]
@@ -41,7 +38,7 @@ namespace Questionnaire.Tests
                 Assert.Contains("Transfer inspection has been submitted.", Phone.Screen(output, "tap Accept Transfer"));
                 Assert.DoesNotContain("12 Oak Lane - Roof", Phone.Screen(output, "tap refresh.png"));
                 Assert.Null(Doc(phone, "qqi_101"));
-                var managerQueue = new QueueClient(Storage, "manager1onyxexample");
+                var managerQueue = new QueueClient(Phone.Storage, "manager1onyxexample");
                 var toManager = managerQueue.ReceiveMessages(32).Value;
                 foreach (var message in toManager)
                 {

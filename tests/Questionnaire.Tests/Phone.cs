@@ -8,6 +8,10 @@ namespace Questionnaire.Tests
     // device storage, driven by typed commands.
     public sealed class Phone : IDisposable
     {
+        // Azure Storage as the app and the office see it (AZURE_STORAGE_CONNECTION_STRING, else Azurite on its default ports).
+        public static readonly string Storage = string.IsNullOrEmpty(Environment.GetEnvironmentVariable("AZURE_STORAGE_CONNECTION_STRING"))
+            ? "UseDevelopmentStorage=true" : Environment.GetEnvironmentVariable("AZURE_STORAGE_CONNECTION_STRING");
+
         public string DataDir { get; } = Path.Combine(Path.GetTempPath(), "onyx-test-" + Guid.NewGuid().ToString("N"));
 
         public string OfficeUrl { get; set; }

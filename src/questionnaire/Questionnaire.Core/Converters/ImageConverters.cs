@@ -52,11 +52,6 @@ namespace Questionnaire.Core.Converters
         public NAImageConverter() : base("nafilled.png", "naunfilled.png") { }
     }
 
-    // The name one QuestionPage XAML uses for the same converter (it keys it "NAImageConverter").
-    public class NotApplicableImageConverter : NAImageConverter
-    {
-    }
-
     // Bound to Incomplete of a mandatory question: red while unanswered, green once answered.
     public class RequiredControlIconConverter : BoolImageConverter
     {
