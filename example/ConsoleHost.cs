@@ -116,6 +116,9 @@ namespace Example
 
                     ((InputView)input).SendTextInput(typed.Length > 1 ? typed[1] : "");
                     return;
+                case "draw":
+                    Draw(rest);
+                    return;
                 case "tap":
                 case "hold":
                 case "swipe":
@@ -124,6 +127,35 @@ namespace Example
                 default:
                     _out.WriteLine("?? unknown command " + parts[0]);
                     return;
+            }
+        }
+
+        // `draw TARGET x1,y1 x2,y2 ...`: one finger pressed at the first point, moved through the others, released at
+        // the last, reported by the touch effect on TARGET or on the nearest element above it that has one.
+        void Draw(string rest)
+        {
+            var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var element = words.Length > 2 ? Find(words[0]) : null;
+            while (element != null && !element.Effects.OfType<Questionnaire.Core.TouchTracking.TouchEffect>().Any())
+            {
+                element = element.Parent;
+            }
+
+            if (element == null)
+            {
+                _out.WriteLine("?? nothing to draw on: draw TARGET x1,y1 x2,y2 ...");
+                return;
+            }
+
+            var effect = element.Effects.OfType<Questionnaire.Core.TouchTracking.TouchEffect>().First();
+            for (int i = 1; i < words.Length; i++)
+            {
+                var xy = words[i].Split(',');
+                var type = i == 1 ? Questionnaire.Core.TouchTracking.TouchActionType.Pressed
+                    : i == words.Length - 1 ? Questionnaire.Core.TouchTracking.TouchActionType.Released : Questionnaire.Core.TouchTracking.TouchActionType.Moved;
+                var location = new Point(double.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture));
+                effect.OnTouchAction(element, new Questionnaire.Core.TouchTracking.TouchActionEventArgs(1, type, location, type != Questionnaire.Core.TouchTracking.TouchActionType.Released));
+                HostLoop.RunUntilIdle();
             }
         }
 
@@ -489,6 +521,8 @@ namespace Example
                 case SfListView _:
                 case ListView _:
                     return "List " + (element.StyleId ?? "");
+                case SkiaSharp.Views.Forms.SKCanvasView canvas:
+                    return "Canvas " + canvas.StyleId;
             }
 
             return null;

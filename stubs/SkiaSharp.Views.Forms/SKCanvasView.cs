@@ -1,5 +1,5 @@
 // Stand-in for SkiaSharp.Views.Forms (SKCanvasView, SKPaintSurfaceEventArgs): the view paints on a real raster SKSurface
-// of its laid-out size (1080 x 1080 before any layout); InvalidateSurface repaints on the main loop.
+// of its laid-out size (its requested size, 1080 x 1080 when none, once it is on a page); InvalidateSurface repaints on the main loop.
 using System;
 using System.Threading;
 using Xamarin.Forms;
@@ -41,6 +41,15 @@ namespace SkiaSharp.Views.Forms
             if (Interlocked.Exchange(ref _queued, 1) == 0)
             {
                 HostLoop.Post(Paint);
+            }
+        }
+
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            if (Parent != null && Width <= 0)
+            {
+                SetBounds(new Rectangle(0, 0, WidthRequest > 0 ? WidthRequest : 1080, HeightRequest > 0 ? HeightRequest : 1080));
             }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Core (Element, NameScope): the element tree, parents, BindingContext inheritance, resource lookup and names.
+// Stand-in for Xamarin.Forms.Core (Element, Effect, RoutingEffect, NameScope): the element tree, parents, BindingContext inheritance, resource lookup and names.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -58,6 +58,9 @@ namespace Xamarin.Forms
                 OnPropertyChanged();
             }
         }
+
+        /// <summary>The platform effects attached to the element (the host plays their platform side).</summary>
+        public IList<Effect> Effects { get; } = new List<Effect>();
 
         /// <summary>The visual children (content, layout children, list cells, a cell's view): what the host walks.</summary>
         public virtual IReadOnlyList<Element> LogicalChildren => _none;
@@ -190,6 +193,24 @@ namespace Xamarin.Forms
                 OnChildAdded(value);
             }
         }
+    }
+
+    public class Effect
+    {
+        internal Effect()
+        {
+        }
+    }
+
+    /// <summary>An effect whose platform part is found by its name (here: the console host).</summary>
+    public class RoutingEffect : Effect
+    {
+        protected RoutingEffect(string effectId)
+        {
+            ResolveId = effectId;
+        }
+
+        public string ResolveId { get; }
     }
 
     /// <summary>A collection that tells its owner when items come and go (layout children, gestures, behaviors...).</summary>

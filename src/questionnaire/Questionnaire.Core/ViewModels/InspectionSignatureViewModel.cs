@@ -19,5 +19,12 @@ namespace Questionnaire.Core.ViewModels
             DocId = docId;
             IsInspectorProfile = isInspectorProfile;
         }
+
+        // The signature page signed: the caller stores the JPEG (the inspector's profile, the inspection or an answer).
+        public void Save(byte[] jpeg)
+        {
+            Saving?.Invoke(this, new EventArgs<byte[]>(jpeg));
+            RequestBack();
+        }
     }
 }
