@@ -9,6 +9,7 @@ using Syncfusion.ListView.XForms;
 using Syncfusion.SfPicker.XForms;
 using Syncfusion.XForms.ComboBox;
 using Syncfusion.XForms.PopupLayout;
+using Syncfusion.SfPdfViewer.XForms;
 
 namespace Example
 {
@@ -147,6 +148,16 @@ namespace Example
         {
             var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             var element = words.Length > 2 ? Find(words[0]) : null;
+            if (element is SfPdfViewer viewer)
+            {
+                if (!viewer.SendInk(words.Skip(1).Select(ParsePoint).ToList()))
+                {
+                    _out.WriteLine("?? the viewer draws in Ink mode only");
+                }
+
+                return;
+            }
+
             while (element != null && !element.Effects.OfType<Questionnaire.Core.TouchTracking.TouchEffect>().Any())
             {
                 element = element.Parent;
@@ -161,13 +172,18 @@ namespace Example
             var effect = element.Effects.OfType<Questionnaire.Core.TouchTracking.TouchEffect>().First();
             for (int i = 1; i < words.Length; i++)
             {
-                var xy = words[i].Split(',');
                 var type = i == 1 ? Questionnaire.Core.TouchTracking.TouchActionType.Pressed
                     : i == words.Length - 1 ? Questionnaire.Core.TouchTracking.TouchActionType.Released : Questionnaire.Core.TouchTracking.TouchActionType.Moved;
-                var location = new Point(double.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture));
+                var location = ParsePoint(words[i]);
                 effect.OnTouchAction(element, new Questionnaire.Core.TouchTracking.TouchActionEventArgs(1, type, location, type != Questionnaire.Core.TouchTracking.TouchActionType.Released));
                 HostLoop.RunUntilIdle();
             }
+        }
+
+        static Point ParsePoint(string xy)
+        {
+            var parts = xy.Split(',');
+            return new Point(double.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
         }
 
         void Back()
@@ -240,6 +256,13 @@ namespace Example
                     ((ListView)list).RaiseItemTapped(index);
                 }
 
+                return;
+            }
+
+            var at = target.LastIndexOf(' ');
+            if (kind == "tap" && at > 0 && Find(target.Substring(0, at)) is SfPdfViewer pdf)
+            {
+                pdf.SendTapped(pdf.PageNumber, ParsePoint(target.Substring(at + 1)));
                 return;
             }
 
@@ -539,6 +562,8 @@ namespace Example
                     return "List " + (element.StyleId ?? "");
                 case SkiaSharp.Views.Forms.SKCanvasView canvas:
                     return "Canvas " + canvas.StyleId;
+                case SfPdfViewer viewer:
+                    return "PDF " + viewer.StyleId + ": page " + viewer.PageNumber + " of " + viewer.PageCount + " (" + viewer.AnnotationMode + ")";
             }
 
             return null;

@@ -38,46 +38,6 @@ namespace Questionnaire.Core.Pages
             await lv_questionSupplement.RefreshItemSource();
         }
 
-        // Swipe template of the photo list: an Edit and a Delete button bound to the page model's photo commands.
-        private View CreatePhotoSwipeTemplate()
-        {
-            var swipeLayout = new StackLayout
-            {
-                Style = FindStyle("SwipeStackLayoutStyle"),
-                Orientation = StackOrientation.Vertical,
-                VerticalOptions = LayoutOptions.Center
-            };
-
-            var editCellGrid = new Grid { Style = FindStyle("SwipeCellGridStyle") };
-            var editInnerGrid = new Grid { Style = FindStyle("SwipeCellGridStyle") };
-            var editButton = new Button
-            {
-                Text = "Edit",
-                Style = FindStyle("SwipeButtonTextStyle")
-            };
-            editButton.SetBinding(Button.CommandProperty, new Binding("BindingContext.EditPhotoCommand", source: ImageListView1));
-            editButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
-            editInnerGrid.Children.Add(editButton);
-            editCellGrid.Children.Add(editInnerGrid);
-            swipeLayout.Children.Add(editCellGrid);
-
-            var deleteCellGrid = new Grid { Style = FindStyle("SwipeCellGridStyle") };
-            var deleteInnerGrid = new Grid { Style = FindStyle("SwipeCellGridStyle") };
-            var deleteButton = new Button
-            {
-                Text = "Delete",
-                Style = FindStyle("SwipeButtonTextStyle"),
-                BackgroundColor = Color.Red
-            };
-            deleteButton.SetBinding(Button.CommandProperty, new Binding("BindingContext.DeletePhotoCommand", source: ImageListView1));
-            deleteButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
-            deleteInnerGrid.Children.Add(deleteButton);
-            deleteCellGrid.Children.Add(deleteInnerGrid);
-            swipeLayout.Children.Add(deleteCellGrid);
-
-            return swipeLayout;
-        }
-
         private Style FindStyle(string key)
         {
             if (Resources != null && Resources.TryGetValue(key, out var pageValue))

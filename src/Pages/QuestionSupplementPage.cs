@@ -16,6 +16,7 @@ namespace Questionnaire.Core.Pages {
 				{ "IsPdfConverter", new IsPdfConverter() },
 				{ "IsImageConverter", new IsImageConverter() }
 			};
+			Resources.MergedDictionaries.Add(Application.Current.Resources);
 			Title = "";
 
 			var mainGrid = new Grid { Style = StyleOf("PageStyle") };

@@ -53,6 +53,107 @@ namespace Questionnaire.Core.Pages
             return new ViewCell { View = frame_Frame };
         }
 
+        // Swipe template of the photo list: an Edit and a Delete button bound to the page model's photo commands.
+        private View CreatePhotoSwipeTemplate()
+        {
+            var swipeLayout = new StackLayout
+            {
+                Style = FindStyle("SwipeStackLayoutStyle"),
+                Orientation = StackOrientation.Vertical,
+                VerticalOptions = LayoutOptions.Center
+            };
+
+            var editCellGrid = new Grid { Style = FindStyle("SwipeCellGridStyle") };
+            var editInnerGrid = new Grid { Style = FindStyle("SwipeCellGridStyle") };
+            var editButton = new Button
+            {
+                Text = "Edit",
+                Style = FindStyle("SwipeButtonTextStyle")
+            };
+            editButton.SetBinding(Button.CommandProperty, new Binding("BindingContext.EditPhotoCommand", source: ImageListView1));
+            editButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
+            editInnerGrid.Children.Add(editButton);
+            editCellGrid.Children.Add(editInnerGrid);
+            swipeLayout.Children.Add(editCellGrid);
+
+            var deleteCellGrid = new Grid { Style = FindStyle("SwipeCellGridStyle") };
+            var deleteInnerGrid = new Grid { Style = FindStyle("SwipeCellGridStyle") };
+            var deleteButton = new Button
+            {
+                Text = "Delete",
+                Style = FindStyle("SwipeButtonTextStyle"),
+                BackgroundColor = Color.Red
+            };
+            deleteButton.SetBinding(Button.CommandProperty, new Binding("BindingContext.DeletePhotoCommand", source: ImageListView1));
+            deleteButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
+            deleteInnerGrid.Children.Add(deleteButton);
+            deleteCellGrid.Children.Add(deleteInnerGrid);
+            swipeLayout.Children.Add(deleteCellGrid);
+
+            return swipeLayout;
+        }
+
+        private DataTemplate LoadDataTemplate()
+        {
+            DataTemplate template = new DataTemplate(() =>
+            {
+                StackLayout stackLayout = new StackLayout()
+            {
+                Style = FindStyle("SwipeStackLayoutStyle"),
+                Orientation = StackOrientation.Vertical,
+                VerticalOptions = LayoutOptions.Center
+            };
+
+                Grid grid = new Grid()
+                {
+                    Style = FindStyle("SwipeCellGridStyle")
+                };
+
+                Grid editGrid = new Grid()
+                {
+                    Style = FindStyle("SwipeCellGridStyle")
+                };
+
+                Grid rightGrid = new Grid()
+                {
+                    Style = FindStyle("SwipeCellGridStyle")
+                };
+
+                Grid deleteGrid = new Grid()
+                {
+                    Style = FindStyle("SwipeCellGridStyle")
+                };
+
+                Button editButton = new Button()
+                {
+                    Text = "Edit",
+                    Style = FindStyle("SwipeButtonTextStyle")
+                };
+                editButton.SetBinding(Button.CommandProperty, new Binding("BindingContext.EditPdfCommand", source: PdfListView1));
+                editButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
+
+                Button deleteButton = new Button()
+                {
+                    Text = "Delete",
+                    Style = FindStyle("SwipeButtonTextStyle"),
+                    BackgroundColor = Color.Red
+                };
+                deleteButton.SetBinding(Button.CommandProperty, new Binding("BindingContext.DeletePdfCommand", source: PdfListView1));
+                deleteButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
+
+                editGrid.Children.Add(editButton);
+                grid.Children.Add(editGrid);
+                stackLayout.Children.Add(grid);
+
+                deleteGrid.Children.Add(deleteButton);
+                rightGrid.Children.Add(deleteGrid);
+                stackLayout.Children.Add(rightGrid);
+                
+                return stackLayout;
+            });
+            return template;
+        }
+
         /// <summary>
         /// Looks up a style by key in the page resources, then in the application resources.
         /// </summary>

@@ -13,3 +13,5 @@ namespace Xamarin.CommunityToolkit.ObjectModel { internal static class Namespace
 namespace Acr.UserDialogs.Impl { internal static class NamespaceAnchor { } }
 namespace Util { internal static class NamespaceAnchor { } }
 namespace Questionnaire.Core.Interfaces { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Resources { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Controllers { internal static class NamespaceAnchor { } }

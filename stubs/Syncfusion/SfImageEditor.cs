@@ -1,4 +1,5 @@
-// Stand-in for Syncfusion.SfImageEditor.XForms (SfImageEditor): overlays images and texts on the source image and saves the result, drawn with SkiaSharp.
+// Stand-in for Syncfusion.SfImageEditor.XForms (SfImageEditor): overlays images and texts on the source image and saves the result, drawn with SkiaSharp;
+// its toolbar is two buttons, Rotate (the image a quarter turn clockwise) and Save.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,6 +49,10 @@ namespace Syncfusion.SfImageEditor.XForms
         public TextEffects TextEffects { get; set; }
     }
 
+    public class ItemSelectedEventArgs : EventArgs
+    {
+    }
+
     public class ImageSavingEventArgs : EventArgs
     {
         public Stream Stream { get; set; }
@@ -62,7 +67,26 @@ namespace Syncfusion.SfImageEditor.XForms
         private readonly List<View> _customViews = new List<View>();
         private readonly List<KeyValuePair<string, TextSettings>> _texts = new List<KeyValuePair<string, TextSettings>>();
 
+        private readonly List<Element> _toolbar = new List<Element>();
+        private int _quarterTurns;
+
+        public SfImageEditor()
+        {
+            var rotate = new Button { Text = "Rotate" };
+            rotate.Clicked += (s, e) => _quarterTurns = (_quarterTurns + 1) % 4;
+            var save = new Button { Text = "Save" };
+            save.Clicked += (s, e) => Save();
+            _toolbar.Add(rotate);
+            _toolbar.Add(save);
+            OnChildAdded(rotate);
+            OnChildAdded(save);
+        }
+
         public event EventHandler<ImageSavingEventArgs> ImageSaving;
+
+        public event EventHandler<ItemSelectedEventArgs> ItemSelected;
+
+        public override IReadOnlyList<Element> LogicalChildren => _toolbar;
 
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
 
@@ -93,7 +117,7 @@ namespace Syncfusion.SfImageEditor.XForms
         public void Save()
         {
             byte[] jpeg;
-            using (var source = Decode(Source))
+            using (var source = Turn(Decode(Source), _quarterTurns))
             {
                 int width = source?.Width ?? (int)Math.Max(1, WidthRequest);
                 int height = source?.Height ?? (int)Math.Max(1, HeightRequest);
@@ -127,6 +151,24 @@ namespace Syncfusion.SfImageEditor.XForms
                 Directory.CreateDirectory(PicturesFolder);
                 File.WriteAllBytes(Path.Combine(PicturesFolder, "ImageEditor_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".jpg"), jpeg);
             }
+        }
+
+        private static SKBitmap Turn(SKBitmap bitmap, int quarterTurns)
+        {
+            if (bitmap == null || quarterTurns == 0)
+            {
+                return bitmap;
+            }
+            var odd = quarterTurns % 2 == 1;
+            var turned = new SKBitmap(odd ? bitmap.Height : bitmap.Width, odd ? bitmap.Width : bitmap.Height);
+            using (var canvas = new SKCanvas(turned))
+            {
+                canvas.Translate(turned.Width / 2f, turned.Height / 2f);
+                canvas.RotateDegrees(90 * quarterTurns);
+                canvas.DrawBitmap(bitmap, -bitmap.Width / 2f, -bitmap.Height / 2f);
+            }
+            bitmap.Dispose();
+            return turned;
         }
 
         private static void DrawView(SKCanvas canvas, View view, int width, int height)

@@ -6,7 +6,7 @@ namespace Questionnaire.Core.Pages
 {
     public partial class QuestionSupplementPage : BasePage<QuestionSupplementViewModel>
     {
-        private DataTemplate LoadDataTemplate()
+        private DataTemplate LoadPdfItemTemplate()
         {
             DataTemplate dataTemplate = new DataTemplate(() =>
             {
