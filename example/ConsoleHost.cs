@@ -142,8 +142,8 @@ namespace Example
             }
         }
 
-        // `draw TARGET x1,y1 x2,y2 ...`: one finger pressed at the first point, moved through the others, released at
-        // the last, reported by the touch effect on TARGET or on the nearest element above it that has one.
+        // `draw TARGET x1,y1 x2,y2 ...`: one finger pressed at the first point, moved through the others and released
+        // at the last, reported by the touch effect on TARGET or on the nearest element above it that has one.
         void Draw(string rest)
         {
             var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -170,11 +170,11 @@ namespace Example
             }
 
             var effect = element.Effects.OfType<Questionnaire.Core.TouchTracking.TouchEffect>().First();
-            for (int i = 1; i < words.Length; i++)
+            for (int i = 1; i <= words.Length; i++)
             {
                 var type = i == 1 ? Questionnaire.Core.TouchTracking.TouchActionType.Pressed
-                    : i == words.Length - 1 ? Questionnaire.Core.TouchTracking.TouchActionType.Released : Questionnaire.Core.TouchTracking.TouchActionType.Moved;
-                var location = ParsePoint(words[i]);
+                    : i == words.Length ? Questionnaire.Core.TouchTracking.TouchActionType.Released : Questionnaire.Core.TouchTracking.TouchActionType.Moved;
+                var location = ParsePoint(words[Math.Min(i, words.Length - 1)]);
                 effect.OnTouchAction(element, new Questionnaire.Core.TouchTracking.TouchActionEventArgs(1, type, location, type != Questionnaire.Core.TouchTracking.TouchActionType.Released));
                 HostLoop.RunUntilIdle();
             }
@@ -430,7 +430,7 @@ namespace Example
                         return (View)e;
                     }
 
-                    found |= e is Label && Names(e).Contains(target);
+                    found |= e is Label && Names(e).Any(n => n?.Trim() == target);
                 }
             }
 

@@ -124,6 +124,12 @@ namespace Syncfusion.XForms.PopupLayout
         }
     }
 
+    public enum AppearanceMode
+    {
+        OneButton,
+        TwoButton
+    }
+
     /// <summary>The popup's frame: a header title, the content made from ContentTemplate, and accept/decline buttons.</summary>
     public class PopupView : ContentView
     {
@@ -148,6 +154,11 @@ namespace Syncfusion.XForms.PopupLayout
         public string AcceptButtonText { get => (string)GetValue(AcceptButtonTextProperty); set => SetValue(AcceptButtonTextProperty, value); }
 
         public ICommand AcceptCommand { get => (ICommand)GetValue(AcceptCommandProperty); set => SetValue(AcceptCommandProperty, value); }
+
+        /// <summary>TwoButton adds the decline button, which only closes the popup.</summary>
+        public AppearanceMode AppearanceMode { get; set; }
+
+        public string DeclineButtonText { get; set; } = "DECLINE";
 
         /// <summary>Builds what the popup shows; its BindingContext is the popup's.</summary>
         internal void Realize()
@@ -186,6 +197,10 @@ namespace Syncfusion.XForms.PopupLayout
                     }
                     layout.Dismiss();
                 }));
+                if (AppearanceMode == AppearanceMode.TwoButton)
+                {
+                    footer.Children.Add(FooterButton(DeclineButtonText, layout.Dismiss));
+                }
                 frame.Children.Add(footer);
             }
             Content = frame;
