@@ -425,7 +425,7 @@ namespace Example
                 var found = false;
                 foreach (var e in Walk(root))
                 {
-                    if ((e is InputView || e is SfComboBox || e is SfPicker) && (found || Names(e).Contains(target)))
+                    if ((e is InputView || e is SfComboBox || e is SfPicker) && (found || Names(e).Contains(target) || e.GetType().Name == target))
                     {
                         return (View)e;
                     }
@@ -562,6 +562,8 @@ namespace Example
                     return "List " + (element.StyleId ?? "");
                 case SkiaSharp.Views.Forms.SKCanvasView canvas:
                     return "Canvas " + canvas.StyleId;
+                case Image _:
+                    return "Image";
                 case SfPdfViewer viewer:
                     return "PDF " + viewer.StyleId + ": page " + viewer.PageNumber + " of " + viewer.PageCount + " (" + viewer.AnnotationMode + ")";
             }
