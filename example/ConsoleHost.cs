@@ -9,6 +9,7 @@ using Syncfusion.ListView.XForms;
 using Syncfusion.SfPicker.XForms;
 using Syncfusion.XForms.ComboBox;
 using Syncfusion.XForms.PopupLayout;
+using Syncfusion.SfPdfViewer.XForms;
 
 namespace Example
 {
@@ -134,6 +135,9 @@ namespace Example
 
                     ((InputView)input).SendTextInput(typed.Length > 1 ? typed[1] : "");
                     return;
+                case "draw":
+                    Draw(rest);
+                    return;
                 case "tap":
                 case "hold":
                 case "swipe":
@@ -143,6 +147,50 @@ namespace Example
                     _out.WriteLine("?? unknown command " + parts[0]);
                     return;
             }
+        }
+
+        // `draw TARGET x1,y1 x2,y2 ...`: one finger pressed at the first point, moved through the others and released
+        // at the last, reported by the touch effect on TARGET or on the nearest element above it that has one.
+        void Draw(string rest)
+        {
+            var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var element = words.Length > 2 ? Find(words[0]) : null;
+            if (element is SfPdfViewer viewer)
+            {
+                if (!viewer.SendInk(words.Skip(1).Select(ParsePoint).ToList()))
+                {
+                    _out.WriteLine("?? the viewer draws in Ink mode only");
+                }
+
+                return;
+            }
+
+            while (element != null && !element.Effects.OfType<Questionnaire.Core.TouchTracking.TouchEffect>().Any())
+            {
+                element = element.Parent;
+            }
+
+            if (element == null)
+            {
+                _out.WriteLine("?? nothing to draw on: draw TARGET x1,y1 x2,y2 ...");
+                return;
+            }
+
+            var effect = element.Effects.OfType<Questionnaire.Core.TouchTracking.TouchEffect>().First();
+            for (int i = 1; i <= words.Length; i++)
+            {
+                var type = i == 1 ? Questionnaire.Core.TouchTracking.TouchActionType.Pressed
+                    : i == words.Length ? Questionnaire.Core.TouchTracking.TouchActionType.Released : Questionnaire.Core.TouchTracking.TouchActionType.Moved;
+                var location = ParsePoint(words[Math.Min(i, words.Length - 1)]);
+                effect.OnTouchAction(element, new Questionnaire.Core.TouchTracking.TouchActionEventArgs(1, type, location, type != Questionnaire.Core.TouchTracking.TouchActionType.Released));
+                HostLoop.RunUntilIdle();
+            }
+        }
+
+        static Point ParsePoint(string xy)
+        {
+            var parts = xy.Split(',');
+            return new Point(double.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
         }
 
         void Back()
@@ -215,6 +263,13 @@ namespace Example
                     ((ListView)list).RaiseItemTapped(index);
                 }
 
+                return;
+            }
+
+            var at = target.LastIndexOf(' ');
+            if (kind == "tap" && at > 0 && Find(target.Substring(0, at)) is SfPdfViewer pdf)
+            {
+                pdf.SendTapped(pdf.PageNumber, ParsePoint(target.Substring(at + 1)));
                 return;
             }
 
@@ -378,12 +433,12 @@ namespace Example
                 var found = false;
                 foreach (var e in Walk(root))
                 {
-                    if ((e is InputView || e is SfComboBox || e is SfPicker) && (found || Names(e).Contains(target)))
+                    if ((e is InputView || e is SfComboBox || e is SfPicker) && (found || Names(e).Contains(target) || e.GetType().Name == target))
                     {
                         return (View)e;
                     }
 
-                    found |= e is Label && Names(e).Contains(target);
+                    found |= e is Label && Names(e).Any(n => n?.Trim() == target);
                 }
             }
 
@@ -525,6 +580,12 @@ namespace Example
                 case SfListView _:
                 case ListView _:
                     return "List " + (element.StyleId ?? "");
+                case SkiaSharp.Views.Forms.SKCanvasView canvas:
+                    return "Canvas " + canvas.StyleId;
+                case Image _:
+                    return "Image";
+                case SfPdfViewer viewer:
+                    return "PDF " + viewer.StyleId + ": page " + viewer.PageNumber + " of " + viewer.PageCount + " (" + viewer.AnnotationMode + ")";
             }
 
             return null;

@@ -24,3 +24,4 @@ namespace Questionnaire.Controls { internal static class NamespaceAnchor { } }
 namespace Utilities { internal static class NamespaceAnchor { } }
 namespace Questionnaire.Core.Parameters { internal static class NamespaceAnchor { } }
 namespace Questionnaire.Resx { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Controllers { internal static class NamespaceAnchor { } }
