@@ -6,6 +6,8 @@ using Acr.UserDialogs;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Syncfusion.ListView.XForms;
+using Questionnaire.Core.CustomControls;
+using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.ComboBox;
 using Syncfusion.XForms.PopupLayout;
 
@@ -223,6 +225,12 @@ namespace Example
                 case Switch toggle:
                     toggle.IsToggled = !toggle.IsToggled;
                     return true;
+                case SfCheckBox checkbox:
+                    checkbox.SendTapped();
+                    return true;
+                case Label label when label.Parent is Layout<View> layout && layout.Children.SkipWhile(c => c != label).Skip(1).FirstOrDefault() is Switch next:
+                    next.IsToggled = !next.IsToggled;
+                    return true;
             }
 
             for (var e = element; e != null; e = e.Parent)
@@ -345,6 +353,10 @@ namespace Example
                     break;
                 case Switch _:
                     yield return "switch";
+                    break;
+                case SfCheckBox checkbox:
+                    yield return "checkbox";
+                    yield return "checkbox" + (checkbox.TabIndex + 1);
                     break;
             }
         }
@@ -492,13 +504,18 @@ namespace Example
                 case Editor editor:
                     return "Editor " + (editor.StyleId ?? editor.AutomationId ?? editor.Placeholder) + ": " + editor.Text;
                 case Button button:
-                    return "[" + (string.IsNullOrEmpty(button.Text) && button.ImageSource != null ? SourceName(button.ImageSource) : button.Text) + "]";
+                    var chosen = button.Parent is BindableButtonGroup group && group.Children.IndexOf(button) == group.SelectedIndex ? "*" : "";
+                    return "[" + chosen + (string.IsNullOrEmpty(button.Text) && button.ImageSource != null ? SourceName(button.ImageSource) : button.Text) + "]";
+                case SfCheckBox checkbox:
+                    return checkbox.IsChecked == true ? "[x]" : "[ ]";
                 case ImageButton imageButton:
                     return "[ImageButton " + (imageButton.AutomationId ?? SourceName(imageButton.Source)) + "]";
                 case Switch toggle:
                     return toggle.IsToggled ? "[x]" : "[ ]";
                 case SfComboBox combo:
                     return "ComboBox " + (combo.StyleId ?? combo.AutomationId) + ": " + combo.Text + " [" + string.Join("/", combo.DisplayTexts) + "]";
+                case SfListView sf when sf.ScrolledToItem != null:
+                    return "List " + (element.StyleId ?? "") + " (at #" + (sf.DisplayItems.ToList().IndexOf(sf.ScrolledToItem) + 1) + ")";
                 case SfListView _:
                 case ListView _:
                     return "List " + (element.StyleId ?? "");

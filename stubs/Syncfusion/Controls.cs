@@ -1,4 +1,4 @@
-// Stand-in for the smaller Syncfusion controls: SfCircularProgressBar.
+// Stand-in for the smaller Syncfusion controls: SfCircularProgressBar, SfCheckBox.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,5 +32,43 @@ namespace Syncfusion.XForms.ProgressBar
         public double IndicatorInnerRadius { get => (double)GetValue(IndicatorInnerRadiusProperty); set => SetValue(IndicatorInnerRadiusProperty, value); }
 
         public bool ShowProgressValue { get => (bool)GetValue(ShowProgressValueProperty); set => SetValue(ShowProgressValueProperty, value); }
+    }
+}
+
+namespace Syncfusion.XForms.Buttons
+{
+    public class StateChangedEventArgs : EventArgs
+    {
+        public StateChangedEventArgs(bool? isChecked)
+        {
+            IsChecked = isChecked;
+        }
+
+        public bool? IsChecked { get; }
+    }
+
+    public class SfCheckBox : View
+    {
+        public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(nameof(IsChecked), typeof(bool?), typeof(SfCheckBox), false, BindingMode.TwoWay,
+            propertyChanged: (b, o, n) => ((SfCheckBox)b).StateChanged?.Invoke(b, new StateChangedEventArgs((bool?)n)));
+        public static readonly BindableProperty CheckedColorProperty = BindableProperty.Create(nameof(CheckedColor), typeof(Color), typeof(SfCheckBox), Color.Default);
+        public static readonly BindableProperty UncheckedColorProperty = BindableProperty.Create(nameof(UncheckedColor), typeof(Color), typeof(SfCheckBox), Color.Default);
+
+        public event EventHandler<StateChangedEventArgs> StateChanged;
+
+        public bool? IsChecked { get => (bool?)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
+
+        public Color CheckedColor { get => (Color)GetValue(CheckedColorProperty); set => SetValue(CheckedColorProperty, value); }
+
+        public Color UncheckedColor { get => (Color)GetValue(UncheckedColorProperty); set => SetValue(UncheckedColorProperty, value); }
+
+        /// <summary>For the host: the user tapped the box (it toggles, unless disabled).</summary>
+        public void SendTapped()
+        {
+            if (IsEnabled)
+            {
+                IsChecked = IsChecked != true;
+            }
+        }
     }
 }

@@ -2,7 +2,6 @@
 namespace Syncfusion.SfComboBox.XForms { internal static class NamespaceAnchor { } }
 namespace Syncfusion.SfPopupLayout.XForms { internal static class NamespaceAnchor { } }
 namespace Syncfusion.Buttons.XForms { internal static class NamespaceAnchor { } }
-namespace Syncfusion.XForms.Buttons { internal static class NamespaceAnchor { } }
 namespace Syncfusion.SfPicker.XForms { internal static class NamespaceAnchor { } }
 namespace Syncfusion.Data.Extensions { internal static class NamespaceAnchor { } }
 

@@ -42,5 +42,143 @@ namespace Questionnaire.Tests
                 Assert.Contains("Entry : Fence check | Entry : done", general);
             }
         }
+
+        [Fact]
+        public void NumberAnswersFeedTheFormulaAndExpressionsAndANonNumberLeavesTheAnswerAsItWas()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed(Then("tap #2", "type #5 40", "type #6 60", "type #9 abc", "type #10 3", "type #10/2 5"));
+
+                Assert.Equal(2400.0, (double)Question(phone, 10117)["answer"]);
+                Assert.Equal("True", (string)Question(phone, 10118)["answer"]);
+                Assert.Contains("#7 Label: Roof area | Entry : 2400", Phone.Screen(output, "type #10/2 5"));
+                // Number: the converter cannot read "abc", so the entry shows it but the answer stays blank and incomplete.
+                Assert.Contains("Roof vents | [required.png] | [] | [notedefault.png] | [cameradefault.png] | Entry : abc", Phone.Screen(output, "type #9 abc"));
+                Assert.Equal("", (string)Question(phone, 10119)["answer"]);
+                Assert.True((bool)Question(phone, 10119)["incomplete"]);
+                Assert.Equal("3|5", (string)Question(phone, 10120)["answer"]);
+                Assert.False((bool)Question(phone, 10120)["incomplete"]);
+            }
+        }
+
+        [Fact]
+        public void ChoiceAnswersRadioCheckboxGridRadioAndTimestampAreSaved()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed(Then("tap #2", "tap #1/Yes", "back", "tap #1", "tap #7/checkbox", "type #6 08:30", "back",
+                    "tap #4", "tap #2/checkbox2"));
+
+                Assert.Contains("[Not answered] | [*Yes] | [No]", Phone.Screen(output, "tap #1/Yes"));
+                Assert.Equal(1, (int)Question(phone, 10111)["answer"]);
+                Assert.False((bool)Question(phone, 10111)["incomplete"]);
+                Assert.True((bool)Question(phone, 10107)["answer"]);
+                Assert.Equal("user: 08:30", (string)Question(phone, 10106)["answer"][0]);
+                Assert.Contains("#2 Label: Condition | [ ] | [x] | [ ]", Phone.Screen(output, "tap #2/checkbox2"));
+                Assert.Equal(1, (int)Question(phone, 10129)["answer"]);
+                Assert.False((bool)Question(phone, 10129)["incomplete"]);
+            }
+        }
+
+        [Fact]
+        public void SwipeOptionsSetNAFailedAndForwardToNext()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Refreshed(Then("tap #1", "swipe #4 right", "tap #4/N/A", "swipe #5 right", "tap #5/Inspection Failed", "tap #5/Forward To Next"));
+
+                Assert.True((bool)Question(phone, 10104)["na"]);
+                Assert.True((bool)Question(phone, 10105)["inspectionFailed"]);
+                Assert.True((bool)Question(phone, 10105)["passToFutureInspection"]);
+                Assert.False((bool)Question(phone, 10105)["na"]);
+            }
+        }
+
+        [Fact]
+        public void QuickAcceptAnswersARadioWithItsValue()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed(Then("tap #2", "swipe #1 left", "tap #1/Q/A"));
+
+                Assert.Contains("swiped: [Remove Note/Photo] | [Q/A]", Phone.Screen(output, "swipe #1 left"));
+                Assert.Contains("[*Yes]", Phone.Screen(output, "tap #1/Q/A"));
+                Assert.Equal(1, (int)Question(phone, 10111)["answer"]);
+            }
+        }
+
+        [Fact]
+        public void RemoveNoteAndPhotosClearsTheCommentAndTheFailedFlag()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Refreshed(Then("tap #1", "swipe #5 right", "tap #5/Inspection Failed", "swipe #5 left", "tap #5/Remove Note/Photo"));
+
+                Assert.False((bool)Question(phone, 10105)["inspectionFailed"]);
+                Assert.Equal("", (string)Question(phone, 10105)["commentText"]);
+            }
+        }
+
+        [Fact]
+        public void TappingAQuestionCollapsesAndExpandsItsAnswer()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed(Then("tap #1", "tap #4/Site superintendent name", "show", "tap #4/Site superintendent name"));
+
+                Assert.DoesNotContain("Site superintendent name | [required.png] | [] | [notedefault.png] | [cameradefault.png] | Entry", Phone.Screen(output, "show"));
+                Assert.Contains("Site superintendent name | [required.png] | [] | [notedefault.png] | [cameradefault.png] | Entry :", Phone.Screen(output, "tap #4/Site superintendent name"));
+            }
+        }
+
+        [Fact]
+        public void TheSectionMenuJumpsToTheChosenQuestion()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed(Then("tap #2", "tap Section Menu", "tap #9"));
+
+                Assert.Contains("== SelectionPage ==", Phone.Screen(output, "tap Section Menu"));
+                Assert.Contains("#9 Label: Roof vents", Phone.Screen(output, "tap Section Menu"));
+                Assert.Contains("List MainListView (at #9)", Phone.Screen(output, "tap #9"));
+            }
+        }
+
+        [Fact]
+        public void AnswersThatOpenAnotherPageRequestTheirViewModels()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed(Then("tap #2", "tap #2/dropdown.png", "tap #5/cameradefault.png", "tap #6/notedefault.png"));
+
+                Assert.Contains("No page shows DropdownViewModel", Phone.Screen(output, "tap #2/dropdown.png"));
+                Assert.Contains("No page shows QuestionSupplementViewModel", Phone.Screen(output, "tap #5/cameradefault.png"));
+                Assert.Contains("No page shows QuestionSupplementViewModel", Phone.Screen(output, "tap #6/notedefault.png"));
+            }
+        }
+
+        [Fact]
+        public void TheSectionsMenuListsRunOnTheQuestionPage()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed(Then("tap hamburgerblack.png", "tap Incomplete", "back", "tap hamburgerblack.png", "tap Inc Mandatory", "back",
+                    "tap hamburgerblack.png", "tap Header", "back", "tap hamburgerblack.png", "tap NRI", "back",
+                    "tap hamburgerblack.png", "tap Failed Items", "back", "tap hamburgerblack.png", "tap Photos"));
+
+                var incomplete = Phone.Screen(output, "tap Incomplete");
+                Assert.Contains("== QuestionPage ==", incomplete);
+                Assert.Contains("General notes", incomplete);
+                Assert.DoesNotContain("Builder", incomplete);
+                var mandatory = Phone.Screen(output, "tap Inc Mandatory");
+                Assert.Contains("Site superintendent name", mandatory);
+                Assert.DoesNotContain("General notes", mandatory);
+                Assert.Contains("== QuestionPage ==", Phone.Screen(output, "tap Header"));
+                Assert.Contains("== QuestionPage ==", Phone.Screen(output, "tap NRI"));
+                Assert.Contains("== QuestionPage ==", Phone.Screen(output, "tap Failed Items"));
+                Assert.Contains("== QuestionPage ==", Phone.Screen(output, "tap Photos"));
+            }
+        }
     }
 }

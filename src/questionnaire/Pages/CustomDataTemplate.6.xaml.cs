@@ -78,7 +78,7 @@ namespace Questionnaire.Core.Pages
                     IsEnabled = true,
                     MaxLength = 1000
                 };
-                answerEntry.SetBinding(Entry.TextProperty, new Binding("EditorText", BindingMode.OneWay));
+                answerEntry.SetBinding(Entry.TextProperty, new Binding("EditorText", BindingMode.TwoWay));
 
                 var unfocusedBehavior = new EventToCommandBehavior();
                 unfocusedBehavior.SetValue(EventToCommandBehavior.EventNameProperty, "Unfocused");

@@ -45,8 +45,10 @@ namespace Xamarin.Forms
         public static readonly Color LightBlue = FromRgb(173, 216, 230);
         public static readonly Color LightSkyBlue = FromRgb(135, 206, 250);
         public static readonly Color Teal = FromRgb(0, 128, 128);
+        public static readonly Color Orange = FromRgb(255, 165, 0);
         public static readonly Color LightYellow = FromRgb(255, 255, 224);
         public static readonly Color Yellow = FromRgb(255, 255, 0);
+        public static readonly Color Navy = FromRgb(0, 0, 128);
         public static readonly Color Purple = FromRgb(128, 0, 128);
 
         public double R { get; }

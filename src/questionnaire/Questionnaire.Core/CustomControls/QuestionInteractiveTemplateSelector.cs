@@ -4,7 +4,8 @@ using Xamarin.Forms;
 namespace Questionnaire.Core.CustomControls
 {
     // Picks a question's cell by its answerControl, from the templates the page hands it (QuestionInteractivePage.xaml
-    // sets one property per kind; QuestionPage takes them from CustomDataTemplate).
+    // sets one property per kind; QuestionPage takes them from CustomDataTemplate). The grid kinds (Checkbox, GridLabel,
+    // GridRadio) have a cell of their own only on the question page.
     public class QuestionInteractiveTemplateSelector : DataTemplateSelector
     {
         public DataTemplate RadioControl { get; set; }
@@ -27,6 +28,7 @@ namespace Questionnaire.Core.CustomControls
         public DataTemplate TimestampControl { get; set; }
         public DataTemplate CanvasViewControl { get; set; }
         public DataTemplate SignatureControl { get; set; }
+        public DataTemplate GridQuestionControl { get; set; }
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
@@ -76,6 +78,10 @@ namespace Questionnaire.Core.CustomControls
                 case "Label":
                 case "Text":
                     return LabelControl;
+                case "Checkbox":
+                case "GridLabel":
+                case "GridRadio":
+                    return GridQuestionControl;
                 default:
                     return null;
             }
