@@ -150,9 +150,10 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Then("tap #2", "tap #2/dropdown.png", "tap #5/cameradefault.png", "tap #6/notedefault.png"));
+                var output = phone.Refreshed(Then("tap #2", "tap #2/dropdown.png", "tap #4/dropdown.png", "tap #5/cameradefault.png", "tap #6/notedefault.png"));
 
                 Assert.Contains("No page shows DropdownViewModel", Phone.Screen(output, "tap #2/dropdown.png"));
+                Assert.Contains("No page shows MultiSelectViewModel", Phone.Screen(output, "tap #4/dropdown.png"));
                 Assert.Contains("No page shows QuestionSupplementViewModel", Phone.Screen(output, "tap #5/cameradefault.png"));
                 Assert.Contains("No page shows QuestionSupplementViewModel", Phone.Screen(output, "tap #6/notedefault.png"));
             }
@@ -170,7 +171,7 @@ namespace Questionnaire.Tests
                 var incomplete = Phone.Screen(output, "tap Incomplete");
                 Assert.Contains("== QuestionPage ==", incomplete);
                 Assert.Contains("General notes", incomplete);
-                Assert.DoesNotContain("Builder", incomplete);
+                Assert.DoesNotContain("Acme Homes", incomplete);
                 var mandatory = Phone.Screen(output, "tap Inc Mandatory");
                 Assert.Contains("Site superintendent name", mandatory);
                 Assert.DoesNotContain("General notes", mandatory);
