@@ -101,6 +101,9 @@ namespace Syncfusion.ListView.XForms
         public static readonly BindableProperty AutoFitModeProperty = BindableProperty.Create(nameof(AutoFitMode), typeof(AutoFitMode), typeof(SfListView), AutoFitMode.None);
         public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(SelectionMode), typeof(SfListView), SelectionMode.Single);
         public static readonly BindableProperty ItemSizeProperty = BindableProperty.Create(nameof(ItemSize), typeof(double), typeof(SfListView), 40d);
+        public static readonly BindableProperty ItemSpacingProperty = BindableProperty.Create(nameof(ItemSpacing), typeof(Thickness), typeof(SfListView), default(Thickness));
+        public static readonly BindableProperty HeaderSizeProperty = BindableProperty.Create(nameof(HeaderSize), typeof(double), typeof(SfListView), 0d);
+        public static readonly BindableProperty ExpandedCommandProperty = BindableProperty.Create(nameof(ExpandedCommand), typeof(System.Windows.Input.ICommand), typeof(SfListView), null);
 
         private readonly List<Cell> _cells = new List<Cell>();
         private readonly List<object> _items = new List<object>();
@@ -133,6 +136,12 @@ namespace Syncfusion.ListView.XForms
         public SelectionMode SelectionMode { get => (SelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
 
         public double ItemSize { get => (double)GetValue(ItemSizeProperty); set => SetValue(ItemSizeProperty, value); }
+
+        public Thickness ItemSpacing { get => (Thickness)GetValue(ItemSpacingProperty); set => SetValue(ItemSpacingProperty, value); }
+
+        public double HeaderSize { get => (double)GetValue(HeaderSizeProperty); set => SetValue(HeaderSizeProperty, value); }
+
+        public System.Windows.Input.ICommand ExpandedCommand { get => (System.Windows.Input.ICommand)GetValue(ExpandedCommandProperty); set => SetValue(ExpandedCommandProperty, value); }
 
         public Syncfusion.DataSource.DataSource DataSource => _dataSource;
 

@@ -14,6 +14,9 @@ namespace Questionnaire.Core.Pages
 
         public TViewModel ViewModel { get; private set; }
 
+        // Set by SubmitPage.xaml: the page shows no title view.
+        public bool HasTitleView { get; set; }
+
         public BasePage()
             : this(_pendingViewModel as TViewModel)
         {
