@@ -87,7 +87,7 @@ namespace Dropbox.Api.Files
             var local = Local(path);
             if (!Directory.Exists(local) && !File.Exists(local))
             {
-                throw new ApiException<GetMetadataError>("path/not_found: " + path);
+                return Task.FromException<Metadata>(new ApiException<GetMetadataError>("path/not_found: " + path));
             }
 
             return Task.FromResult(new Metadata { IsFolder = Directory.Exists(local), PathDisplay = path });
@@ -116,7 +116,7 @@ namespace Dropbox.Api.Files
             var local = Local(path);
             if (!File.Exists(local))
             {
-                throw new ApiException<GetMetadataError>("path/not_found: " + path);
+                return Task.FromException<DownloadResponse>(new ApiException<GetMetadataError>("path/not_found: " + path));
             }
 
             return Task.FromResult(new DownloadResponse(local));

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json;
@@ -25,6 +26,17 @@ namespace Onyx.Office
 
                 var runner = new TaskRunner(storage, data);
                 new Thread(runner.Run) { IsBackground = true, Name = "task-runner" }.Start();
+
+                if (File.Exists(Path.Combine(settings.TlsDir, "server.pem")))
+                {
+                    var certificate = X509Certificate2.CreateFromPemFile(Path.Combine(settings.TlsDir, "server.pem"), Path.Combine(settings.TlsDir, "server.key"));
+                    new Thread(new MailSink(settings.SmtpPort, certificate, Path.Combine(data.ReceivedDir, "mail")).Run) { IsBackground = true, Name = "smtp" }.Start();
+                    new Thread(new TwilioApi(settings.TwilioPort, certificate, Path.Combine(data.ReceivedDir, "sms")).Run) { IsBackground = true, Name = "twilio" }.Start();
+                }
+                else
+                {
+                    Log.Write($"no certificate in {settings.TlsDir} (start.sh makes it): no SMTP sink, no Twilio stand-in");
+                }
 
                 new HttpApi(settings.OfficeUrl, data).Run();
                 return 0;
@@ -50,6 +62,9 @@ namespace Onyx.Office
         public string OfficeUrl { get; private set; }
         public string ConnectionString { get; private set; }
         public string DataDir { get; private set; }
+        public string TlsDir { get; private set; }
+        public int SmtpPort { get; private set; }
+        public int TwilioPort { get; private set; }
 
         public static OfficeSettings FromEnvironment()
         {
@@ -57,7 +72,10 @@ namespace Onyx.Office
             {
                 OfficeUrl = Setting("ONYX_OFFICE_URL", "http://127.0.0.1:5080"),
                 ConnectionString = Setting("AZURE_STORAGE_CONNECTION_STRING", "UseDevelopmentStorage=true"),
-                DataDir = Setting("ONYX_OFFICE_DATA", Path.Combine(AppContext.BaseDirectory, "data"))
+                DataDir = Setting("ONYX_OFFICE_DATA", Path.Combine(AppContext.BaseDirectory, "data")),
+                TlsDir = Setting("ONYX_TLS_DIR", Path.Combine(Path.GetTempPath(), "onyx-tls")),
+                SmtpPort = int.Parse(Setting("ONYX_SMTP_PORT", "2525")),
+                TwilioPort = int.Parse(Setting("ONYX_TWILIO_PORT", "2543"))
             };
         }
 
@@ -103,6 +121,13 @@ namespace Onyx.Office
         public bool IsAdmin { get; set; }
         public string QueueName { get; set; }
         public int GatewayIndex { get; set; }
+        // The inspector's manager (an e-mail of the master data's managers): the office names it, the sign-in does not.
+        public string Manager { get; set; }
+
+        public bool ShouldSerializeManager()
+        {
+            return false;
+        }
 
         [JsonIgnore]
         public string InboxQueue
@@ -140,12 +165,13 @@ namespace Onyx.Office
     public sealed class OfficeData
     {
         public string DataDir { get; private set; }
+        public string ReceivedDir { get; private set; }
         public List<OfficeUser> Users { get; private set; }
         public List<Inspection> Inspections { get; private set; }
 
         public static OfficeData Load(string dataDir)
         {
-            var data = new OfficeData { DataDir = dataDir };
+            var data = new OfficeData { DataDir = dataDir, ReceivedDir = Path.Combine(dataDir, "received") };
             data.Users = JsonConvert.DeserializeObject<List<OfficeUser>>(File.ReadAllText(Path.Combine(dataDir, "users.json")));
             data.Inspections = new List<Inspection>();
             foreach (var path in Directory.GetFiles(Path.Combine(dataDir, "inspections"), "*.json").OrderBy(p => p, StringComparer.Ordinal))

@@ -133,6 +133,14 @@ namespace Onyx.Office
                         InquireInspections(message);
                         break;
 
+                    case "submit":
+                        Submit(message);
+                        break;
+
+                    case "sendToManager":
+                        Keep(message);
+                        break;
+
                     default:
                         Log.Write($"'{action}' not handled by the stand-in, deleted: {message.ToString(Formatting.None)}");
                         break;
@@ -195,6 +203,49 @@ namespace Onyx.Office
                 sent++;
             }
             Log.Write($"inquire inspections from {user.Name}: {sent} inspection(s)");
+
+            // The office names the inspector's manager (from the master data's managers).
+            var manager = JObject.Parse(File.ReadAllText(Path.Combine(_data.DataDir, "masterdata.json")))["managers"]?
+                .FirstOrDefault(m => string.Equals((string)m["email"], user.Manager, StringComparison.OrdinalIgnoreCase));
+            if (manager != null)
+            {
+                _storage.Send(user.InboxQueue, new JObject
+                {
+                    ["action"] = "setMyManager",
+                    ["email"] = manager["email"],
+                    ["queueName"] = manager["queueName"],
+                    ["phone"] = manager["phone"]
+                });
+            }
+        }
+
+        // A submitted inspection: keep the message and the blobs the app uploaded (qqi_<id>/...) in the received
+        // folder, then tell the inspector's queue that the office received it. The stand-in does not review.
+        void Submit(JObject message)
+        {
+            Keep(message);
+            var parameters = (JObject)message["parameters"];
+            var qqi_Id = (long)parameters["qqi_Id"];
+            var folder = Path.Combine(_data.ReceivedDir, OfficeNames.DocPrefix + qqi_Id);
+            Directory.CreateDirectory(folder);
+            var prefix = OfficeNames.DocPrefix + qqi_Id + "/";
+            foreach (var blob in _storage.Container.GetBlobs(BlobTraits.None, BlobStates.None, prefix, default))
+            {
+                _storage.Container.GetBlobClient(blob.Name).DownloadTo(Path.Combine(folder, blob.Name.Substring(prefix.Length)));
+            }
+            Log.Write($"submit of {qqi_Id} kept in {folder}");
+            _storage.Send(OfficeNames.QueueName((string)parameters["inspector"]), new JObject
+            {
+                ["action"] = "officeReceived",
+                ["qqi_Id"] = qqi_Id
+            });
+        }
+
+        // Messages the office acts on by hand (submits, inspections waiting for a manager) are kept, one JSON a line.
+        void Keep(JObject message)
+        {
+            Directory.CreateDirectory(_data.ReceivedDir);
+            File.AppendAllText(Path.Combine(_data.ReceivedDir, "messages.jsonl"), message.ToString(Formatting.None) + Environment.NewLine);
         }
     }
 }
