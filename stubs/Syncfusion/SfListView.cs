@@ -66,6 +66,17 @@ namespace Syncfusion.ListView.XForms
         Right
     }
 
+    public abstract class LayoutBase : BindableObject
+    {
+    }
+
+    public class GridLayout : LayoutBase
+    {
+        public static readonly BindableProperty SpanCountProperty = BindableProperty.Create(nameof(SpanCount), typeof(int), typeof(GridLayout), 2);
+
+        public int SpanCount { get => (int)GetValue(SpanCountProperty); set => SetValue(SpanCountProperty, value); }
+    }
+
     /// <summary>The app compares ScrollStateChangedEventArgs.ScrollState with this name.</summary>
     public class ItemTappedEventArgs : EventArgs
     {
@@ -77,6 +88,10 @@ namespace Syncfusion.ListView.XForms
     }
 
     public class ItemHoldingEventArgs : ItemTappedEventArgs
+    {
+    }
+
+    public class ItemDoubleTappedEventArgs : ItemTappedEventArgs
     {
     }
 
@@ -104,6 +119,8 @@ namespace Syncfusion.ListView.XForms
         public static readonly BindableProperty ItemSpacingProperty = BindableProperty.Create(nameof(ItemSpacing), typeof(Thickness), typeof(SfListView), default(Thickness));
         public static readonly BindableProperty HeaderSizeProperty = BindableProperty.Create(nameof(HeaderSize), typeof(double), typeof(SfListView), 0d);
         public static readonly BindableProperty ExpandedCommandProperty = BindableProperty.Create(nameof(ExpandedCommand), typeof(System.Windows.Input.ICommand), typeof(SfListView), null);
+        public static readonly BindableProperty LayoutManagerProperty = BindableProperty.Create(nameof(LayoutManager), typeof(LayoutBase), typeof(SfListView), null,
+            propertyChanged: (b, o, n) => { if (n != null) SetInheritedBindingContext((BindableObject)n, ((SfListView)b).BindingContext); });
 
         private readonly List<Cell> _cells = new List<Cell>();
         private readonly List<object> _items = new List<object>();
@@ -118,6 +135,8 @@ namespace Syncfusion.ListView.XForms
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
 
         public event EventHandler<ItemHoldingEventArgs> ItemHolding;
+
+        public event EventHandler<ItemDoubleTappedEventArgs> ItemDoubleTapped;
 
         public event EventHandler<ListViewLoadedEventArgs> Loaded;
 
@@ -142,6 +161,7 @@ namespace Syncfusion.ListView.XForms
         public double HeaderSize { get => (double)GetValue(HeaderSizeProperty); set => SetValue(HeaderSizeProperty, value); }
 
         public System.Windows.Input.ICommand ExpandedCommand { get => (System.Windows.Input.ICommand)GetValue(ExpandedCommandProperty); set => SetValue(ExpandedCommandProperty, value); }
+        public LayoutBase LayoutManager { get => (LayoutBase)GetValue(LayoutManagerProperty); set => SetValue(LayoutManagerProperty, value); }
 
         public Syncfusion.DataSource.DataSource DataSource => _dataSource;
 
@@ -209,6 +229,15 @@ namespace Syncfusion.ListView.XForms
             }
             SwipedItem = item;
             return SwipeView;
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            if (LayoutManager != null)
+            {
+                SetInheritedBindingContext(LayoutManager, BindingContext);
+            }
         }
 
         protected override void OnParentSet()
