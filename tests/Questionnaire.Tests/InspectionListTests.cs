@@ -108,10 +108,10 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "swipe MainListView#1 left", "tap MainListView#1/Cancel/NRI",
+                var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "swipe MainListView#1 left", "tap MainListView#1/Cancel/NRI", "back",
                     "hold MainListView#1", "tap Transfer Inspection To Other", "hold MainListView#1", "tap Text CM ETA");
 
-                Assert.Contains("SubmitViewModel", Phone.Screen(output, "tap MainListView#1/Cancel/NRI"));
+                Assert.Contains("== SubmitPage ==", Phone.Screen(output, "tap MainListView#1/Cancel/NRI"));
                 Assert.Contains("TransferInspectionViewModel", Phone.Screen(output, "tap Transfer Inspection To Other"));
                 Assert.Contains("TextCMViewModel", Phone.Screen(output, "tap Text CM ETA"));
             }
