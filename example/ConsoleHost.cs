@@ -6,6 +6,7 @@ using Acr.UserDialogs;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Syncfusion.ListView.XForms;
+using Syncfusion.SfPicker.XForms;
 using Syncfusion.XForms.ComboBox;
 using Syncfusion.XForms.PopupLayout;
 
@@ -96,11 +97,28 @@ namespace Example
                     Back();
                     return;
                 case "type":
+                    // The entry's name may have spaces (a label): the shortest leading words that name an entry.
                     var typed = rest.Split(new[] { ' ' }, 2);
                     var input = FindInput(typed[0]);
+                    for (var space = rest.IndexOf(' '); input == null && space >= 0; space = rest.IndexOf(' ', space + 1))
+                    {
+                        typed = new[] { rest.Substring(0, space), rest.Substring(space + 1) };
+                        input = FindInput(typed[0]);
+                    }
+
                     if (input == null)
                     {
-                        _out.WriteLine("?? no entry " + typed[0] + " on screen");
+                        _out.WriteLine("?? no entry " + rest.Split(' ')[0] + " on screen");
+                        return;
+                    }
+
+                    if (input is SfPicker picker)
+                    {
+                        if (!picker.Select((typed.Length > 1 ? typed[1] : "").Split(' ')))
+                        {
+                            _out.WriteLine("?? " + typed[0] + " has no entry " + (typed.Length > 1 ? typed[1] : ""));
+                        }
+
                         return;
                     }
 
@@ -222,6 +240,9 @@ namespace Example
                     return true;
                 case Switch toggle:
                     toggle.IsToggled = !toggle.IsToggled;
+                    return true;
+                case SfPicker picker:
+                    picker.PressOk();
                     return true;
             }
 
@@ -356,7 +377,7 @@ namespace Example
                 var found = false;
                 foreach (var e in Walk(root))
                 {
-                    if ((e is InputView || e is SfComboBox) && (found || Names(e).Contains(target)))
+                    if ((e is InputView || e is SfComboBox || e is SfPicker) && (found || Names(e).Contains(target)))
                     {
                         return (View)e;
                     }
@@ -484,6 +505,8 @@ namespace Example
                     return "[ImageButton " + (imageButton.AutomationId ?? SourceName(imageButton.Source)) + "]";
                 case Switch toggle:
                     return toggle.IsToggled ? "[x]" : "[ ]";
+                case SfPicker picker:
+                    return "Picker " + picker.StyleId + ": " + (picker.SelectedItem is System.Collections.IEnumerable parts ? string.Join(" ", parts.Cast<object>()) : picker.SelectedItem) + (picker.IsOpen ? " [OK]" : "");
                 case SfComboBox combo:
                     return "ComboBox " + (combo.StyleId ?? combo.AutomationId) + ": " + combo.Text + " [" + string.Join("/", combo.DisplayTexts) + "]";
                 case SfListView _:

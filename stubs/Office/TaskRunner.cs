@@ -141,6 +141,19 @@ namespace Onyx.Office
                         Keep(message);
                         break;
 
+                    case "transferInspectionToOther":
+                        TransferInspection(message);
+                        break;
+
+                    case "swapInspections":
+                        SwapInspections(message);
+                        break;
+
+                    case "correctionRequest":
+                        // The reviewed inspection goes back to the inspector, not submitted.
+                        _storage.Send((string)message["queueName"], new JObject { ["action"] = "reset", ["qqi_Id"] = message["qqi_Id"] });
+                        break;
+
                     default:
                         Log.Write($"'{action}' not handled by the stand-in, deleted: {message.ToString(Formatting.None)}");
                         break;
@@ -246,6 +259,30 @@ namespace Onyx.Office
         {
             Directory.CreateDirectory(_data.ReceivedDir);
             File.AppendAllText(Path.Combine(_data.ReceivedDir, "messages.jsonl"), message.ToString(Formatting.None) + Environment.NewLine);
+        }
+
+        // The inspection the app uploaded goes to the new inspector's queue and leaves the previous one's.
+        void TransferInspection(JObject message)
+        {
+            var qqi_Id = (long)message["qqi_Id"];
+            _storage.Send((string)message["newQueueName"], new JObject { ["action"] = "transferTo", ["qqi_Id"] = qqi_Id });
+            _storage.Send((string)message["prevQueueName"], new JObject { ["action"] = "remove", ["qqi_Id"] = qqi_Id });
+        }
+
+        // The two inspections trade their iKey and name; each learns the other's id.
+        void SwapInspections(JObject message)
+        {
+            foreach (var (me, other) in new[] { ("first", "second"), ("second", "first") })
+            {
+                _storage.Send((string)message["queueName"], new JObject
+                {
+                    ["action"] = "swapInspections",
+                    ["qqi_Id"] = message[me + "Qqi_Id"],
+                    ["swapQqi_Id"] = message[other + "Qqi_Id"],
+                    ["iKey"] = message[other + "IKey"],
+                    ["InspName"] = message[other + "InspName"]
+                });
+            }
         }
     }
 }

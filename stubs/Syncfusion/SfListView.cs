@@ -87,11 +87,11 @@ namespace Syncfusion.ListView.XForms
         public Point Position { get; internal set; }
     }
 
-    public class ItemHoldingEventArgs : ItemTappedEventArgs
+    public class ItemDoubleTappedEventArgs : ItemTappedEventArgs
     {
     }
 
-    public class ItemDoubleTappedEventArgs : ItemTappedEventArgs
+    public class ItemHoldingEventArgs : ItemTappedEventArgs
     {
     }
 
