@@ -137,6 +137,8 @@ namespace Acr.UserDialogs
                 {
                     // Work is still running while the spinner turns, unless it waits for the user's answer.
                     HostLoop.BusyChecks.Add(() => LoadingText != null && Pending == null);
+                    // So is a command's async handler, unless it waits for the user's answer.
+                    HostLoop.BusyChecks.Add(() => HostLoop.PendingOperations > 0 && Pending == null);
                     _busyCheckAdded = true;
                 }
             }

@@ -68,28 +68,20 @@ namespace Questionnaire.Tests
         }
 
         [Fact]
-        public void TextCMEtaRunsUpToTwilioAndShowsItsError()
+        public void TextCMEtaIsSentThroughTwilio()
         {
-            // No Twilio here: a closed local proxy keeps the send on this machine.
-            Environment.SetEnvironmentVariable("HTTPS_PROXY", "http://127.0.0.1:9");
-            try
+            // Twilio is the office stand-in's (HTTPS_PROXY and SSL_CERT_FILE as the README's start steps set them).
+            using (var phone = new Phone())
             {
-                using (var phone = new Phone())
-                {
-                    var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "hold MainListView#1", "tap Text CM ETA",
-                        "type CM Cell Phone To Text +15555550199", "tap Send Text");
+                var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "hold MainListView#1", "tap Text CM ETA",
+                    "type CM Cell Phone To Text +15555550199", "tap Send Text");
 
-                    var page = Phone.Screen(output, "tap Text CM ETA");
-                    Assert.Contains("Entry : +15555550150", page);
-                    Assert.Contains("Your inspector is in route to 12 Oak Lane - Roof.", page);
-                    var sent = Phone.Screen(output, "tap Send Text");
-                    Assert.Contains("ALERT: Error!: Connection Error", sent);
-                    Assert.Contains("== ProjectPage ==", sent);
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("HTTPS_PROXY", null);
+                var page = Phone.Screen(output, "tap Text CM ETA");
+                Assert.Contains("Entry : +15555550150", page);
+                Assert.Contains("Your inspector is in route to 12 Oak Lane - Roof.", page);
+                var sent = Phone.Screen(output, "tap Send Text");
+                Assert.Contains("ALERT: Information!: Message sent to CM via Twillio.", sent);
+                Assert.Contains("== ProjectPage ==", sent);
             }
         }
 

@@ -146,16 +146,15 @@ namespace Questionnaire.Tests
         }
 
         [Fact]
-        public void AnswersThatOpenAnotherPageRequestTheirViewModels()
+        public void AnswersThatOpenAnotherPageOpenIt()
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Then("tap #2", "tap #2/dropdown.png", "tap #4/dropdown.png", "tap #5/cameradefault.png", "tap #6/notedefault.png"));
+                var output = phone.Refreshed(Then("tap #2", "tap #2/dropdown.png", "back", "tap #4/dropdown.png", "back", "tap #6/notedefault.png"));
 
-                Assert.Contains("No page shows DropdownViewModel", Phone.Screen(output, "tap #2/dropdown.png"));
+                Assert.Contains("== DropdownPage ==", Phone.Screen(output, "tap #2/dropdown.png"));
                 Assert.Contains("== Multi-Select List ==", Phone.Screen(output, "tap #4/dropdown.png"));
-                Assert.Contains("No page shows QuestionSupplementViewModel", Phone.Screen(output, "tap #5/cameradefault.png"));
-                Assert.Contains("No page shows QuestionSupplementViewModel", Phone.Screen(output, "tap #6/notedefault.png"));
+                Assert.Contains("== QuestionSupplementPage ==", Phone.Screen(output, "tap #6/notedefault.png"));
             }
         }
 

@@ -12,9 +12,13 @@ namespace Xamarin.Forms.Internals
         private static readonly object _lock = new object();
         private static readonly AutoResetEvent _signal = new AutoResetEvent(false);
         private static int _threadId = -1;
+        private static int _operations;
         public static readonly List<Func<bool>> BusyChecks = new List<Func<bool>>();
 
         public static bool IsInstalled => _threadId >= 0;
+        /// <summary>Async void handlers (commands, event handlers) started on the loop and not finished yet.</summary>
+        public static int PendingOperations => Volatile.Read(ref _operations);
+
         public static bool IsOnLoopThread => !IsInstalled || Thread.CurrentThread.ManagedThreadId == _threadId;
 
         public static void Install()
@@ -118,6 +122,10 @@ namespace Xamarin.Forms.Internals
             public override void Post(SendOrPostCallback d, object state) => HostLoop.Post(() => d(state));
 
             public override SynchronizationContext CreateCopy() => this;
+
+            public override void OperationStarted() => Interlocked.Increment(ref _operations);
+
+            public override void OperationCompleted() => Interlocked.Decrement(ref _operations);
         }
     }
 }
