@@ -65,7 +65,7 @@ namespace Example
             }
             catch (Exception ex)
             {
-                _out.WriteLine("ERROR: " + (ex.InnerException ?? ex).Message);
+                _out.WriteLine("ERROR: " + (ex.InnerException ?? ex).Message); Console.Error.WriteLine(ex);
             }
         }
 
@@ -397,6 +397,13 @@ namespace Example
 
         Element Find(string target)
         {
+            // "NAME@K": the K-th element on screen named NAME (a grid's cells repeat their names).
+            var at = target.LastIndexOf('@');
+            if (at > 0 && int.TryParse(target.Substring(at + 1), out var k))
+            {
+                return Roots().SelectMany(root => Walk(root).Where(e => Names(e).Contains(target.Substring(0, at)))).Skip(k - 1).FirstOrDefault();
+            }
+
             return Roots().Select(root => FindIn(root, target)).FirstOrDefault(e => e != null);
         }
 
