@@ -65,7 +65,7 @@ namespace Example
             }
             catch (Exception ex)
             {
-                _out.WriteLine("ERROR: " + (ex.InnerException ?? ex).Message); Console.Error.WriteLine(ex);
+                _out.WriteLine("ERROR: " + (ex.InnerException ?? ex).Message);
             }
         }
 
