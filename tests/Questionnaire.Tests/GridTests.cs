@@ -1,0 +1,42 @@
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Questionnaire.Tests
+{
+    // The grid of inspection 101's Interior section (question 10127, rows Kitchen and Bath of stubs/Office/data/inspections/101.json).
+    // Needs the office stand-in and Azurite.
+    public class GridTests
+    {
+        static JToken Question(Phone phone, long qqii_Id)
+        {
+            var db = JObject.Parse(File.ReadAllText(Path.Combine(phone.DataDir, "inspector1@onyx.example", "questionnaire.cblite2", "db.json")));
+            return db["docs"]["qqi_101"]["body"]["questions"].First(q => (long)q["qqii_Id"] == qqii_Id);
+        }
+
+        [Fact]
+        public void AGridsRadioDropDownCheckBoxAndCommentAnswersAreSavedToTheirQuestions()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "tap MainListView#1", "tap #3", "tap #1/canvasblack.png",
+                    "tap checkbox3", "type Kitchen Tile|2", "tap checkbox@4", "tap notedefault.png", "type Editor Cabinet door loose", "back");
+
+                var grid = Phone.Screen(output, "tap #1/canvasblack.png");
+                Assert.Contains("== GridPage ==", grid);
+                Assert.Contains("[Room checklist]", grid);
+                Assert.Contains("Label: Bath", grid);
+                Assert.Contains("== QuestionSupplementPage ==", Phone.Screen(output, "tap notedefault.png"));
+                Assert.Contains("[ImageButton notegreen.png]", Phone.Screen(output, "back"));
+                Assert.Equal(2, (int)Question(phone, 10129)["answer"]);
+                Assert.Equal(2, (int)Question(phone, 10140)["answer"]);
+                Assert.True((bool)Question(phone, 10141)["answer"]);
+                Assert.False((bool)Question(phone, 10141)["incomplete"]);
+                Assert.Equal("Cabinet door loose", (string)Question(phone, 10142)["commentText"]);
+                Assert.Equal(0, (int)Question(phone, 10131)["answer"]);
+                Assert.Equal(-1, (int)Question(phone, 10143)["answer"]);
+            }
+        }
+    }
+}
