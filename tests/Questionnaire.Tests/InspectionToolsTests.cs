@@ -104,6 +104,25 @@ namespace Questionnaire.Tests
         }
 
         [Fact]
+        public void ChooseMyManagerSavesTheManagersMailQueueAndPhoneToTheUser()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.SignIn("tap hamburgerwhite.png", "tap Maintenance", "tap Choose My Manager", "tap #1");
+
+                Assert.Contains("#1 Label: manager1@onyx.example", Phone.Screen(output, "tap Choose My Manager"));
+                var maintenance = Phone.Screen(output, "tap #1");
+                Assert.Contains("== Maintenance ==", maintenance);
+                Assert.Contains("Label: manager1@onyx.example", maintenance);
+                Assert.Contains("Label: +15555550102", maintenance);
+                var user = Doc(phone, "userinfo", "userinfo.cblite2");
+                Assert.Equal("manager1@onyx.example", (string)user["managerEmail"]);
+                Assert.Equal("manager1onyxexample", (string)user["managerQueue"]);
+                Assert.Equal("+15555550102", (string)user["managerPhone"]);
+            }
+        }
+
+        [Fact]
         public void ReplicationPullsTheDeleteListKeepsAzureDocsBackAndMaintenanceDeletes()
         {
             using (var phone = new Phone())
