@@ -16,12 +16,13 @@ namespace Questionnaire.Tests
         }
 
         [Fact]
-        public void AGridsRadioDropDownCheckBoxAndCommentAnswersAreSavedToTheirQuestions()
+        public void AGridsRadioDropDownsCheckBoxAndCommentAnswersAreSavedToTheirQuestions()
         {
             using (var phone = new Phone())
             {
                 var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "tap MainListView#1", "tap #3", "tap #1/canvasblack.png",
-                    "tap checkbox3", "type Kitchen Tile|2", "tap checkbox@4", "tap notedefault.png", "type Editor Cabinet door loose", "back");
+                    "tap checkbox3", "type Kitchen Tile|2", "tap checkbox@4", "tap notedefault.png", "type Editor Cabinet door loose", "back",
+                    "tap dropdown.png", "tap #3");
 
                 var grid = Phone.Screen(output, "tap #1/canvasblack.png");
                 Assert.Contains("== GridPage ==", grid);
@@ -29,11 +30,14 @@ namespace Questionnaire.Tests
                 Assert.Contains("Label: Bath", grid);
                 Assert.Contains("== QuestionSupplementPage ==", Phone.Screen(output, "tap notedefault.png"));
                 Assert.Contains("[ImageButton notegreen.png]", Phone.Screen(output, "back"));
+                Assert.Contains("== DropdownPage ==", Phone.Screen(output, "tap dropdown.png"));
+                Assert.Contains("Entry : Premium", Phone.Screen(output, "tap #3"));
                 Assert.Equal(2, (int)Question(phone, 10129)["answer"]);
                 Assert.Equal(2, (int)Question(phone, 10140)["answer"]);
                 Assert.True((bool)Question(phone, 10141)["answer"]);
                 Assert.False((bool)Question(phone, 10141)["incomplete"]);
                 Assert.Equal("Cabinet door loose", (string)Question(phone, 10142)["commentText"]);
+                Assert.Equal(2, (int)Question(phone, 10152)["answer"]);
                 Assert.Equal(0, (int)Question(phone, 10131)["answer"]);
                 Assert.Equal(-1, (int)Question(phone, 10143)["answer"]);
             }
