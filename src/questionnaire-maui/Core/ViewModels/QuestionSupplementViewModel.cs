@@ -663,7 +663,7 @@ namespace Questionnaire.Core.ViewModels
             Cell.CommentText = TempCommentText;
             Cell.UpdateData();
             Cell.NoteImageFile = (string.IsNullOrEmpty(Cell.CommentText.Trim()) ? "notedefault.png" : "notegreen.png");
-            Cell.FailedImageFile = !string.IsNullOrEmpty(Cell.FailedReasons.Trim()) ? "failedred.png" : Cell.Source.GetArray("failedReasonList").Count > 0 ? "failedorange.png" : "";
+            Cell.FailedImageFile = !string.IsNullOrEmpty(Cell.FailedReasons.Trim()) ? "failedred.png" : Cell.Source.GetArray("failedReasonList")?.Count > 0 ? "failedorange.png" : "";
             Cell.CameraImageFile = Helpers.GetActiveImageCount(Cell.Images) == 0 ? (Cell.RequireAttachment ? "camerared.png" : "cameradefault.png") : "cameragreen.png";
 
             OnExit?.Invoke(this, new EventArgs());
