@@ -9,6 +9,38 @@ namespace Questionnaire.Tests
     // Notes, photos, drawings, signatures and PDFs. Needs the office stand-in and Azurite.
     public class SupplementTests
     {
+        static readonly string[] Open101 = { "tap hamburgerwhite.png", "tap Sort by ID", "tap MainListView#1" };
+
+        // The test files the user picks from or photographs (stubs/Office/data/files).
+        static string TestFiles()
+        {
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Questionnaire.sln")))
+            {
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            return Path.Combine(root, "stubs", "Office", "data", "files");
+        }
+
+        static string Refreshed101(Phone phone, params string[] then)
+        {
+            Environment.SetEnvironmentVariable("ONYX_PICK_DIR", TestFiles());
+            Environment.SetEnvironmentVariable("ONYX_CAMERA_PHOTO", Path.Combine(TestFiles(), "roof-gps.jpg"));
+            return phone.Refreshed(Open101.Concat(then).ToArray());
+        }
+
+        static JToken Question(Phone phone, long qqii_Id)
+        {
+            var db = JObject.Parse(File.ReadAllText(Path.Combine(phone.DataDir, "inspector1@onyx.example", "questionnaire.cblite2", "db.json")));
+            return db["docs"]["qqi_101"]["body"]["questions"].First(q => (long)q["qqii_Id"] == qqii_Id);
+        }
+
+        static byte[] Blob(Phone phone, JToken file)
+        {
+            var hex = Convert.ToHexString(Convert.FromBase64String(((string)file["content"]["digest"]).Substring("sha1-".Length))).ToLowerInvariant();
+            return File.ReadAllBytes(Path.Combine(phone.DataDir, "inspector1@onyx.example", "questionnaire.cblite2", "Attachments", hex + ".blob"));
+        }
+
         // The inspector's profile signature: the blob the user-info document names, read from its attachment file.
         static byte[] ProfileSignature(Phone phone)
         {
@@ -38,6 +70,81 @@ namespace Questionnaire.Tests
 
                 phone.Run("tap hamburgerwhite.png", "tap My Signature", "tap Save");
                 Assert.Equal(signature, ProfileSignature(phone));
+            }
+        }
+
+        [Fact]
+        public void ANoteAndAPredefinedCommentAreSavedOnTheQuestionAndReadBackAfterARestart()
+        {
+            using (var phone = new Phone())
+            {
+                var output = Refreshed101(phone, "tap #2", "tap #1/notedefault.png", "type Editor Ladder needed", "back");
+
+                Assert.Contains("#1 Label: Gutters installed? | [required.png] | [failedorange.png] | [notegreen.png]", Phone.Screen(output, "back"));
+                Assert.Equal("Ladder needed", (string)Question(phone, 10111)["commentText"]);
+
+                output = phone.Run(Open101.Concat(new[] { "tap #2", "tap #1/notegreen.png", "tap #2/switch", "tap Add Predefined Comments", "back" }).ToArray());
+                Assert.Contains("Editor : Ladder needed", Phone.Screen(output, "tap #1/notegreen.png"));
+                Assert.Equal("See photo", (string)Question(phone, 10111)["commentText"]);
+            }
+        }
+
+        [Fact]
+        public void AnUploadedPhotoKeepsItsBytesAndExifPositionInFilesAfterARestart()
+        {
+            using (var phone = new Phone())
+            {
+                var output = Refreshed101(phone, "tap #2", "tap #1/cameradefault.png", "tap uploadimg.png", "back");
+
+                Assert.Contains("Gallery pick (Select Picture): roof-gps.jpg", output);
+                var file = Question(phone, 10111)["files"].Single();
+                Assert.Equal(File.ReadAllBytes(Path.Combine(TestFiles(), "roof-gps.jpg")), Blob(phone, file));
+                Assert.Equal(-79.982, (double)file["geoLocX"], 3);
+                Assert.Equal(40.446, (double)file["geoLocY"], 3);
+                Assert.False((bool)file["isTakenPhoto"]);
+                Assert.Contains("#1 Image", Phone.Screen(phone.Run(Open101.Concat(new[] { "tap #2", "tap #1/cameragreen.png" }).ToArray()), "tap #1/cameragreen.png"));
+            }
+        }
+
+        [Fact]
+        public void ATakenPhotoIsStoredAsTakenWithItsTag()
+        {
+            using (var phone = new Phone())
+            {
+                Refreshed101(phone, "tap #2", "tap #1/cameradefault.png", "tap camera.png", "back");
+
+                var file = Question(phone, 10111)["files"].Single();
+                Assert.True((bool)file["isTakenPhoto"]);
+                Assert.False(string.IsNullOrEmpty((string)file["tag"]));
+                Assert.Equal(new byte[] { 0xFF, 0xD8 }, Blob(phone, file).Take(2));
+            }
+        }
+
+        [Fact]
+        public void ACancelledPickChangesNothing()
+        {
+            var empty = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "onyx-test-empty-pick")).FullName;
+            using (var phone = new Phone())
+            {
+                Environment.SetEnvironmentVariable("ONYX_PICK_DIR", empty);
+                var output = phone.Refreshed(Open101.Concat(new[] { "tap #2", "tap #1/cameradefault.png", "tap uploadimg.png", "back" }).ToArray());
+
+                Assert.Contains("cancelled", output);
+                Assert.Null(Question(phone, 10111)["files"]);
+                Assert.Contains("[notedefault.png] | [cameradefault.png]", Phone.Screen(output, "back"));
+            }
+        }
+
+        [Fact]
+        public void APdfAnswerKeepsAnInsertedPageAfterARestart()
+        {
+            using (var phone = new Phone())
+            {
+                var output = Refreshed101(phone, "tap #2", "tap #13/canvasgreen.png", "tap Insert Page", "tap Save");
+
+                Assert.Contains("PDF PdfViewer: page 2 of 2", Phone.Screen(output, "tap Insert Page"));
+                Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(Blob(phone, Question(phone, 10123)["files"].Single()).Take(4).ToArray()));
+                Assert.Contains("of 2", Phone.Screen(phone.Run(Open101.Concat(new[] { "tap #2", "tap #13/canvasgreen.png" }).ToArray()), "tap #13/canvasgreen.png"));
             }
         }
     }
