@@ -147,5 +147,26 @@ namespace Questionnaire.Tests
                 Assert.Contains("of 2", Phone.Screen(phone.Run(Open101.Concat(new[] { "tap #2", "tap #13/canvasgreen.png" }).ToArray()), "tap #13/canvasgreen.png"));
             }
         }
+
+        [Fact]
+        public void TheSignatureAnswerIsSignedTakenUploadedAndClearedInFiles()
+        {
+            using (var phone = new Phone())
+            {
+                var incomplete = Open101.Concat(new[] { "tap hamburgerblack.png", "tap Incomplete" });
+                var output = Refreshed101(phone, "tap hamburgerblack.png", "tap Incomplete", "tap #5/Sign Digitally", "draw SignaturePad 20,20 80,90 160,30", "tap Save");
+
+                Assert.Contains("#5 Label: Builder signature", Phone.Screen(output, "tap Incomplete"));
+                Assert.Contains("== Signature ==", Phone.Screen(output, "tap #5/Sign Digitally"));
+                var signed = Blob(phone, Question(phone, 10109)["files"].Single());
+                Assert.Equal(new byte[] { 0xFF, 0xD8 }, signed.Take(2));
+
+                phone.Run(incomplete.Append("tap #5/Capture Image").ToArray());
+                Assert.True((bool)Question(phone, 10109)["files"].Single()["isTakenPhoto"]);
+
+                phone.Run(incomplete.Concat(new[] { "tap #5/Upload Image", "tap #5/Clear" }).ToArray());
+                Assert.Empty(Question(phone, 10109)["files"]);
+            }
+        }
     }
 }

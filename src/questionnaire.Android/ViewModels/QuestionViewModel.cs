@@ -1031,6 +1031,7 @@ namespace Questionnaire.Core.ViewModels
                 {
                     item.SelectedImage = item.Images[0];
                     item.SelectedImage.Deleted = true;
+                    item.SelectedImage.Mode = "delete";
                 }
             }
 
