@@ -168,5 +168,40 @@ namespace Questionnaire.Tests
                 Assert.Empty(Question(phone, 10109)["files"]);
             }
         }
+
+        [Fact]
+        public void APhotoEditedWithAnOverlayIsUpdatedAndADeletedOneIsMarkedDeleted()
+        {
+            using (var phone = new Phone())
+            {
+                var output = Refreshed101(phone, "tap #2", "tap #1/cameradefault.png", "tap uploadimg.png", "swipe #1 left", "tap #1/Edit",
+                    "tap text.png", "tap uploadimg.png", "tap Save", "tap Save");
+
+                Assert.Contains("== FlipImagePage ==", Phone.Screen(output, "tap uploadimg.png"));
+                var file = Question(phone, 10111)["files"].Single();
+                Assert.False(string.IsNullOrEmpty((string)file["updatedId"]));
+                Assert.NotEqual(File.ReadAllBytes(Path.Combine(TestFiles(), "roof-gps.jpg")), Blob(phone, file));
+                Assert.Equal(new byte[] { 0xFF, 0xD8 }, Blob(phone, file).Take(2));
+
+                output = phone.Run(Open101.Concat(new[] { "tap #2", "tap #1/cameragreen.png", "swipe #1 left", "tap #1/Delete", "back" }).ToArray());
+                Assert.True((bool)Question(phone, 10111)["files"].Single()["deleted"]);
+                Assert.Contains("[notedefault.png] | [cameradefault.png]", Phone.Screen(output, "back"));
+            }
+        }
+
+        [Fact]
+        public void TheCanvasAnswerStoresTheDrawnJpegInFiles()
+        {
+            using (var phone = new Phone())
+            {
+                Refreshed101(phone, "tap #2", "tap #11/canvasblack.png", "tap text.png", "tap uploadimg.png", "tap Save", "tap Save");
+
+                var file = Question(phone, 10121)["files"].Single();
+                Assert.Equal(new byte[] { 0xFF, 0xD8 }, Blob(phone, file).Take(2));
+                Assert.False((bool)Question(phone, 10121)["incomplete"]);
+                var output = phone.Run(Open101.Append("tap #2").ToArray());
+                Assert.Contains("#11 Label: Mark damage on the roof photo | [ImageButton canvasgreen.png]", Phone.Screen(output, "tap #2"));
+            }
+        }
     }
 }
