@@ -136,13 +136,16 @@ namespace Questionnaire.Tests
         }
 
         [Fact]
-        public void APdfAnswerKeepsAnInsertedPageAfterARestart()
+        public void APdfAnswerKeepsTheUploadedPdfWithAPageInsertedAndOneDeletedAfterARestart()
         {
             using (var phone = new Phone())
             {
-                var output = Refreshed101(phone, "tap #2", "tap #13/canvasgreen.png", "tap Insert Page", "tap Save");
+                var output = Refreshed101(phone, "tap #2", "tap #13/canvasgreen.png", "tap Upload PDF", "tap Insert Page", "tap Insert Page",
+                    "tap Layers#1", "tap Delete", "answer OK", "tap Save");
 
-                Assert.Contains("PDF PdfViewer: page 2 of 2", Phone.Screen(output, "tap Insert Page"));
+                Assert.Contains("File pick: form101.pdf", output);
+                Assert.Contains("PDF PdfViewer: page 3 of 3", Phone.Screen(output, "tap Layers#1"));
+                Assert.Contains("PDF PdfViewer: page 2 of 2", Phone.Screen(output, "answer OK"));
                 Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(Blob(phone, Question(phone, 10123)["files"].Single()).Take(4).ToArray()));
                 Assert.Contains("of 2", Phone.Screen(phone.Run(Open101.Concat(new[] { "tap #2", "tap #13/canvasgreen.png" }).ToArray()), "tap #13/canvasgreen.png"));
             }
