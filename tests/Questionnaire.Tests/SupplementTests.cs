@@ -206,5 +206,18 @@ namespace Questionnaire.Tests
                 Assert.Contains("#11 Label: Mark damage on the roof photo | [ImageButton canvasgreen.png]", Phone.Screen(output, "tap #2"));
             }
         }
+
+        [Fact]
+        public void AFailedReasonPickedOnTheSupplementPageIsSavedWithItsId()
+        {
+            using (var phone = new Phone())
+            {
+                var output = Refreshed101(phone, "tap #2", "tap #1/failedorange.png", "tap Failed Reasons", "tap #2/switch", "back");
+
+                Assert.Contains("#2 Label: Damaged | [x]", Phone.Screen(output, "tap #2/switch"));
+                Assert.Equal("2", (string)Question(phone, 10111)["failedReasons"]);
+                Assert.Contains("Gutters installed? | [required.png] | [failedred.png]", Phone.Screen(output, "back"));
+            }
+        }
     }
 }
