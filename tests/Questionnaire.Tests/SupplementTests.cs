@@ -212,7 +212,7 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = Refreshed101(phone, "tap #2", "tap #1/failedorange.png", "tap Failed Reasons", "tap #2/switch", "back");
+                var output = Refreshed101(phone, "tap #2", "tap #1/failedorange.png", "tap #2/switch", "back");
 
                 Assert.Contains("#2 Label: Damaged | [x]", Phone.Screen(output, "tap #2/switch"));
                 Assert.Equal("2", (string)Question(phone, 10111)["failedReasons"]);

@@ -756,7 +756,7 @@ namespace Questionnaire.Core.ViewModels
                 Model.UserSession,
                 new LookupCommentQuery<LookupCommentCellModel>(Model.UserSession, QuestionQuery.Qqi_Id),
                 new FailedReasonListQuery<FailedReasonListCellModel>(Model.UserSession, QuestionQuery.Qqi_Id),
-                item, 2, false);
+                item, 3, false);
 
             RequestNavigation(model);
         }
