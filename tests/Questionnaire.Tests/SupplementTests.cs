@@ -208,6 +208,23 @@ namespace Questionnaire.Tests
         }
 
         [Fact]
+        public void ATensionGridIsDrawnOnTheCanvasPageWithItsStrokeInAnswerAndTheFlattenedJpegInFiles()
+        {
+            using (var phone = new Phone())
+            {
+                var output = Refreshed101(phone, "tap #2", "tap #12/canvasblack.png", "tap pencil.png", "draw CanvasView 10,10 100,100 200,50",
+                    "tap save.png");
+
+                Assert.Contains("== CanvasViewPage ==", Phone.Screen(output, "tap #12/canvasblack.png"));
+                var question = Question(phone, 10122);
+                var stroke = question["answer"].Single();
+                Assert.Equal("PATH", (string)stroke["ctrlType"]);
+                Assert.Equal(new[] { 10.0, 100.0, 200.0 }, stroke["path"].Select(p => (double)p["x"]));
+                Assert.Equal(new byte[] { 0xFF, 0xD8 }, Blob(phone, question["files"].Single()).Take(2));
+            }
+        }
+
+        [Fact]
         public void AFailedReasonPickedOnTheSupplementPageIsSavedWithItsId()
         {
             using (var phone = new Phone())

@@ -65,8 +65,9 @@ namespace Questionnaire.Core.CustomControls
                 case "Canvas":
                     return CanvasControl;
                 case "Grid":
-                case "Tension-Grid":
                     return GridControl;
+                case "Tension-Grid":
+                    return CanvasViewControl;
                 case "Hyperlink":
                     return HyperlinkControl;
                 case "Range-Text":
