@@ -15,7 +15,6 @@ namespace Questionnaire.Tests
     // stand-in with its SMTP sink and Twilio stand-in) and the README's HTTPS_PROXY / SSL_CERT_FILE / TWILIO_* settings.
     public class SubmitTests : IDisposable
     {
-        static readonly string Storage = Environment.GetEnvironmentVariable("AZURE_STORAGE_CONNECTION_STRING") ?? "UseDevelopmentStorage=true";
         static readonly string[] Open101 = { "tap hamburgerwhite.png", "tap Sort by ID", "tap MainListView#1" };
         static readonly string[] SignCanceled = { "tap Take Signature Photo", "tap Canceled", "tap Select Reason", "tap #3", "tap Submit to Office", "wait" };
 
@@ -40,7 +39,7 @@ namespace Questionnaire.Tests
         public void Dispose()
         {
             System.Threading.Thread.Sleep(1500);
-            new QueueClient(Storage, "inspector1onyxexample").ClearMessages();
+            new QueueClient(Phone.Storage, "inspector1onyxexample").ClearMessages();
         }
 
         static string Received(params string[] path)
@@ -78,14 +77,14 @@ namespace Questionnaire.Tests
 
         static string Blob(string name)
         {
-            var blob = new BlobContainerClient(Storage, "inspections").GetBlobClient(name);
+            var blob = new BlobContainerClient(Phone.Storage, "inspections").GetBlobClient(name);
             return blob.Exists() ? blob.DownloadContent().Value.Content.ToString() : null;
         }
 
         // What the office tells the inspector's phone before its next refresh.
         static void Office(params string[] messages)
         {
-            var queue = new QueueClient(Storage, "inspector1onyxexample");
+            var queue = new QueueClient(Phone.Storage, "inspector1onyxexample");
             foreach (var message in messages)
             {
                 queue.SendMessage(Convert.ToBase64String(Encoding.UTF8.GetBytes(message)));
@@ -137,7 +136,7 @@ namespace Questionnaire.Tests
                 phone.Refreshed();
                 Office(Answered101);
                 var before = Messages().Length;
-                var managerQueue = new QueueClient(Storage, "manager1onyxexample");
+                var managerQueue = new QueueClient(Phone.Storage, "manager1onyxexample");
                 managerQueue.ClearMessages();
 
                 var output = phone.Run(new[] { "tap refresh.png" }.Concat(Open101)
@@ -256,6 +255,19 @@ namespace Questionnaire.Tests
                 Assert.Contains("== SubmitPage ==", Phone.Screen(output, "wait"));
                 Assert.False((bool)Doc(phone, 101)["complete"]);
                 Assert.Equal(before, Messages().Length);
+            }
+        }
+
+        [Fact]
+        public void SignDigitallyStoresTheDrawnSignatureOnTheInspection()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "swipe MainListView#1 left", "tap MainListView#1/Cancel/NRI",
+                    "tap Sign Digitally", "draw SignaturePad 10,10 50,80 120,40", "tap Save");
+
+                Assert.Contains("== SubmitPage ==", Phone.Screen(output, "tap Save"));
+                Assert.True((long)Doc(phone, 101)["inspectorSignature"]["length"] > 0);
             }
         }
     }
