@@ -225,6 +225,20 @@ namespace Questionnaire.Tests
         }
 
         [Fact]
+        public void AnInspectionThatCannotOpenIsMailedToSupportAsNotProcessed()
+        {
+            using (var phone = new Phone())
+            {
+                var mail = Directory.Exists(Received("mail")) ? Directory.GetDirectories(Received("mail")) : new string[0];
+                phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "tap MainListView#2");
+
+                var kept = File.ReadAllText(Path.Combine(Directory.GetDirectories(Received("mail")).Except(mail).Single(), "message.eml"));
+                Assert.Contains("To: support@onyx.example", kept);
+                Assert.Contains("Subject: Inspection Not Processed:  103 - 14 Oak Lane - Framing", kept);
+            }
+        }
+
+        [Fact]
         public void CopyToDropboxLandsTheInspectionAndItsFilesInTheDropboxFolder()
         {
             using (var phone = new Phone())

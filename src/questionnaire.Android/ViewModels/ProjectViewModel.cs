@@ -1280,6 +1280,7 @@ namespace Questionnaire.Core.ViewModels
                 if (!item.CanOpen)
                 {
 					UserDialogs.Instance.Alert(item.ErrorMessage, "Error!", "OK");
+					NotifyIT(item, item.ErrorMessage);
 					return;
                 }
 
