@@ -1,0 +1,91 @@
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Questionnaire.Tests
+{
+    // The pages a question opens to pick its answer (inspection 101: section 1 General, 2 Roof).
+    // Needs the office stand-in and Azurite.
+    public class PickerTests
+    {
+        static readonly string[] Open101 = { "tap hamburgerwhite.png", "tap Sort by ID", "tap MainListView#1" };
+
+        static string[] Then(params string[] commands)
+        {
+            return Open101.Concat(commands).ToArray();
+        }
+
+        static JToken Question(Phone phone, long qqii_Id)
+        {
+            var db = JObject.Parse(File.ReadAllText(Path.Combine(phone.DataDir, "inspector1@onyx.example", "questionnaire.cblite2", "db.json")));
+            return db["docs"]["qqi_101"]["body"]["questions"].First(q => (long)q["qqii_Id"] == qqii_Id);
+        }
+
+        [Fact]
+        public void DropdownPicksAndOtherTakesTypedTextAndBothAreThereAfterARestart()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed(Then("tap #2", "tap #2/dropdown.png", "tap #2", "tap #3/dropdown.png", "type Editor Cedar boards", "tap #1"));
+
+                Assert.Contains("#2 Label: Metal", Phone.Screen(output, "tap #2/dropdown.png"));
+                Assert.Equal(2, (int)Question(phone, 10112)["answer"]);
+                Assert.False((bool)Question(phone, 10112)["incomplete"]);
+                Assert.Equal(0, (int)Question(phone, 10113)["answer"]);
+                Assert.Equal("Cedar boards", (string)Question(phone, 10113)["otherOptionText"]);
+
+                var again = Phone.Screen(phone.Run(Then("tap #2")), "tap #2");
+                Assert.Contains("Roof material | [requiredgreen.png] | [] | [notedefault.png] | [cameradefault.png] | Entry : Metal", again);
+                Assert.Contains("Underlayment | [requiredgreen.png] | [] | [notedefault.png] | [cameradefault.png] | Entry : Cedar boards", again);
+            }
+        }
+
+        [Fact]
+        public void DropdownOtherWithoutTextIsRefusedAndLeavingWithoutAChoiceKeepsTheAnswer()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed(Then("tap #2", "tap #3/dropdown.png", "tap #1", "back", "tap #2/dropdown.png", "back"));
+
+                Assert.Contains("ALERT: Error: You must enter other text before selecting other option.", Phone.Screen(output, "tap #1"));
+                Assert.Contains("== DropdownPage ==", Phone.Screen(output, "tap #1"));
+                Assert.Contains("== QuestionPage ==", Phone.Screen(output, "back"));
+                Assert.Equal(-1, (int)Question(phone, 10113)["answer"]);
+                Assert.Equal(-1, (int)Question(phone, 10112)["answer"]);
+                Assert.True((bool)Question(phone, 10112)["incomplete"]);
+            }
+        }
+
+        [Fact]
+        public void MultiSelectSavesEveryPickedChoice()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed(Then("tap #2", "tap #4/dropdown.png", "tap #2/switch", "tap #3/switch", "tap Back"));
+
+                Assert.Contains("#3 Label: Guards | [x]", Phone.Screen(output, "tap #3/switch"));
+                Assert.Equal("1|2", (string)Question(phone, 10114)["answer"]);
+                Assert.False((bool)Question(phone, 10114)["incomplete"]);
+
+                var again = Phone.Screen(phone.Run(Then("tap #2", "tap #4/dropdown.png")), "tap #4/dropdown.png");
+                Assert.Contains("#2 Label: Downspouts | [x]", again);
+                Assert.Contains("#4 Label: Splash blocks | [ ]", again);
+            }
+        }
+
+        [Fact]
+        public void DateTimePickerSetsTheTimestampAnswer()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed(Then("tap #1", "tap #6/Set Time", "type date 2026 Mar 05 10 30", "tap date"));
+
+                Assert.Contains("== DateTimePickerPage ==", Phone.Screen(output, "tap #6/Set Time"));
+                Assert.Equal("03/05/2026 10:30:00", (string)Question(phone, 10106)["answer"][0]);
+                Assert.False((bool)Question(phone, 10106)["incomplete"]);
+                Assert.Contains("Arrival time | [requiredgreen.png] | Entry : 03/05/2026 10:30:00", Phone.Screen(phone.Run(Then("tap #1")), "tap #1"));
+            }
+        }
+    }
+}
