@@ -161,6 +161,7 @@ namespace Questionnaire.Core.Pages
                 Style = (Style)FindStaticResource("LabelWithThemeStyle"),
                 Text = "Enter your custom question"
             };
+            questionLabel.SetBinding(Label.TextProperty, "Question");
             Grid.SetRow(questionLabel, 0);
             Grid.SetColumn(questionLabel, 2);
             var questionLabelTap = new TapGestureRecognizer();

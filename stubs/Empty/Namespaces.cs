@@ -25,3 +25,8 @@ namespace Utilities { internal static class NamespaceAnchor { } }
 namespace Questionnaire.Core.Parameters { internal static class NamespaceAnchor { } }
 namespace Questionnaire.Resx { internal static class NamespaceAnchor { } }
 namespace Questionnaire.Core.Controllers { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.CustomRenderer { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.CustomViews { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Models.Payload { internal static class NamespaceAnchor { } }
+namespace Xamarin.Forms.Shapes { internal static class NamespaceAnchor { } }
+namespace Xamarin.Forms.PlatformConfiguration.AndroidSpecific { internal static class NamespaceAnchor { } }

@@ -20,6 +20,7 @@ namespace Questionnaire.Core.Pages
         public QuestionInteractivePage(QuestionInteractiveViewModel model) : base(model)
         {
             InitializeComponent();
+            ShowQuestions();
             ViewModel.Init(MainListView);
             IsInitializing = false;
         }

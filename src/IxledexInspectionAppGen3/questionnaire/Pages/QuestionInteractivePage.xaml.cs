@@ -9,7 +9,6 @@ using Questionnaire.Core.Converters;
 using Questionnaire.Core.CustomControls;
 using Questionnaire.Core.CustomRenderer;
 using Questionnaire.Core.CustomViews;
-using Questionnaire.Core.Helpers;
 using Questionnaire.Core.Interfaces;
 using Questionnaire.Core.Models;
 using Questionnaire.Core.Models.Payload;
@@ -19,6 +18,7 @@ using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Shapes;
 using Xamarin.Forms.Xaml;
+using QuestionListViewItem = Questionnaire.Core.Models.QuestionCellModel;
 
 namespace Questionnaire.Core.Pages
 {

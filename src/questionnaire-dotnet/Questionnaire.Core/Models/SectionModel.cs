@@ -174,6 +174,7 @@ namespace Questionnaire.Core.Models
                 {
                     if (sections[index]["qsi_Id"].Long == qsi_Id)
                     {
+                        section = new SectionCellModel(sections.GetDictionary(index), Helpers.GetSectionItemInfo(UserSession.DocDatabase, UserSession.ProjectItem.Qqi_Id, qsi_Id));
                         break;
                     }
                 }

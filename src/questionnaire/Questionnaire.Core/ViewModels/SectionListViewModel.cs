@@ -618,6 +618,7 @@ namespace Questionnaire.Core.ViewModels
             Model.UserSession.ProjectItem.ViewTitle = "All Questions";
 
             var query = new AllQuestionQuery(Model.UserSession, Model.UserSession.ProjectItem.Qqi_Id, HideNAQuestion);
+            query.SectionCategory = SelectedCategory;
             RequestNavigation(new QuestionInteractiveViewModel(Model.UserSession, query, false));
         }
 
