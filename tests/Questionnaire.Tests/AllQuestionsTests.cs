@@ -1,0 +1,70 @@
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Questionnaire.Tests
+{
+    // "All Questions" of the sections menu (QuestionInteractivePage) on inspection 101: #11 heads the Roof section
+    // (Gutters installed?), #27 the Interior section. Needs the office stand-in and Azurite.
+    public class AllQuestionsTests
+    {
+        static readonly string[] AllQuestions = { "tap hamburgerwhite.png", "tap Sort by ID", "tap MainListView#1", "tap hamburgerblack.png", "tap All Questions" };
+
+        static string[] Then(params string[] commands)
+        {
+            return AllQuestions.Concat(commands).ToArray();
+        }
+
+        static JToken Inspection(Phone phone)
+        {
+            var db = JObject.Parse(File.ReadAllText(Path.Combine(phone.DataDir, "inspector1@onyx.example", "questionnaire.cblite2", "db.json")));
+            return db["docs"]["qqi_101"]["body"];
+        }
+
+        static JToken Question(Phone phone, long qqii_Id)
+        {
+            return Inspection(phone)["questions"].First(q => (long)q["qqii_Id"] == qqii_Id);
+        }
+
+        [Fact]
+        public void TappingAQuestionShowsItsAnswerControlAndTheAnswerIsSaved()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed(Then("tap #11/Gutters installed?", "tap #11/Yes", "tap #4/Site superintendent name", "type #4 Jo Brown",
+                    "tap #11/Gutters installed?"));
+
+                Assert.Contains("#27 Label: Interior | [ImageButton naunfilled.png] | [ImageButton edit.png]", Phone.Screen(output, "tap All Questions"));
+                Assert.Contains("Label: Gutters installed? | [ImageButton requiredgreen.png] | [ImageButton failedorange.png] | [ImageButton notedefault.png] | [ImageButton cameradefault.png] | [ImageButton cameraflash.png] | [Not answered] | [*Yes] | [No]",
+                    Phone.Screen(output, "tap #11/Yes"));
+                Assert.Contains("Label: Gutters installed? | Label: Yes | [ImageButton requiredgreen.png] | [ImageButton failedorange.png] | [ImageButton notedefault.png] | [ImageButton cameradefault.png] | [ImageButton cameraflash.png]\n",
+                    Phone.Screen(output, "tap #11/Gutters installed?"));
+                Assert.Equal(1, (int)Question(phone, 10111)["answer"]);
+                Assert.Equal("Jo Brown", (string)Question(phone, 10104)["answer"]);
+                Assert.False((bool)Question(phone, 10104)["incomplete"]);
+
+                var again = Phone.Screen(phone.Run(Then()), "tap All Questions");
+                Assert.Contains("Label: Gutters installed? | Label: Yes | [ImageButton requiredgreen.png]", again);
+            }
+        }
+
+        [Fact]
+        public void SectionCommandsHideTheSectionSetItNAAndEditItsName()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed(Then("tap #27/Interior", "tap #11/naunfilled.png", "tap #27/edit.png", "type Interior North", "tap Save"));
+
+                Assert.DoesNotContain("Room checklist", Phone.Screen(output, "tap #27/Interior"));
+                Assert.Contains("#11 Label: Roof Main | [ImageButton nafilled.png] | [ImageButton edit.png]", Phone.Screen(output, "tap #11/naunfilled.png"));
+                Assert.DoesNotContain("Gutters installed?", Phone.Screen(output, "tap #11/naunfilled.png"));
+                Assert.Contains("== Section Editing ==", Phone.Screen(output, "tap #27/edit.png"));
+                Assert.Contains("#27 Label: Interior North", Phone.Screen(output, "tap Save"));
+                var sections = Inspection(phone)["sections"];
+                Assert.True((bool)sections.First(s => (long)s["qsi_Id"] == 1002)["na"]);
+                Assert.Equal("North", (string)sections.First(s => (long)s["qsi_Id"] == 1003)["sectionSuffix"]);
+            }
+        }
+    }
+}
