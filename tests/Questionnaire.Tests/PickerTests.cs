@@ -87,5 +87,24 @@ namespace Questionnaire.Tests
                 Assert.Contains("Arrival time | [requiredgreen.png] | Entry : 03/05/2026 10:30:00", Phone.Screen(phone.Run(Then("tap #1")), "tap #1"));
             }
         }
+
+        [Fact]
+        public void SearchListsTheQuestionsHoldingTheTextAndOpensThemOnTheQuestionPage()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed(Then("tap hamburgerblack.png", "tap Search", "type Entry Roof", "tap Search", "tap Open", "type #6 4",
+                    "back", "type Entry", "tap Search"));
+
+                Assert.Contains("== Search Page ==", Phone.Screen(output, "type Entry Roof"));
+                var hits = Phone.Screen(output, "tap Open");
+                Assert.Contains("== QuestionPage ==", hits);
+                Assert.Contains("#6 Label: Roof vents", hits);
+                Assert.DoesNotContain("Gutters installed?", hits);
+                Assert.Equal(4, (int)Question(phone, 10119)["answer"]);
+                // An empty search holds in every question (every text contains "").
+                Assert.Contains("#33 Label: Condition", Phone.Screen(output, "tap Search"));
+            }
+        }
     }
 }

@@ -252,6 +252,19 @@ namespace Xamarin.Forms
     }
 
     [TypeConverter(typeof(KeyboardTypeConverter))]
+    [Flags]
+    public enum KeyboardFlags
+    {
+        None = 0,
+        CapitalizeSentence = 1,
+        Spellcheck = 2,
+        Suggestions = 4,
+        CapitalizeWord = 8,
+        CapitalizeCharacter = 16,
+        CapitalizeNone = 32,
+        All = -1,
+    }
+
     public class Keyboard
     {
         private readonly string _name;
@@ -268,6 +281,11 @@ namespace Xamarin.Forms
         public static Keyboard Url { get; } = new Keyboard("Url");
         public static Keyboard Telephone { get; } = new Keyboard("Telephone");
         public static Keyboard Numeric { get; } = new Keyboard("Numeric");
+
+        public static Keyboard Create(KeyboardFlags flags)
+        {
+            return new Keyboard("Custom " + flags);
+        }
 
         public override string ToString()
         {

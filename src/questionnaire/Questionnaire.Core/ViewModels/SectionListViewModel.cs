@@ -631,7 +631,7 @@ namespace Questionnaire.Core.ViewModels
             }
 
 
-            RequestNavigation(new QuestionViewModel(Model.UserSession, null, HideNAQuestion, true, false));
+            RequestNavigation(new SearchViewModel(Model.UserSession));
         }
 
         void BtnSubmit_Clicked(object sender, EventArgs e)
