@@ -109,7 +109,7 @@ namespace Questionnaire.Tests
                 // Mandatory questions are open: Submit falls back to the incomplete mandatory list (a question page).
                 Assert.Contains("== QuestionPage ==", Phone.Screen(output, "tap Submit"));
                 Assert.Contains("Site superintendent name", Phone.Screen(output, "tap Submit"));
-                Assert.Contains("QuestionInteractiveViewModel", Phone.Screen(output, "tap All Questions"));
+                Assert.Contains("== QuestionInteractivePage ==", Phone.Screen(output, "tap All Questions"));
             }
         }
     }
