@@ -106,5 +106,37 @@ namespace Questionnaire.Tests
                 Assert.Contains("#33 Label: Condition", Phone.Screen(output, "tap Search"));
             }
         }
+
+        // The failed and note buttons of a question on All Questions (#11: Gutters installed?) open the plain pickers.
+        static readonly string[] AllQuestions = { "tap hamburgerblack.png", "tap All Questions" };
+
+        [Fact]
+        public void FailedReasonListGivesTheQuestionTheChosenReasonsAndCancelKeepsThem()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Refreshed(Then(AllQuestions.Concat(new[] { "tap #11/failedorange.png", "tap #2/switch", "tap #3/switch", "tap Select" }).ToArray()));
+
+                Assert.Equal("2|3", (string)Question(phone, 10111)["failedReasons"]);
+
+                var again = phone.Run(Then(AllQuestions.Concat(new[] { "tap #11/failedred.png", "tap #1/switch", "tap Cancel" }).ToArray()));
+                Assert.Contains("#2 Label: Damaged | [x]", Phone.Screen(again, "tap #11/failedred.png"));
+                Assert.Contains("== QuestionInteractivePage ==", Phone.Screen(again, "tap Cancel"));
+                Assert.Equal("2|3", (string)Question(phone, 10111)["failedReasons"]);
+            }
+        }
+
+        [Fact]
+        public void LookupCommentGivesTheQuestionTheChosenPredefinedComments()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed(Then(AllQuestions.Concat(new[] { "tap #11/notedefault.png", "tap #1/switch", "tap #3/switch", "tap Select" }).ToArray()));
+
+                Assert.Contains("#2 Label: See photo | [ ]", Phone.Screen(output, "tap #3/switch"));
+                Assert.Equal("Looks good | Builder notified", (string)Question(phone, 10111)["commentText"]);
+                Assert.Contains("[ImageButton notegreen.png]", Phone.Screen(phone.Run(Then(AllQuestions)), "tap All Questions"));
+            }
+        }
     }
 }

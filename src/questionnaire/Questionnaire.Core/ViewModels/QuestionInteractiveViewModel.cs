@@ -59,6 +59,27 @@ namespace Questionnaire.Core.ViewModels
             RequestNavigation(edit, string.Empty);
         });
 
+        // Here a question's failed and note buttons open the plain pickers: the chosen failed reasons and predefined
+        // comments become the question's, as the supplement's lists make them.
+        public new ICommand GotoFailedReasonCommand => new Command<QuestionCellModel>(item =>
+        {
+            var query = new FailedReasonListQuery<FailedReasonListCellModel>(Model.UserSession, QuestionQuery.Qqi_Id);
+            var picker = new FailedReasonListViewModel(Model.UserSession, query, item.Qq_Id, item.FailedReasons);
+            picker.Selected += (sender, e) => item.FailedReasons = e.Value;
+            RequestNavigation(picker);
+        });
+
+        public new ICommand GotoNotesCommand => new Command<QuestionCellModel>(item =>
+        {
+            var picker = new LookupCommentViewModel(Model.UserSession, new LookupCommentQuery<LookupCommentCellModel>(Model.UserSession, QuestionQuery.Qqi_Id), item.Qq_Id);
+            picker.Selected += (sender, e) =>
+            {
+                item.CommentText = e.Value;
+                item.UpdateData();
+            };
+            RequestNavigation(picker);
+        });
+
         System.Collections.Generic.IEnumerable<QuestionCellModel> SectionQuestions(QuestionCellModel item)
         {
             return QuestionList.Where(x => x.Qsi_Id == item.Qsi_Id).ToList();
