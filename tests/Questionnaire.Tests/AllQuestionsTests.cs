@@ -33,13 +33,15 @@ namespace Questionnaire.Tests
             using (var phone = new Phone())
             {
                 var output = phone.Refreshed(Then("tap #11/Gutters installed?", "tap #11/Yes", "tap #4/Site superintendent name", "type #4 Jo Brown",
-                    "tap #11/Gutters installed?"));
+                    "tap #11/Gutters installed?", "tap #7/Permit posted", "tap #7/Permit posted"));
 
                 Assert.Contains("#27 Label: Interior | [ImageButton naunfilled.png] | [ImageButton edit.png]", Phone.Screen(output, "tap All Questions"));
                 Assert.Contains("Label: Gutters installed? | [ImageButton requiredgreen.png] | [ImageButton failedorange.png] | [ImageButton notedefault.png] | [ImageButton cameradefault.png] | [ImageButton cameraflash.png] | [Not answered] | [*Yes] | [No]",
                     Phone.Screen(output, "tap #11/Yes"));
                 Assert.Contains("Label: Gutters installed? | Label: Yes | [ImageButton requiredgreen.png] | [ImageButton failedorange.png] | [ImageButton notedefault.png] | [ImageButton cameradefault.png] | [ImageButton cameraflash.png]\n",
                     Phone.Screen(output, "tap #11/Gutters installed?"));
+                // A kind with no answer control here (Checkbox) keeps its question when tapped again.
+                Assert.Contains("#7 [ImageButton naunfilled.png] | Label: Permit posted", Phone.Screen(output, "tap #7/Permit posted"));
                 Assert.Equal(1, (int)Question(phone, 10111)["answer"]);
                 Assert.Equal("Jo Brown", (string)Question(phone, 10104)["answer"]);
                 Assert.False((bool)Question(phone, 10104)["incomplete"]);

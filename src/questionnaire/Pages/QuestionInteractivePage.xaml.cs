@@ -104,7 +104,7 @@ namespace Questionnaire.Core.Pages
                         break;
                 }
             }
-            else
+            else if (parentCell.Children.Count > 1)
             {
                 parentCell.Children.RemoveAt(parentCell.Children.Count - 1);
             }
