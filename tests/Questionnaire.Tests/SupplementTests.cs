@@ -225,6 +225,19 @@ namespace Questionnaire.Tests
         }
 
         [Fact]
+        public void AQuickPhotoOnAllQuestionsIsTakenStraightIntoTheQuestionsFiles()
+        {
+            using (var phone = new Phone())
+            {
+                Refreshed101(phone, "tap hamburgerblack.png", "tap All Questions", "tap #4/cameraflash.png");
+
+                var photo = Question(phone, 10104)["files"].Single();
+                Assert.True((bool)photo["isTakenPhoto"]);
+                Assert.Equal(new byte[] { 0xFF, 0xD8 }, Blob(phone, photo).Take(2));
+            }
+        }
+
+        [Fact]
         public void AFailedReasonPickedOnTheSupplementPageIsSavedWithItsId()
         {
             using (var phone = new Phone())

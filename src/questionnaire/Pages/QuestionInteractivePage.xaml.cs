@@ -20,6 +20,7 @@ namespace Questionnaire.Core.Pages
         public QuestionInteractivePage(QuestionInteractiveViewModel model) : base(model)
         {
             InitializeComponent();
+            ShowQuestions();
             ViewModel.Init(MainListView);
             IsInitializing = false;
         }
@@ -103,7 +104,7 @@ namespace Questionnaire.Core.Pages
                         break;
                 }
             }
-            else
+            else if (parentCell.Children.Count > 1)
             {
                 parentCell.Children.RemoveAt(parentCell.Children.Count - 1);
             }

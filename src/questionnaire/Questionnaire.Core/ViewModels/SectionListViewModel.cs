@@ -618,6 +618,7 @@ namespace Questionnaire.Core.ViewModels
             Model.UserSession.ProjectItem.ViewTitle = "All Questions";
 
             var query = new AllQuestionQuery(Model.UserSession, Model.UserSession.ProjectItem.Qqi_Id, HideNAQuestion);
+            query.SectionCategory = SelectedCategory;
             RequestNavigation(new QuestionInteractiveViewModel(Model.UserSession, query, false));
         }
 
@@ -630,7 +631,7 @@ namespace Questionnaire.Core.ViewModels
             }
 
 
-            RequestNavigation(new QuestionViewModel(Model.UserSession, null, HideNAQuestion, true, false));
+            RequestNavigation(new SearchViewModel(Model.UserSession));
         }
 
         void BtnSubmit_Clicked(object sender, EventArgs e)
