@@ -152,6 +152,20 @@ namespace Questionnaire.Tests
         }
 
         [Fact]
+        public void GetOriginalFormRestoresThePdfAnswerFromAzureStorage()
+        {
+            using (var phone = new Phone())
+            {
+                var output = Refreshed101(phone, "tap #2", "tap #13/canvasgreen.png", "tap Insert Page", "tap Save", "tap #13/getorigform.png",
+                    "answer Yes", "wait", "tap #13/canvasgreen.png");
+
+                Assert.Contains("PDF PdfViewer: page 2 of 2", Phone.Screen(output, "tap Insert Page"));
+                Assert.Contains("DIALOG confirm: : Are you sure you want to restore original form?", Phone.Screen(output, "tap #13/getorigform.png"));
+                Assert.Contains("PDF PdfViewer: page 1 of 1", Phone.Screen(output, "tap #13/canvasgreen.png"));
+            }
+        }
+
+        [Fact]
         public void TheSignatureAnswerIsSignedTakenUploadedAndClearedInFiles()
         {
             using (var phone = new Phone())
