@@ -53,7 +53,7 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "hold MainListView#1", "tap Swap Inspections",
+                var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "wait", "hold MainListView#1", "tap Swap Inspections",
                     "tap MainListView#2", "tap Swap The Inspection", "wait", "tap refresh.png");
 
                 var choices = Phone.Screen(output, "tap Swap Inspections");

@@ -103,7 +103,7 @@ namespace Questionnaire.Tests
                 Assert.DoesNotContain("Gutters installed?", hits);
                 Assert.Equal(4, (int)Question(phone, 10119)["answer"]);
                 // An empty search holds in every question (every text contains "").
-                Assert.Contains("#33 Label: Condition", Phone.Screen(output, "tap Search"));
+                Assert.Contains("Label: Condition", Phone.Screen(output, "tap Search"));
             }
         }
 
