@@ -16,17 +16,6 @@ namespace Questionnaire.Tests
             return AllQuestions.Concat(commands).ToArray();
         }
 
-        static JToken Inspection(Phone phone)
-        {
-            var db = JObject.Parse(File.ReadAllText(Path.Combine(phone.DataDir, "inspector1@onyx.example", "questionnaire.cblite2", "db.json")));
-            return db["docs"]["qqi_101"]["body"];
-        }
-
-        static JToken Question(Phone phone, long qqii_Id)
-        {
-            return Inspection(phone)["questions"].First(q => (long)q["qqii_Id"] == qqii_Id);
-        }
-
         [Fact]
         public void TappingAQuestionShowsItsAnswerControlAndTheAnswerIsSaved()
         {
@@ -42,9 +31,9 @@ namespace Questionnaire.Tests
                     Phone.Screen(output, "tap #11/Gutters installed?"));
                 // A kind with no answer control here (Checkbox) keeps its question when tapped again.
                 Assert.Contains("#7 [ImageButton naunfilled.png] | Label: Permit posted", Phone.Screen(output, "tap #7/Permit posted"));
-                Assert.Equal(1, (int)Question(phone, 10111)["answer"]);
-                Assert.Equal("Jo Brown", (string)Question(phone, 10104)["answer"]);
-                Assert.False((bool)Question(phone, 10104)["incomplete"]);
+                Assert.Equal(1, (int)phone.Question(10111)["answer"]);
+                Assert.Equal("Jo Brown", (string)phone.Question(10104)["answer"]);
+                Assert.False((bool)phone.Question(10104)["incomplete"]);
 
                 var again = Phone.Screen(phone.Run(Then()), "tap All Questions");
                 Assert.Contains("Label: Gutters installed? | Label: Yes | [ImageButton requiredgreen.png]", again);
@@ -63,7 +52,7 @@ namespace Questionnaire.Tests
                 Assert.DoesNotContain("Gutters installed?", Phone.Screen(output, "tap #11/naunfilled.png"));
                 Assert.Contains("== Section Editing ==", Phone.Screen(output, "tap #27/edit.png"));
                 Assert.Contains("#27 Label: Interior North", Phone.Screen(output, "tap Save"));
-                var sections = Inspection(phone)["sections"];
+                var sections = phone.Doc("qqi_101")["sections"];
                 Assert.True((bool)sections.First(s => (long)s["qsi_Id"] == 1002)["na"]);
                 Assert.Equal("North", (string)sections.First(s => (long)s["qsi_Id"] == 1003)["sectionSuffix"]);
             }

@@ -9,12 +9,6 @@ namespace Questionnaire.Tests
     // Needs the office stand-in and Azurite.
     public class GridTests
     {
-        static JToken Question(Phone phone, long qqii_Id)
-        {
-            var db = JObject.Parse(File.ReadAllText(Path.Combine(phone.DataDir, "inspector1@onyx.example", "questionnaire.cblite2", "db.json")));
-            return db["docs"]["qqi_101"]["body"]["questions"].First(q => (long)q["qqii_Id"] == qqii_Id);
-        }
-
         [Fact]
         public void AGridsRadioDropDownsCheckBoxAndCommentAnswersAreSavedToTheirQuestions()
         {
@@ -32,14 +26,14 @@ namespace Questionnaire.Tests
                 Assert.Contains("[ImageButton notegreen.png]", Phone.Screen(output, "back"));
                 Assert.Contains("== DropdownPage ==", Phone.Screen(output, "tap dropdown.png"));
                 Assert.Contains("Entry : Premium", Phone.Screen(output, "tap #3"));
-                Assert.Equal(2, (int)Question(phone, 10129)["answer"]);
-                Assert.Equal(2, (int)Question(phone, 10140)["answer"]);
-                Assert.True((bool)Question(phone, 10141)["answer"]);
-                Assert.False((bool)Question(phone, 10141)["incomplete"]);
-                Assert.Equal("Cabinet door loose", (string)Question(phone, 10142)["commentText"]);
-                Assert.Equal(2, (int)Question(phone, 10152)["answer"]);
-                Assert.Equal(0, (int)Question(phone, 10131)["answer"]);
-                Assert.Equal(-1, (int)Question(phone, 10143)["answer"]);
+                Assert.Equal(2, (int)phone.Question(10129)["answer"]);
+                Assert.Equal(2, (int)phone.Question(10140)["answer"]);
+                Assert.True((bool)phone.Question(10141)["answer"]);
+                Assert.False((bool)phone.Question(10141)["incomplete"]);
+                Assert.Equal("Cabinet door loose", (string)phone.Question(10142)["commentText"]);
+                Assert.Equal(2, (int)phone.Question(10152)["answer"]);
+                Assert.Equal(0, (int)phone.Question(10131)["answer"]);
+                Assert.Equal(-1, (int)phone.Question(10143)["answer"]);
             }
         }
     }

@@ -12,11 +12,6 @@ namespace Questionnaire.Tests
     // Needs the office stand-in and Azurite (stubs/Office/start.sh).
     public class InspectionToolsTests
     {
-        static JToken Doc(Phone phone, string id, string database = "inspector1@onyx.example/questionnaire.cblite2")
-        {
-            return JObject.Parse(File.ReadAllText(Path.Combine(phone.DataDir, database, "db.json")))["docs"][id]?["body"];
-        }
-
         // A message from the office to the inspector's queue, as its task runner sends them.
         static void Tell(string message)
         {
@@ -37,7 +32,7 @@ namespace Questionnaire.Tests
                 Assert.Contains("Label: Morgan Manager | Label: +15555550102", unchosen);
                 Assert.Contains("Transfer inspection has been submitted.", Phone.Screen(output, "tap Accept Transfer"));
                 Assert.DoesNotContain("12 Oak Lane - Roof", Phone.Screen(output, "tap refresh.png"));
-                Assert.Null(Doc(phone, "qqi_101"));
+                Assert.Null(phone.Doc("qqi_101"));
                 var managerQueue = new QueueClient(Phone.Storage, "manager1onyxexample");
                 var toManager = managerQueue.ReceiveMessages(32).Value;
                 foreach (var message in toManager)
@@ -61,9 +56,9 @@ namespace Questionnaire.Tests
                 Assert.Contains("Label: 7 Birch Court - Foundation | Label: ID: | Label: 104", choices);
                 Assert.DoesNotContain("Label: 101", choices);
                 Assert.Contains("7 Birch Court - Foundation (swapped with 104)", Phone.Screen(output, "tap refresh.png"));
-                Assert.Equal(5104, (long)Doc(phone, "qqi_101")["iKey"]);
-                Assert.Equal("12 Oak Lane - Roof", (string)Doc(phone, "qqi_104")["name"]);
-                Assert.Equal(101, (long)Doc(phone, "qqi_104")["swapQqi_Id"]);
+                Assert.Equal(5104, (long)phone.Doc("qqi_101")["iKey"]);
+                Assert.Equal("12 Oak Lane - Roof", (string)phone.Doc("qqi_104")["name"]);
+                Assert.Equal(101, (long)phone.Doc("qqi_104")["swapQqi_Id"]);
             }
         }
 
@@ -94,8 +89,8 @@ namespace Questionnaire.Tests
                     "type TextSizeEntry 20", "type RowHeightEntry 30", "tap LandscapeLeftSwitch", "tap PortraitSwitch");
 
                 Assert.Contains("ALERT: Successfully update Master Data document!", Phone.Screen(output, "tap Update Inspector List"));
-                Assert.Equal(2, Doc(phone, "inspectors")["inspectors"].Count());
-                var user = Doc(phone, "userinfo", "userinfo.cblite2");
+                Assert.Equal(2, phone.Doc("inspectors")["inspectors"].Count());
+                var user = phone.Doc("userinfo", "userinfo.cblite2");
                 Assert.Equal(20, (double)user["textFontSize"]);
                 Assert.Equal(30, (double)user["rowHeight"]);
                 Assert.True((bool)user["adjustCameraLandscapeLeft"]);
@@ -115,7 +110,7 @@ namespace Questionnaire.Tests
                 Assert.Contains("== Maintenance ==", maintenance);
                 Assert.Contains("Label: manager1@onyx.example", maintenance);
                 Assert.Contains("Label: +15555550102", maintenance);
-                var user = Doc(phone, "userinfo", "userinfo.cblite2");
+                var user = phone.Doc("userinfo", "userinfo.cblite2");
                 Assert.Equal("manager1@onyx.example", (string)user["managerEmail"]);
                 Assert.Equal("manager1onyxexample", (string)user["managerQueue"]);
                 Assert.Equal("+15555550102", (string)user["managerPhone"]);
@@ -136,8 +131,8 @@ namespace Questionnaire.Tests
                     "wait", "back", "tap hamburgerwhite.png", "tap Maintenance", "tap Delete Inactive Documents");
 
                 Assert.Contains("Successfully deleted 1 documents!", Phone.Screen(output, "tap Delete Inactive Documents"));
-                Assert.Null(Doc(phone, "qqi_102"));
-                Assert.NotNull(Doc(phone, "qqi_101"));
+                Assert.Null(phone.Doc("qqi_102"));
+                Assert.NotNull(phone.Doc("qqi_101"));
                 Assert.True(File.Exists(Path.Combine(gateway, "masterdata.json")));
                 Assert.False(File.Exists(Path.Combine(gateway, "qqi_101.json")));
             }
@@ -155,9 +150,9 @@ namespace Questionnaire.Tests
                 Assert.Contains("Label: 12 Oak Lane - Roof | Label: Sample", moved);
                 Assert.Contains("Label: 14 Oak Lane - Framing | Label: Test Lot 1", moved);
                 Assert.Contains("DIALOG confirm: : The first test sampling inspection is not failed.", Phone.Screen(output, "tap Set Next Sample"));
-                Assert.Equal(0, (int)Doc(phone, "qqi_103")["testLotOrder"]);
+                Assert.Equal(0, (int)phone.Doc("qqi_103")["testLotOrder"]);
                 Assert.Contains("Label: 12 Oak Lane - Roof | Label: Sample", Phone.Screen(output, "tap Reset To Sample Lot"));
-                Assert.Equal(0, (int)Doc(phone, "qqi_101")["testLotOrder"]);
+                Assert.Equal(0, (int)phone.Doc("qqi_101")["testLotOrder"]);
             }
         }
 
@@ -172,7 +167,7 @@ namespace Questionnaire.Tests
                 var output = phone.Run("tap refresh.png", "tap hamburgerwhite.png", "tap Sort by ID", "hold MainListView#2", "tap Set Next Sample");
 
                 Assert.Contains("Label: 14 Oak Lane - Framing | Label: Test Lot 2", Phone.Screen(output, "tap Set Next Sample"));
-                var sample = Doc(phone, "qqi_103");
+                var sample = phone.Doc("qqi_103");
                 Assert.Equal(2, (int)sample["testLotOrder"]);
                 Assert.All(sample["questions"], q => Assert.True((bool)q["na"]));
             }
@@ -190,7 +185,7 @@ namespace Questionnaire.Tests
                     "answer Close", "hold MainListView#2", "tap Auto Pass Sample");
 
                 Assert.Contains("Neither second nor third test sampling inspection failed.", Phone.Screen(output, "tap Auto Fail Sample"));
-                var sample = Doc(phone, "qqi_103");
+                var sample = phone.Doc("qqi_103");
                 Assert.Equal("Pass", (string)sample["inspectionStatus"]);
                 Assert.Equal("inspector1@onyx.example", (string)sample["submitter"]);
             }
@@ -206,7 +201,7 @@ namespace Questionnaire.Tests
 
                 Assert.Contains("Correct request has been submitted.", Phone.Screen(output, "tap Correction Request"));
                 Assert.Contains("48 Elm Street - Final", Phone.Screen(output, "tap Open Inspections"));
-                Assert.Equal("In Progress", (string)Doc(phone, "qqi_102")["status"]);
+                Assert.Equal("In Progress", (string)phone.Doc("qqi_102")["status"]);
             }
         }
 

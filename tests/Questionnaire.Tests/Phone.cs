@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 
 namespace Questionnaire.Tests
 {
@@ -52,6 +54,25 @@ namespace Questionnaire.Tests
         public string Refreshed(params string[] then)
         {
             return SignIn(Concat(new[] { "tap refresh.png", "wait", "tap refresh.png" }, then));
+        }
+
+        // Inspection 101 (stubs/Office/data), opened from the list sorted by ID.
+        public static readonly string[] Open101 = { "tap hamburgerwhite.png", "tap Sort by ID", "tap MainListView#1" };
+
+        public static string[] Then101(params string[] commands)
+        {
+            return Concat(Open101, commands);
+        }
+
+        // A document's body as this phone's database holds it (null when it is not there).
+        public JToken Doc(string id, string database = "inspector1@onyx.example/questionnaire.cblite2")
+        {
+            return JObject.Parse(File.ReadAllText(Path.Combine(DataDir, database, "db.json")))["docs"][id]?["body"];
+        }
+
+        public JToken Question(long qqii_Id)
+        {
+            return Doc("qqi_101")["questions"].First(q => (long)q["qqii_Id"] == qqii_Id);
         }
 
         public static string Screen(string output, string command)

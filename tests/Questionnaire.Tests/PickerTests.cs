@@ -9,33 +9,20 @@ namespace Questionnaire.Tests
     // Needs the office stand-in and Azurite.
     public class PickerTests
     {
-        static readonly string[] Open101 = { "tap hamburgerwhite.png", "tap Sort by ID", "tap MainListView#1" };
-
-        static string[] Then(params string[] commands)
-        {
-            return Open101.Concat(commands).ToArray();
-        }
-
-        static JToken Question(Phone phone, long qqii_Id)
-        {
-            var db = JObject.Parse(File.ReadAllText(Path.Combine(phone.DataDir, "inspector1@onyx.example", "questionnaire.cblite2", "db.json")));
-            return db["docs"]["qqi_101"]["body"]["questions"].First(q => (long)q["qqii_Id"] == qqii_Id);
-        }
-
         [Fact]
         public void DropdownPicksAndOtherTakesTypedTextAndBothAreThereAfterARestart()
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Then("tap #2", "tap #2/dropdown.png", "tap #2", "tap #3/dropdown.png", "type Editor Cedar boards", "tap #1"));
+                var output = phone.Refreshed(Phone.Then101("tap #2", "tap #2/dropdown.png", "tap #2", "tap #3/dropdown.png", "type Editor Cedar boards", "tap #1"));
 
                 Assert.Contains("#2 Label: Metal", Phone.Screen(output, "tap #2/dropdown.png"));
-                Assert.Equal(2, (int)Question(phone, 10112)["answer"]);
-                Assert.False((bool)Question(phone, 10112)["incomplete"]);
-                Assert.Equal(0, (int)Question(phone, 10113)["answer"]);
-                Assert.Equal("Cedar boards", (string)Question(phone, 10113)["otherOptionText"]);
+                Assert.Equal(2, (int)phone.Question(10112)["answer"]);
+                Assert.False((bool)phone.Question(10112)["incomplete"]);
+                Assert.Equal(0, (int)phone.Question(10113)["answer"]);
+                Assert.Equal("Cedar boards", (string)phone.Question(10113)["otherOptionText"]);
 
-                var again = Phone.Screen(phone.Run(Then("tap #2")), "tap #2");
+                var again = Phone.Screen(phone.Run(Phone.Then101("tap #2")), "tap #2");
                 Assert.Contains("Roof material | [requiredgreen.png] | [] | [notedefault.png] | [cameradefault.png] | Entry : Metal", again);
                 Assert.Contains("Underlayment | [requiredgreen.png] | [] | [notedefault.png] | [cameradefault.png] | Entry : Cedar boards", again);
             }
@@ -46,14 +33,14 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Then("tap #2", "tap #3/dropdown.png", "tap #1", "back", "tap #2/dropdown.png", "back"));
+                var output = phone.Refreshed(Phone.Then101("tap #2", "tap #3/dropdown.png", "tap #1", "back", "tap #2/dropdown.png", "back"));
 
                 Assert.Contains("ALERT: Error: You must enter other text before selecting other option.", Phone.Screen(output, "tap #1"));
                 Assert.Contains("== DropdownPage ==", Phone.Screen(output, "tap #1"));
                 Assert.Contains("== QuestionPage ==", Phone.Screen(output, "back"));
-                Assert.Equal(-1, (int)Question(phone, 10113)["answer"]);
-                Assert.Equal(-1, (int)Question(phone, 10112)["answer"]);
-                Assert.True((bool)Question(phone, 10112)["incomplete"]);
+                Assert.Equal(-1, (int)phone.Question(10113)["answer"]);
+                Assert.Equal(-1, (int)phone.Question(10112)["answer"]);
+                Assert.True((bool)phone.Question(10112)["incomplete"]);
             }
         }
 
@@ -62,13 +49,13 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Then("tap #2", "tap #4/dropdown.png", "tap #2/switch", "tap #3/switch", "tap Back"));
+                var output = phone.Refreshed(Phone.Then101("tap #2", "tap #4/dropdown.png", "tap #2/switch", "tap #3/switch", "tap Back"));
 
                 Assert.Contains("#3 Label: Guards | [x]", Phone.Screen(output, "tap #3/switch"));
-                Assert.Equal("1|2", (string)Question(phone, 10114)["answer"]);
-                Assert.False((bool)Question(phone, 10114)["incomplete"]);
+                Assert.Equal("1|2", (string)phone.Question(10114)["answer"]);
+                Assert.False((bool)phone.Question(10114)["incomplete"]);
 
-                var again = Phone.Screen(phone.Run(Then("tap #2", "tap #4/dropdown.png")), "tap #4/dropdown.png");
+                var again = Phone.Screen(phone.Run(Phone.Then101("tap #2", "tap #4/dropdown.png")), "tap #4/dropdown.png");
                 Assert.Contains("#2 Label: Downspouts | [x]", again);
                 Assert.Contains("#4 Label: Splash blocks | [ ]", again);
             }
@@ -79,12 +66,12 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Then("tap #1", "tap #6/Set Time", "type date 2026 Mar 05 10 30", "tap date"));
+                var output = phone.Refreshed(Phone.Then101("tap #1", "tap #6/Set Time", "type date 2026 Mar 05 10 30", "tap date"));
 
                 Assert.Contains("== DateTimePickerPage ==", Phone.Screen(output, "tap #6/Set Time"));
-                Assert.Equal("03/05/2026 10:30:00", (string)Question(phone, 10106)["answer"][0]);
-                Assert.False((bool)Question(phone, 10106)["incomplete"]);
-                Assert.Contains("Arrival time | [requiredgreen.png] | Entry : 03/05/2026 10:30:00", Phone.Screen(phone.Run(Then("tap #1")), "tap #1"));
+                Assert.Equal("03/05/2026 10:30:00", (string)phone.Question(10106)["answer"][0]);
+                Assert.False((bool)phone.Question(10106)["incomplete"]);
+                Assert.Contains("Arrival time | [requiredgreen.png] | Entry : 03/05/2026 10:30:00", Phone.Screen(phone.Run(Phone.Then101("tap #1")), "tap #1"));
             }
         }
 
@@ -93,7 +80,7 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Then("tap hamburgerblack.png", "tap Search", "type Entry Roof", "tap Search", "tap Open", "type #6 4",
+                var output = phone.Refreshed(Phone.Then101("tap hamburgerblack.png", "tap Search", "type Entry Roof", "tap Search", "tap Open", "type #6 4",
                     "back", "type Entry", "tap Search"));
 
                 Assert.Contains("== Search Page ==", Phone.Screen(output, "type Entry Roof"));
@@ -101,7 +88,7 @@ namespace Questionnaire.Tests
                 Assert.Contains("== QuestionPage ==", hits);
                 Assert.Contains("#6 Label: Roof vents", hits);
                 Assert.DoesNotContain("Gutters installed?", hits);
-                Assert.Equal(4, (int)Question(phone, 10119)["answer"]);
+                Assert.Equal(4, (int)phone.Question(10119)["answer"]);
                 // An empty search holds in every question (every text contains "").
                 Assert.Contains("Label: Condition", Phone.Screen(output, "tap Search"));
             }
@@ -115,14 +102,14 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                phone.Refreshed(Then(AllQuestions.Concat(new[] { "tap #11/failedorange.png", "tap #2/switch", "tap #3/switch", "tap Select" }).ToArray()));
+                phone.Refreshed(Phone.Then101(AllQuestions.Concat(new[] { "tap #11/failedorange.png", "tap #2/switch", "tap #3/switch", "tap Select" }).ToArray()));
 
-                Assert.Equal("2|3", (string)Question(phone, 10111)["failedReasons"]);
+                Assert.Equal("2|3", (string)phone.Question(10111)["failedReasons"]);
 
-                var again = phone.Run(Then(AllQuestions.Concat(new[] { "tap #11/failedred.png", "tap #1/switch", "tap Cancel" }).ToArray()));
+                var again = phone.Run(Phone.Then101(AllQuestions.Concat(new[] { "tap #11/failedred.png", "tap #1/switch", "tap Cancel" }).ToArray()));
                 Assert.Contains("#2 Label: Damaged | [x]", Phone.Screen(again, "tap #11/failedred.png"));
                 Assert.Contains("== QuestionInteractivePage ==", Phone.Screen(again, "tap Cancel"));
-                Assert.Equal("2|3", (string)Question(phone, 10111)["failedReasons"]);
+                Assert.Equal("2|3", (string)phone.Question(10111)["failedReasons"]);
             }
         }
 
@@ -131,11 +118,11 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Then(AllQuestions.Concat(new[] { "tap #11/notedefault.png", "tap #1/switch", "tap #3/switch", "tap Select" }).ToArray()));
+                var output = phone.Refreshed(Phone.Then101(AllQuestions.Concat(new[] { "tap #11/notedefault.png", "tap #1/switch", "tap #3/switch", "tap Select" }).ToArray()));
 
                 Assert.Contains("#2 Label: See photo | [ ]", Phone.Screen(output, "tap #3/switch"));
-                Assert.Equal("Looks good | Builder notified", (string)Question(phone, 10111)["commentText"]);
-                Assert.Contains("[ImageButton notegreen.png]", Phone.Screen(phone.Run(Then(AllQuestions)), "tap All Questions"));
+                Assert.Equal("Looks good | Builder notified", (string)phone.Question(10111)["commentText"]);
+                Assert.Contains("[ImageButton notegreen.png]", Phone.Screen(phone.Run(Phone.Then101(AllQuestions)), "tap All Questions"));
             }
         }
     }

@@ -9,33 +9,20 @@ namespace Questionnaire.Tests
     // Needs the office stand-in and Azurite.
     public class QuestionTests
     {
-        static readonly string[] Open101 = { "tap hamburgerwhite.png", "tap Sort by ID", "tap MainListView#1" };
-
-        static string[] Then(params string[] commands)
-        {
-            return Open101.Concat(commands).ToArray();
-        }
-
-        static JToken Question(Phone phone, long qqii_Id)
-        {
-            var db = JObject.Parse(File.ReadAllText(Path.Combine(phone.DataDir, "inspector1@onyx.example", "questionnaire.cblite2", "db.json")));
-            return db["docs"]["qqi_101"]["body"]["questions"].First(q => (long)q["qqii_Id"] == qqii_Id);
-        }
-
         [Fact]
         public void TextAnswersAreSavedAndShownAgainAfterARestart()
         {
             using (var phone = new Phone())
             {
-                phone.Refreshed(Then("tap #1", "type #4 Bob Smith", "type #5 All good", "type #8 Fence check", "type #8/2 done"));
+                phone.Refreshed(Phone.Then101("tap #1", "type #4 Bob Smith", "type #5 All good", "type #8 Fence check", "type #8/2 done"));
 
-                Assert.Equal("Bob Smith", (string)Question(phone, 10104)["answer"]);
-                Assert.False((bool)Question(phone, 10104)["incomplete"]);
-                Assert.Equal("All good", (string)Question(phone, 10105)["answer"]);
-                Assert.Equal("Fence check", (string)Question(phone, 10108)["question"]);
-                Assert.Equal("done", (string)Question(phone, 10108)["answer"]);
+                Assert.Equal("Bob Smith", (string)phone.Question(10104)["answer"]);
+                Assert.False((bool)phone.Question(10104)["incomplete"]);
+                Assert.Equal("All good", (string)phone.Question(10105)["answer"]);
+                Assert.Equal("Fence check", (string)phone.Question(10108)["question"]);
+                Assert.Equal("done", (string)phone.Question(10108)["answer"]);
 
-                var general = Phone.Screen(phone.Run(Then("tap #1")), "tap #1");
+                var general = Phone.Screen(phone.Run(Phone.Then101("tap #1")), "tap #1");
                 Assert.Contains("#1 Label: Read the site safety notes before starting. | Label: Hard hats required on site.", general);
                 Assert.Contains("#2 Label: Roof plan | Label: Open roof plan", general);
                 Assert.Contains("Site superintendent name | [requiredgreen.png] | [] | [notedefault.png] | [cameradefault.png] | Entry : Bob Smith", general);
@@ -48,17 +35,17 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Then("tap #2", "type #5 40", "type #6 60", "type #9 abc", "type #10 3", "type #10/2 5"));
+                var output = phone.Refreshed(Phone.Then101("tap #2", "type #5 40", "type #6 60", "type #9 abc", "type #10 3", "type #10/2 5"));
 
-                Assert.Equal(2400.0, (double)Question(phone, 10117)["answer"]);
-                Assert.Equal("True", (string)Question(phone, 10118)["answer"]);
+                Assert.Equal(2400.0, (double)phone.Question(10117)["answer"]);
+                Assert.Equal("True", (string)phone.Question(10118)["answer"]);
                 Assert.Contains("#7 Label: Roof area | Entry : 2400", Phone.Screen(output, "type #10/2 5"));
                 // Number: the converter cannot read "abc", so the entry shows it but the answer stays blank and incomplete.
                 Assert.Contains("Roof vents | [required.png] | [] | [notedefault.png] | [cameradefault.png] | Entry : abc", Phone.Screen(output, "type #9 abc"));
-                Assert.Equal("", (string)Question(phone, 10119)["answer"]);
-                Assert.True((bool)Question(phone, 10119)["incomplete"]);
-                Assert.Equal("3|5", (string)Question(phone, 10120)["answer"]);
-                Assert.False((bool)Question(phone, 10120)["incomplete"]);
+                Assert.Equal("", (string)phone.Question(10119)["answer"]);
+                Assert.True((bool)phone.Question(10119)["incomplete"]);
+                Assert.Equal("3|5", (string)phone.Question(10120)["answer"]);
+                Assert.False((bool)phone.Question(10120)["incomplete"]);
             }
         }
 
@@ -67,17 +54,17 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Then("tap #2", "tap #1/Yes", "back", "tap #1", "tap #7/checkbox", "type #6 08:30", "back",
+                var output = phone.Refreshed(Phone.Then101("tap #2", "tap #1/Yes", "back", "tap #1", "tap #7/checkbox", "type #6 08:30", "back",
                     "tap #4", "tap #2/checkbox2"));
 
                 Assert.Contains("[Not answered] | [*Yes] | [No]", Phone.Screen(output, "tap #1/Yes"));
-                Assert.Equal(1, (int)Question(phone, 10111)["answer"]);
-                Assert.False((bool)Question(phone, 10111)["incomplete"]);
-                Assert.True((bool)Question(phone, 10107)["answer"]);
-                Assert.Equal("user: 08:30", (string)Question(phone, 10106)["answer"][0]);
+                Assert.Equal(1, (int)phone.Question(10111)["answer"]);
+                Assert.False((bool)phone.Question(10111)["incomplete"]);
+                Assert.True((bool)phone.Question(10107)["answer"]);
+                Assert.Equal("user: 08:30", (string)phone.Question(10106)["answer"][0]);
                 Assert.Contains("#2 Label: Condition | [ ] | [x] | [ ]", Phone.Screen(output, "tap #2/checkbox2"));
-                Assert.Equal(1, (int)Question(phone, 10129)["answer"]);
-                Assert.False((bool)Question(phone, 10129)["incomplete"]);
+                Assert.Equal(1, (int)phone.Question(10129)["answer"]);
+                Assert.False((bool)phone.Question(10129)["incomplete"]);
             }
         }
 
@@ -86,12 +73,12 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                phone.Refreshed(Then("tap #1", "swipe #4 right", "tap #4/N/A", "swipe #5 right", "tap #5/Inspection Failed", "tap #5/Forward To Next"));
+                phone.Refreshed(Phone.Then101("tap #1", "swipe #4 right", "tap #4/N/A", "swipe #5 right", "tap #5/Inspection Failed", "tap #5/Forward To Next"));
 
-                Assert.True((bool)Question(phone, 10104)["na"]);
-                Assert.True((bool)Question(phone, 10105)["inspectionFailed"]);
-                Assert.True((bool)Question(phone, 10105)["passToFutureInspection"]);
-                Assert.False((bool)Question(phone, 10105)["na"]);
+                Assert.True((bool)phone.Question(10104)["na"]);
+                Assert.True((bool)phone.Question(10105)["inspectionFailed"]);
+                Assert.True((bool)phone.Question(10105)["passToFutureInspection"]);
+                Assert.False((bool)phone.Question(10105)["na"]);
             }
         }
 
@@ -100,11 +87,11 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Then("tap #2", "swipe #1 left", "tap #1/Q/A"));
+                var output = phone.Refreshed(Phone.Then101("tap #2", "swipe #1 left", "tap #1/Q/A"));
 
                 Assert.Contains("swiped: [Remove Note/Photo] | [Q/A]", Phone.Screen(output, "swipe #1 left"));
                 Assert.Contains("[*Yes]", Phone.Screen(output, "tap #1/Q/A"));
-                Assert.Equal(1, (int)Question(phone, 10111)["answer"]);
+                Assert.Equal(1, (int)phone.Question(10111)["answer"]);
             }
         }
 
@@ -113,10 +100,10 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                phone.Refreshed(Then("tap #1", "swipe #5 right", "tap #5/Inspection Failed", "swipe #5 left", "tap #5/Remove Note/Photo"));
+                phone.Refreshed(Phone.Then101("tap #1", "swipe #5 right", "tap #5/Inspection Failed", "swipe #5 left", "tap #5/Remove Note/Photo"));
 
-                Assert.False((bool)Question(phone, 10105)["inspectionFailed"]);
-                Assert.Equal("", (string)Question(phone, 10105)["commentText"]);
+                Assert.False((bool)phone.Question(10105)["inspectionFailed"]);
+                Assert.Equal("", (string)phone.Question(10105)["commentText"]);
             }
         }
 
@@ -125,7 +112,7 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Then("tap #1", "tap #4/Site superintendent name", "show", "tap #4/Site superintendent name"));
+                var output = phone.Refreshed(Phone.Then101("tap #1", "tap #4/Site superintendent name", "show", "tap #4/Site superintendent name"));
 
                 Assert.DoesNotContain("Site superintendent name | [required.png] | [] | [notedefault.png] | [cameradefault.png] | Entry", Phone.Screen(output, "show"));
                 Assert.Contains("Site superintendent name | [required.png] | [] | [notedefault.png] | [cameradefault.png] | Entry :", Phone.Screen(output, "tap #4/Site superintendent name"));
@@ -137,7 +124,7 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Then("tap #2", "tap Section Menu", "tap #9"));
+                var output = phone.Refreshed(Phone.Then101("tap #2", "tap Section Menu", "tap #9"));
 
                 Assert.Contains("== SelectionPage ==", Phone.Screen(output, "tap Section Menu"));
                 Assert.Contains("#9 Label: Roof vents", Phone.Screen(output, "tap Section Menu"));
@@ -150,7 +137,7 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Then("tap #2", "tap #2/dropdown.png", "back", "tap #4/dropdown.png", "back", "tap #6/notedefault.png"));
+                var output = phone.Refreshed(Phone.Then101("tap #2", "tap #2/dropdown.png", "back", "tap #4/dropdown.png", "back", "tap #6/notedefault.png"));
 
                 Assert.Contains("== DropdownPage ==", Phone.Screen(output, "tap #2/dropdown.png"));
                 Assert.Contains("== Multi-Select List ==", Phone.Screen(output, "tap #4/dropdown.png"));
@@ -163,7 +150,7 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Then("tap hamburgerblack.png", "tap Incomplete", "back", "tap hamburgerblack.png", "tap Inc Mandatory", "back",
+                var output = phone.Refreshed(Phone.Then101("tap hamburgerblack.png", "tap Incomplete", "back", "tap hamburgerblack.png", "tap Inc Mandatory", "back",
                     "tap hamburgerblack.png", "tap Header", "back", "tap hamburgerblack.png", "tap NRI", "back",
                     "tap hamburgerblack.png", "tap Failed Items", "back", "tap hamburgerblack.png", "tap Photos"));
 

@@ -8,17 +8,9 @@ namespace Questionnaire.Tests
     // The sections of inspection 101 (stubs/Office/data/inspections/101.json). Needs the office stand-in and Azurite.
     public class SectionTests
     {
-        static readonly string[] Open101 = { "tap hamburgerwhite.png", "tap Sort by ID", "tap MainListView#1" };
-
-        static JObject Inspection(Phone phone)
-        {
-            var db = JObject.Parse(File.ReadAllText(Path.Combine(phone.DataDir, "inspector1@onyx.example", "questionnaire.cblite2", "db.json")));
-            return (JObject)db["docs"]["qqi_101"]["body"];
-        }
-
         static JToken Section(Phone phone, long qsi_Id)
         {
-            return Inspection(phone)["sections"].First(s => (long)s["qsi_Id"] == qsi_Id);
+            return phone.Doc("qqi_101")["sections"].First(s => (long)s["qsi_Id"] == qsi_Id);
         }
 
         [Fact]
@@ -26,7 +18,7 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Open101.Concat(new[] { "type Categories Interior" }).ToArray());
+                var output = phone.Refreshed(Phone.Open101.Concat(new[] { "type Categories Interior" }).ToArray());
 
                 var sections = Phone.Screen(output, "tap MainListView#1");
                 Assert.Contains("== GridSectionListPage ==", sections);
@@ -43,10 +35,10 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                phone.Refreshed(Open101.Concat(new[] { "swipe #3 right", "tap #3/N/A" }).ToArray());
+                phone.Refreshed(Phone.Open101.Concat(new[] { "swipe #3 right", "tap #3/N/A" }).ToArray());
                 Assert.True((bool)Section(phone, 1003)["na"]);
 
-                phone.Run(Open101.Concat(new[] { "swipe #3 right", "tap #3/N/A" }).ToArray());
+                phone.Run(Phone.Open101.Concat(new[] { "swipe #3 right", "tap #3/N/A" }).ToArray());
                 Assert.False((bool)Section(phone, 1003)["na"]);
             }
         }
@@ -56,9 +48,9 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                phone.Refreshed(Open101.Concat(new[] { "swipe #2 left", "tap #2/Q/A" }).ToArray());
+                phone.Refreshed(Phone.Open101.Concat(new[] { "swipe #2 left", "tap #2/Q/A" }).ToArray());
 
-                var questions = Inspection(phone)["questions"];
+                var questions = phone.Doc("qqi_101")["questions"];
                 var radio = questions.First(q => (long)q["qqii_Id"] == 10111);
                 Assert.Equal(1, (int)radio["answer"]);
                 Assert.False((bool)radio["incomplete"]);
@@ -72,7 +64,7 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Open101.Concat(new[] { "swipe #1 left", "tap #1/Edit", "type General West", "tap switch", "tap Save",
+                var output = phone.Refreshed(Phone.Open101.Concat(new[] { "swipe #1 left", "tap #1/Edit", "type General West", "tap switch", "tap Save",
                     "swipe #5 left", "tap #5/Edit", "type Bath Upstairs", "tap Cancel" }).ToArray());
 
                 Assert.Contains("== Section Editing ==", Phone.Screen(output, "tap #1/Edit"));
@@ -88,7 +80,7 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Open101.Concat(new[] { "hold #2", "tap #4/switch", "tap #5/switch", "back" }).ToArray());
+                var output = phone.Refreshed(Phone.Open101.Concat(new[] { "hold #2", "tap #4/switch", "tap #5/switch", "back" }).ToArray());
 
                 Assert.Contains("#4 [x] | Label: Kitchen", Phone.Screen(output, "tap #5/switch"));
                 Assert.True((bool)Section(phone, 1004)["na"]);
@@ -102,7 +94,7 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Open101.Concat(new[] { "tap hamburgerblack.png", "tap Customer SMS", "tap hamburgerblack.png", "tap Submit", "back",
+                var output = phone.Refreshed(Phone.Open101.Concat(new[] { "tap hamburgerblack.png", "tap Customer SMS", "tap hamburgerblack.png", "tap Submit", "back",
                     "tap hamburgerblack.png", "tap All Questions" }).ToArray());
 
                 Assert.Contains("SMS composer: to +15550101: superintendent, I am going to 12 Oak Lane - Roof", Phone.Screen(output, "tap Customer SMS"));

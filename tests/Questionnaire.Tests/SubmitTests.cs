@@ -15,7 +15,6 @@ namespace Questionnaire.Tests
     // stand-in with its SMTP sink and Twilio stand-in) and the README's HTTPS_PROXY / SSL_CERT_FILE / TWILIO_* settings.
     public class SubmitTests : IDisposable
     {
-        static readonly string[] Open101 = { "tap hamburgerwhite.png", "tap Sort by ID", "tap MainListView#1" };
         static readonly string[] SignCanceled = { "tap Take Signature Photo", "tap Canceled", "tap Select Reason", "tap #3", "tap Submit to Office", "wait" };
 
         public SubmitTests()
@@ -109,7 +108,7 @@ namespace Questionnaire.Tests
                 Office(Answered101.Append("{'action':'updateProperty','qqi_Id':101,'property':'inspectorCategory','type':'string','value':'Regular'}").ToArray());
                 var before = Messages().Length;
 
-                var output = phone.Run(new[] { "tap refresh.png" }.Concat(Open101)
+                var output = phone.Run(new[] { "tap refresh.png" }.Concat(Phone.Open101)
                     .Concat(new[] { "tap hamburgerblack.png", "tap Submit", "tap Take Signature Photo", "tap Pass", "tap Submit to Office", "wait" }).ToArray());
 
                 Assert.Contains("#1 Label: Builder signature", Phone.Screen(output, "tap Pass"));
@@ -139,7 +138,7 @@ namespace Questionnaire.Tests
                 var managerQueue = new QueueClient(Phone.Storage, "manager1onyxexample");
                 managerQueue.ClearMessages();
 
-                var output = phone.Run(new[] { "tap refresh.png" }.Concat(Open101)
+                var output = phone.Run(new[] { "tap refresh.png" }.Concat(Phone.Open101)
                     .Concat(new[] { "tap hamburgerblack.png", "tap Submit", "tap Take Signature Photo", "tap Pass", "tap Select Manager", "tap #1",
                         "tap Send to Manager", "wait" }).ToArray());
 
@@ -262,7 +261,7 @@ namespace Questionnaire.Tests
                 Office(Answered101.Append("{'action':'updateQuestionProperty','qqi_Id':101,'qqii_Id':10109,'property':'mandatory','type':'boolean','value':true}").ToArray());
                 var before = Messages().Length;
 
-                var output = phone.Run(new[] { "tap refresh.png" }.Concat(Open101)
+                var output = phone.Run(new[] { "tap refresh.png" }.Concat(Phone.Open101)
                     .Concat(new[] { "tap hamburgerblack.png", "tap Submit", "tap Take Signature Photo", "tap Pass", "tap Submit to Office", "wait" }).ToArray());
 
                 Assert.Contains("ALERT: Must answer required questions!", output);

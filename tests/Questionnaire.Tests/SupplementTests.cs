@@ -9,8 +9,6 @@ namespace Questionnaire.Tests
     // Notes, photos, drawings, signatures and PDFs. Needs the office stand-in and Azurite.
     public class SupplementTests
     {
-        static readonly string[] Open101 = { "tap hamburgerwhite.png", "tap Sort by ID", "tap MainListView#1" };
-
         // The test files the user picks from or photographs (stubs/Office/data/files).
         static string TestFiles()
         {
@@ -26,13 +24,7 @@ namespace Questionnaire.Tests
         {
             Environment.SetEnvironmentVariable("ONYX_PICK_DIR", TestFiles());
             Environment.SetEnvironmentVariable("ONYX_CAMERA_PHOTO", Path.Combine(TestFiles(), "roof-gps.jpg"));
-            return phone.Refreshed(Open101.Concat(then).ToArray());
-        }
-
-        static JToken Question(Phone phone, long qqii_Id)
-        {
-            var db = JObject.Parse(File.ReadAllText(Path.Combine(phone.DataDir, "inspector1@onyx.example", "questionnaire.cblite2", "db.json")));
-            return db["docs"]["qqi_101"]["body"]["questions"].First(q => (long)q["qqii_Id"] == qqii_Id);
+            return phone.Refreshed(Phone.Open101.Concat(then).ToArray());
         }
 
         static byte[] Blob(Phone phone, JToken file)
@@ -81,11 +73,11 @@ namespace Questionnaire.Tests
                 var output = Refreshed101(phone, "tap #2", "tap #1/notedefault.png", "type Editor Ladder needed", "back");
 
                 Assert.Contains("#1 Label: Gutters installed? | [required.png] | [failedorange.png] | [notegreen.png]", Phone.Screen(output, "back"));
-                Assert.Equal("Ladder needed", (string)Question(phone, 10111)["commentText"]);
+                Assert.Equal("Ladder needed", (string)phone.Question(10111)["commentText"]);
 
-                output = phone.Run(Open101.Concat(new[] { "tap #2", "tap #1/notegreen.png", "tap #2/switch", "tap Add Predefined Comments", "back" }).ToArray());
+                output = phone.Run(Phone.Open101.Concat(new[] { "tap #2", "tap #1/notegreen.png", "tap #2/switch", "tap Add Predefined Comments", "back" }).ToArray());
                 Assert.Contains("Editor : Ladder needed", Phone.Screen(output, "tap #1/notegreen.png"));
-                Assert.Equal("See photo", (string)Question(phone, 10111)["commentText"]);
+                Assert.Equal("See photo", (string)phone.Question(10111)["commentText"]);
             }
         }
 
@@ -97,12 +89,12 @@ namespace Questionnaire.Tests
                 var output = Refreshed101(phone, "tap #2", "tap #1/cameradefault.png", "tap uploadimg.png", "back");
 
                 Assert.Contains("Gallery pick (Select Picture): roof-gps.jpg", output);
-                var file = Question(phone, 10111)["files"].Single();
+                var file = phone.Question(10111)["files"].Single();
                 Assert.Equal(File.ReadAllBytes(Path.Combine(TestFiles(), "roof-gps.jpg")), Blob(phone, file));
                 Assert.Equal(-79.982, (double)file["geoLocX"], 3);
                 Assert.Equal(40.446, (double)file["geoLocY"], 3);
                 Assert.False((bool)file["isTakenPhoto"]);
-                Assert.Contains("#1 Image", Phone.Screen(phone.Run(Open101.Concat(new[] { "tap #2", "tap #1/cameragreen.png" }).ToArray()), "tap #1/cameragreen.png"));
+                Assert.Contains("#1 Image", Phone.Screen(phone.Run(Phone.Open101.Concat(new[] { "tap #2", "tap #1/cameragreen.png" }).ToArray()), "tap #1/cameragreen.png"));
             }
         }
 
@@ -113,7 +105,7 @@ namespace Questionnaire.Tests
             {
                 Refreshed101(phone, "tap #2", "tap #1/cameradefault.png", "tap camera.png", "back");
 
-                var file = Question(phone, 10111)["files"].Single();
+                var file = phone.Question(10111)["files"].Single();
                 Assert.True((bool)file["isTakenPhoto"]);
                 Assert.False(string.IsNullOrEmpty((string)file["tag"]));
                 Assert.Equal(new byte[] { 0xFF, 0xD8 }, Blob(phone, file).Take(2));
@@ -127,10 +119,10 @@ namespace Questionnaire.Tests
             using (var phone = new Phone())
             {
                 Environment.SetEnvironmentVariable("ONYX_PICK_DIR", empty);
-                var output = phone.Refreshed(Open101.Concat(new[] { "tap #2", "tap #1/cameradefault.png", "tap uploadimg.png", "back" }).ToArray());
+                var output = phone.Refreshed(Phone.Open101.Concat(new[] { "tap #2", "tap #1/cameradefault.png", "tap uploadimg.png", "back" }).ToArray());
 
                 Assert.Contains("cancelled", output);
-                Assert.Null(Question(phone, 10111)["files"]);
+                Assert.Null(phone.Question(10111)["files"]);
                 Assert.Contains("[notedefault.png] | [cameradefault.png]", Phone.Screen(output, "back"));
             }
         }
@@ -146,8 +138,8 @@ namespace Questionnaire.Tests
                 Assert.Contains("File pick: form101.pdf", output);
                 Assert.Contains("PDF PdfViewer: page 3 of 3", Phone.Screen(output, "tap Layers#1"));
                 Assert.Contains("PDF PdfViewer: page 2 of 2", Phone.Screen(output, "answer OK"));
-                Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(Blob(phone, Question(phone, 10123)["files"].Single()).Take(4).ToArray()));
-                Assert.Contains("of 2", Phone.Screen(phone.Run(Open101.Concat(new[] { "tap #2", "tap #13/canvasgreen.png" }).ToArray()), "tap #13/canvasgreen.png"));
+                Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(Blob(phone, phone.Question(10123)["files"].Single()).Take(4).ToArray()));
+                Assert.Contains("of 2", Phone.Screen(phone.Run(Phone.Open101.Concat(new[] { "tap #2", "tap #13/canvasgreen.png" }).ToArray()), "tap #13/canvasgreen.png"));
             }
         }
 
@@ -170,19 +162,19 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var incomplete = Open101.Concat(new[] { "tap hamburgerblack.png", "tap Incomplete" });
+                var incomplete = Phone.Open101.Concat(new[] { "tap hamburgerblack.png", "tap Incomplete" });
                 var output = Refreshed101(phone, "tap hamburgerblack.png", "tap Incomplete", "tap #5/Sign Digitally", "draw SignaturePad 20,20 80,90 160,30", "tap Save");
 
                 Assert.Contains("#5 Label: Builder signature", Phone.Screen(output, "tap Incomplete"));
                 Assert.Contains("== Signature ==", Phone.Screen(output, "tap #5/Sign Digitally"));
-                var signed = Blob(phone, Question(phone, 10109)["files"].Single());
+                var signed = Blob(phone, phone.Question(10109)["files"].Single());
                 Assert.Equal(new byte[] { 0xFF, 0xD8 }, signed.Take(2));
 
                 phone.Run(incomplete.Append("tap #5/Capture Image").ToArray());
-                Assert.True((bool)Question(phone, 10109)["files"].Single()["isTakenPhoto"]);
+                Assert.True((bool)phone.Question(10109)["files"].Single()["isTakenPhoto"]);
 
                 phone.Run(incomplete.Concat(new[] { "tap #5/Upload Image", "tap #5/Clear" }).ToArray());
-                Assert.Empty(Question(phone, 10109)["files"]);
+                Assert.Empty(phone.Question(10109)["files"]);
             }
         }
 
@@ -195,13 +187,13 @@ namespace Questionnaire.Tests
                     "tap text.png", "tap uploadimg.png", "tap Save", "tap Save");
 
                 Assert.Contains("== FlipImagePage ==", Phone.Screen(output, "tap uploadimg.png"));
-                var file = Question(phone, 10111)["files"].Single();
+                var file = phone.Question(10111)["files"].Single();
                 Assert.False(string.IsNullOrEmpty((string)file["updatedId"]));
                 Assert.NotEqual(File.ReadAllBytes(Path.Combine(TestFiles(), "roof-gps.jpg")), Blob(phone, file));
                 Assert.Equal(new byte[] { 0xFF, 0xD8 }, Blob(phone, file).Take(2));
 
-                output = phone.Run(Open101.Concat(new[] { "tap #2", "tap #1/cameragreen.png", "swipe #1 left", "tap #1/Delete", "back" }).ToArray());
-                Assert.True((bool)Question(phone, 10111)["files"].Single()["deleted"]);
+                output = phone.Run(Phone.Open101.Concat(new[] { "tap #2", "tap #1/cameragreen.png", "swipe #1 left", "tap #1/Delete", "back" }).ToArray());
+                Assert.True((bool)phone.Question(10111)["files"].Single()["deleted"]);
                 Assert.Contains("[notedefault.png] | [cameradefault.png]", Phone.Screen(output, "back"));
             }
         }
@@ -213,10 +205,10 @@ namespace Questionnaire.Tests
             {
                 Refreshed101(phone, "tap #2", "tap #11/canvasblack.png", "tap text.png", "tap uploadimg.png", "tap Save", "tap Save");
 
-                var file = Question(phone, 10121)["files"].Single();
+                var file = phone.Question(10121)["files"].Single();
                 Assert.Equal(new byte[] { 0xFF, 0xD8 }, Blob(phone, file).Take(2));
-                Assert.False((bool)Question(phone, 10121)["incomplete"]);
-                var output = phone.Run(Open101.Append("tap #2").ToArray());
+                Assert.False((bool)phone.Question(10121)["incomplete"]);
+                var output = phone.Run(Phone.Open101.Append("tap #2").ToArray());
                 Assert.Contains("#11 Label: Mark damage on the roof photo | [ImageButton canvasgreen.png]", Phone.Screen(output, "tap #2"));
             }
         }
@@ -230,7 +222,7 @@ namespace Questionnaire.Tests
                     "tap save.png");
 
                 Assert.Contains("== CanvasViewPage ==", Phone.Screen(output, "tap #12/canvasblack.png"));
-                var question = Question(phone, 10122);
+                var question = phone.Question(10122);
                 var stroke = question["answer"].Single();
                 Assert.Equal("PATH", (string)stroke["ctrlType"]);
                 Assert.Equal(new[] { 10.0, 100.0, 200.0 }, stroke["path"].Select(p => (double)p["x"]));
@@ -245,7 +237,7 @@ namespace Questionnaire.Tests
             {
                 Refreshed101(phone, "tap hamburgerblack.png", "tap All Questions", "tap #4/cameraflash.png");
 
-                var photo = Question(phone, 10104)["files"].Single();
+                var photo = phone.Question(10104)["files"].Single();
                 Assert.True((bool)photo["isTakenPhoto"]);
                 Assert.Equal(new byte[] { 0xFF, 0xD8 }, Blob(phone, photo).Take(2));
             }
@@ -259,7 +251,7 @@ namespace Questionnaire.Tests
                 var output = Refreshed101(phone, "tap #2", "tap #1/failedorange.png", "tap #2/switch", "back");
 
                 Assert.Contains("#2 Label: Damaged | [x]", Phone.Screen(output, "tap #2/switch"));
-                Assert.Equal("2", (string)Question(phone, 10111)["failedReasons"]);
+                Assert.Equal("2", (string)phone.Question(10111)["failedReasons"]);
                 Assert.Contains("Gutters installed? | [required.png] | [failedred.png]", Phone.Screen(output, "back"));
             }
         }
