@@ -13,32 +13,18 @@ using MimeKit;
 
 namespace Onyx.Office
 {
-    public sealed class MailSink
+    public sealed class MailSink : LoopbackServer
     {
-        private readonly TcpListener _listener;
-        private readonly X509Certificate2 _certificate;
-        private readonly string _folder;
         private int _count;
 
         public MailSink(int port, X509Certificate2 certificate, string folder)
+            : base(port, certificate, folder)
         {
-            _listener = new TcpListener(IPAddress.Loopback, port);
-            _certificate = certificate;
-            _folder = folder;
         }
 
-        public void Run()
-        {
-            _listener.Start();
-            Log.Write($"smtp sink listening on 127.0.0.1:{((IPEndPoint)_listener.LocalEndpoint).Port} (STARTTLS), mail kept in {_folder}");
-            while (true)
-            {
-                var client = _listener.AcceptTcpClient();
-                ThreadPool.QueueUserWorkItem(_ => Serve(client));
-            }
-        }
+        protected override string Describe(int port) => $"smtp sink listening on 127.0.0.1:{port} (STARTTLS), mail kept in {_folder}";
 
-        void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             using (client)
             {

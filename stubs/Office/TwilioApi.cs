@@ -18,32 +18,18 @@ using Newtonsoft.Json.Linq;
 
 namespace Onyx.Office
 {
-    public sealed class TwilioApi
+    public sealed class TwilioApi : LoopbackServer
     {
         private const string TwilioHost = "api.twilio.com";
-        private readonly TcpListener _listener;
-        private readonly X509Certificate2 _certificate;
-        private readonly string _folder;
 
         public TwilioApi(int port, X509Certificate2 certificate, string folder)
+            : base(port, certificate, folder)
         {
-            _listener = new TcpListener(IPAddress.Loopback, port);
-            _certificate = certificate;
-            _folder = folder;
         }
 
-        public void Run()
-        {
-            _listener.Start();
-            Log.Write($"twilio stand-in: proxy on 127.0.0.1:{((IPEndPoint)_listener.LocalEndpoint).Port}, messages kept in {_folder}");
-            while (true)
-            {
-                var client = _listener.AcceptTcpClient();
-                ThreadPool.QueueUserWorkItem(_ => Serve(client));
-            }
-        }
+        protected override string Describe(int port) => $"twilio stand-in: proxy on 127.0.0.1:{port}, messages kept in {_folder}";
 
-        void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             using (client)
             {
