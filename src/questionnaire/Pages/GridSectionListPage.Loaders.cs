@@ -1,3 +1,4 @@
+using System;
 using Xamarin.Forms;
 
 namespace Questionnaire.Core.Pages
@@ -36,6 +37,12 @@ namespace Questionnaire.Core.Pages
                 grid.Children.Add(new Grid { Style = (Style)root.FindStaticResource("SwipeCellGridStyle"), Children = { button } });
                 return new StackLayout { Style = (Style)root.FindStaticResource("SwipeStackLayoutStyle"), Children = { grid } };
             }
+        }
+
+        // Moved from Xamarin_Forms/Question/Pages/GridSectionListPage.xaml.cs (the rest of that piece stays out).
+        void ButtonNA_Clicked(Object sender, EventArgs e)
+        {
+
         }
     }
 }

@@ -17,11 +17,6 @@ namespace Questionnaire.Core.Pages
 
         }
 
-        void ButtonNA_Clicked(Object sender, EventArgs e)
-        {
-
-        }
-
 
         public GridSectionListPage()
         {

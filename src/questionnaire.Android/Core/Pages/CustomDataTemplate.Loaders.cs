@@ -64,5 +64,6 @@ namespace Questionnaire.Core.Pages
         sealed partial class ImageControlTemplateLoader : Loader { }
         sealed partial class GridControlTemplateLoader : Loader { }
         sealed partial class FooterTemplateLoader : Loader { }
+        sealed partial class MeasurementQuestionTemplate : Loader { }
     }
 }
