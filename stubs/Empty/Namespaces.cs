@@ -30,3 +30,4 @@ namespace Questionnaire.Core.CustomViews { internal static class NamespaceAnchor
 namespace Questionnaire.Core.Models.Payload { internal static class NamespaceAnchor { } }
 namespace Xamarin.Forms.Shapes { internal static class NamespaceAnchor { } }
 namespace Xamarin.Forms.PlatformConfiguration.AndroidSpecific { internal static class NamespaceAnchor { } }
+namespace Xamarin.CommunityToolkit.Behaviors { internal static class NamespaceAnchor { } }

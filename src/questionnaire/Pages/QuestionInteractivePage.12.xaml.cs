@@ -31,7 +31,6 @@ namespace Questionnaire.Core.Pages {
 	public partial class QuestionInteractivePage : BasePage<QuestionInteractiveViewModel> {
         private ImageController imageController = null;
         private Services.GPSLocationTraceCollectionController gpsController = null;
-        private bool EventsSet = false;
         /// <summary>
         /// Create a new QuestionInteractivePage instance
         /// </summary>
@@ -158,10 +157,6 @@ namespace Questionnaire.Core.Pages {
             MessagingCenter.Unsubscribe<Object, Object>(this, "FormList");
             MessagingCenter.Unsubscribe<Object, String>(this, "Complete");
         }
-		private string now()
-		{
-            return DateTime.UtcNow.ToString("yyyy/MM/ddHH:mm:ss.fff");
-		}
 
       
        
@@ -190,10 +185,6 @@ namespace Questionnaire.Core.Pages {
             Services.ControlsService.RemoveBackButtonEvents();
         }
 
-        private class Alert
-        {
-
-        }
 
 
         protected override bool OnBackButtonPressed() {
@@ -209,13 +200,7 @@ namespace Questionnaire.Core.Pages {
         }
 
         #region ToolBar
-        public void _addItem_Clicked(Object sender, String delayed_parentValue) {
-            Debug.WriteLine("Marker: QuestionInteractivePage._addItem_Clicked");
-        }
 
-        public void HandleCompleteMessage(Object sender, String parentValue) {
-            Debug.WriteLine("Marker: QuestionInteractivePage.HandleCompleteMessage");
-        }
 
         [MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void SaveMetadata() {
@@ -247,9 +232,6 @@ namespace Questionnaire.Core.Pages {
             }      
         }
     #endregion
-        private void DoSave() {
-           Debug.WriteLine("Marker: QuestionInteractivePage.DoSave");
-        }
 
         #region breadcrumb
 

@@ -242,14 +242,5 @@ namespace Questionnaire.Core.Pages
                 return cell;
             });
         }
-
-        private T FindResource<T>(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return (T)value;
-            if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
-                return (T)value;
-            return default(T);
-        }
     }
 }

@@ -32,13 +32,6 @@ namespace Questionnaire.Core.Pages
     public partial class QuestionInteractivePage : BasePage<QuestionInteractiveViewModel>
     {
 
-        //Current cell tapped
-        private ViewCell _ViewCellTapped = null;
-       
-        public ViewCell ViewCellTapped
-        {
-            get { return _ViewCellTapped; }
-        }
 
         public QuestionInteractivePage()
         {
@@ -50,9 +43,6 @@ namespace Questionnaire.Core.Pages
             this.DeviceOrientationChanged(orientation);
         }
 
-        public void ScrollToFocusEntry(Entry entryA, bool animated)
-        {
-        }
 
         private void Helpers_OnDeviceOrientationChanged(object sender, Plugin.DeviceOrientation.Abstractions.OrientationChangedEventArgs e)
         {
