@@ -30,3 +30,5 @@ namespace Questionnaire.Core.CustomViews { internal static class NamespaceAnchor
 namespace Questionnaire.Core.Models.Payload { internal static class NamespaceAnchor { } }
 namespace Xamarin.Forms.Shapes { internal static class NamespaceAnchor { } }
 namespace Xamarin.Forms.PlatformConfiguration.AndroidSpecific { internal static class NamespaceAnchor { } }
+namespace Android.Media { internal static class NamespaceAnchor { } }
+namespace Xamarin.CommunityToolkit.UI.Views { internal static class NamespaceAnchor { } }

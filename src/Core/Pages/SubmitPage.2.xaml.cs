@@ -97,25 +97,6 @@ namespace Questionnaire.Core.Pages
 
                 return null;
             }
-
-            private object FindByName(string name)
-            {
-                if (parentValues == null)
-                    return null;
-
-                foreach (var value in parentValues)
-                {
-                    if (value is BindableObject bindable)
-                    {
-                        var scope = NameScope.GetNameScope(bindable);
-                        var found = scope?.FindByName(name);
-                        if (found != null)
-                            return found;
-                    }
-                }
-
-                return null;
-            }
         }
     }
 }

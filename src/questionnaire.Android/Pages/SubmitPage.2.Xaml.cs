@@ -4,7 +4,7 @@ namespace Questionnaire.Core.Pages
 {
     public partial class SubmitPage : BasePage<SubmitViewModel>
     {
-        private sealed class SubmitContext
+        private class SubmitContext
         {
             internal object[] parentValues;
             internal SubmitPage root;

@@ -2,7 +2,7 @@ using Questionnaire.Core.ViewModels;
 
 namespace Questionnaire.Core.Pages {
 	public partial class SubmitPage : BasePage<SubmitViewModel> {
-		private sealed class ParentContext {
+		private class ParentContext {
 			internal object[] parentValues;
 			internal SubmitPage root;
 

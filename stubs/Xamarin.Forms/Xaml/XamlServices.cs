@@ -98,6 +98,18 @@ namespace Xamarin.Forms.Xaml
 
         public XamlCompilationOptions XamlCompilationOptions { get; set; }
     }
+
+    /// <summary>The XAML file a generated class came from (XamlG writes it; nothing reads it at run time).</summary>
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public sealed class XamlFilePathAttribute : Attribute
+    {
+        public XamlFilePathAttribute(string filePath)
+        {
+            FilePath = filePath;
+        }
+
+        public string FilePath { get; }
+    }
 }
 
 namespace Xamarin.Forms.Xaml.Diagnostics

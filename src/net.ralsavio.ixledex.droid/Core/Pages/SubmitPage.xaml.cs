@@ -9,7 +9,6 @@ namespace Questionnaire.Core.Pages
     public partial class SubmitPage : BasePage<SubmitViewModel>
     {
         SubmitViewModel viewModel = new SubmitViewModel();
-        public static Guid TempSubmissionId { get; set; } = Guid.NewGuid();
 
 
         public SubmitPage()
