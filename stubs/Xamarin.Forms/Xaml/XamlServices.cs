@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Xaml (markup-extension service interfaces, XamlCompilation, VisualDiagnostics, Xaml.Internals providers, XamlParseException) as the XAML loader and the pages use them.
+// Stand-in for Xamarin.Forms.Xaml (markup-extension service interfaces, XamlCompilation, XamlFilePath, VisualDiagnostics, Xaml.Internals providers, XamlParseException) as the XAML loader and the pages use them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
