@@ -10,5 +10,12 @@ namespace Questionnaire.Core.Pages
 		{
 			InitializeComponent();
 		}
+
+		private object FindStaticResource(string key)
+		{
+			if (Resources != null && Resources.TryGetValue(key, out var value))
+				return value;
+			return Application.Current.Resources[key];
+		}
 	}
 }

@@ -405,12 +405,17 @@ namespace Questionnaire.Core.Pages
 			return button;
 		}
 
-		private object FindStaticResource(string key)
-		{
-			if (Resources != null && Resources.TryGetValue(key, out var value))
-				return value;
-			return Application.Current.Resources[key];
-		}
+        // from Core/Pages/SubmitPage.3.xaml.cs
+        private object FindStaticResource(string key)
+        {
+            if (Resources != null && Resources.TryGetValue(key, out var value))
+                return value;
+
+            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value))
+                return value;
+
+            return null;
+        }
 
         // from Pages/SubmitPage.6.xaml.cs
 		private static DataTemplate CreateSpacerCellTemplate()

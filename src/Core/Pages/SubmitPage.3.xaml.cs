@@ -77,16 +77,5 @@ namespace Questionnaire.Core.Pages
 
             return new ViewCell { View = frame };
         }
-
-        private object FindStaticResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-
-            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value))
-                return value;
-
-            return null;
-        }
     }
 }
