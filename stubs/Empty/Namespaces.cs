@@ -31,3 +31,5 @@ namespace Questionnaire.Core.Models.Payload { internal static class NamespaceAnc
 namespace Xamarin.Forms.Shapes { internal static class NamespaceAnchor { } }
 namespace Xamarin.Forms.PlatformConfiguration.AndroidSpecific { internal static class NamespaceAnchor { } }
 namespace Xamarin.CommunityToolkit.Behaviors { internal static class NamespaceAnchor { } }
+namespace Android.Media { internal static class NamespaceAnchor { } }
+namespace Xamarin.CommunityToolkit.UI.Views { internal static class NamespaceAnchor { } }

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Xaml (markup-extension service interfaces, XamlCompilation, VisualDiagnostics, Xaml.Internals providers, XamlParseException) as the XAML loader and the pages use them.
+// Stand-in for Xamarin.Forms.Xaml (markup-extension service interfaces, XamlCompilation, XamlFilePath, VisualDiagnostics, Xaml.Internals providers, XamlParseException) as the XAML loader and the pages use them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -97,6 +97,18 @@ namespace Xamarin.Forms.Xaml
         }
 
         public XamlCompilationOptions XamlCompilationOptions { get; set; }
+    }
+
+    /// <summary>The XAML file a generated class came from (XamlG writes it; nothing reads it at run time).</summary>
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public sealed class XamlFilePathAttribute : Attribute
+    {
+        public XamlFilePathAttribute(string filePath)
+        {
+            FilePath = filePath;
+        }
+
+        public string FilePath { get; }
     }
 }
 
