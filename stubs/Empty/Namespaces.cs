@@ -33,3 +33,5 @@ namespace Xamarin.Forms.PlatformConfiguration.AndroidSpecific { internal static 
 namespace Xamarin.CommunityToolkit.Behaviors { internal static class NamespaceAnchor { } }
 namespace Android.Media { internal static class NamespaceAnchor { } }
 namespace Xamarin.CommunityToolkit.UI.Views { internal static class NamespaceAnchor { } }
+namespace Syncfusion.XForms.ListView { internal static class NamespaceAnchor { } }
+namespace Syncfusion.XForms.TextInputLayout { internal static class NamespaceAnchor { } }
