@@ -11,34 +11,6 @@ namespace Questionnaire.Core.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class QuestionPage : BasePage<QuestionViewModel>
     {
-        private static readonly Color UnansweredSelectedColor = Color.FromRgb(255, 223, 117);
-        private static readonly Color SelectedColor = Color.FromRgb(184, 224, 180);
-        private static readonly Color FailedSelectedColor = Color.FromRgb(255, 183, 191);
-
-        private T FindResource<T>(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return (T)value;
-            return (T)Application.Current.Resources[key];
-        }
-
-        private Binding ListCommandBinding(string path)
-        {
-            return new Binding(path, source: MainListView);
-        }
-
-        private ImageButton CreateIconButton(int column, string commandPath)
-        {
-            var button = new ImageButton
-            {
-                Style = FindResource<Style>("ButtonIconStyle")
-            };
-            Grid.SetColumn(button, column);
-            button.SetBinding(ImageButton.CommandProperty, ListCommandBinding(commandPath));
-            button.SetBinding(ImageButton.CommandParameterProperty, ".");
-            return button;
-        }
-
         private ViewCell CreateQuestionCell()
         {
             // Section header

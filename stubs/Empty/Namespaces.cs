@@ -30,3 +30,10 @@ namespace Questionnaire.Core.CustomViews { internal static class NamespaceAnchor
 namespace Questionnaire.Core.Models.Payload { internal static class NamespaceAnchor { } }
 namespace Xamarin.Forms.Shapes { internal static class NamespaceAnchor { } }
 namespace Xamarin.Forms.PlatformConfiguration.AndroidSpecific { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Bindings { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Fragments { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Inspections { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Utilities { internal static class NamespaceAnchor { } }
+namespace Android.Views { internal static class NamespaceAnchor { } }
+namespace Android.Views.InputMethods { internal static class NamespaceAnchor { } }
+namespace Xamarin.CommunityToolkit.UI.Views { internal static class NamespaceAnchor { } }

@@ -4,7 +4,7 @@ namespace Questionnaire.Core.Pages
 {
 public partial class QuestionPage : BasePage<QuestionViewModel>
 {
-    private sealed partial class ParentValueContext
+    private sealed partial class ly
     {
         internal object[] parentValues;
         internal QuestionPage root;

@@ -12,15 +12,6 @@ namespace Questionnaire.Core.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class QuestionPage : BasePage<QuestionViewModel>
     {
-        private object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
-                return value;
-            return null;
-        }
-
         private ViewCell CreateQuestionCell()
         {
             var cell = new ViewCell();

@@ -14,6 +14,12 @@ namespace Questionnaire.Core.Pages
     // opens the section menu (jump to a question).
     public partial class QuestionPage
     {
+        // The XamlC loader lm (mobile-center-crashes dump) is the only loader no holder piece is left for: its parentValues.
+        sealed partial class lm
+        {
+            internal object[] parentValues;
+        }
+
         void ShowQuestions()
         {
             var cells = new CustomDataTemplate { new Converters(), Application.Current.Resources };

@@ -258,26 +258,4 @@ namespace Questionnaire.Core.Pages
             };
         }
     }
-
-    internal static class QuestionTemplateExtensions
-    {
-        public static T WithBinding<T>(this T bindable, BindableProperty property, string path = ".", BindingMode mode = BindingMode.Default, IValueConverter converter = null, object source = null)
-            where T : BindableObject
-        {
-            bindable.SetBinding(property, new Binding(path, mode, converter, source: source));
-            return bindable;
-        }
-
-        public static T InRow<T>(this T bindable, int row) where T : BindableObject
-        {
-            Grid.SetRow(bindable, row);
-            return bindable;
-        }
-
-        public static T InColumn<T>(this T bindable, int column) where T : BindableObject
-        {
-            Grid.SetColumn(bindable, column);
-            return bindable;
-        }
-    }
 }

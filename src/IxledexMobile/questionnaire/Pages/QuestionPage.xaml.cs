@@ -17,9 +17,9 @@ namespace Questionnaire.Core.Pages
 {
     public partial class QuestionPage : BasePage<QuestionViewModel>
     {
-        private sealed class ParentValuesState
+        private sealed partial class FloatEntryTemplateLoader
         {
-            public ParentValuesState()
+            public FloatEntryTemplateLoader()
             {
             }
 

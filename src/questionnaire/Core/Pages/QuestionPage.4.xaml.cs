@@ -4,7 +4,7 @@ namespace Questionnaire.Core.Pages
 
     public partial class QuestionPage : BasePage<QuestionViewModel>
     {
-        private sealed class ParentValuesState
+        private sealed partial class QuestionItemTemplate
         {
             internal object[] parentValues;
             internal QuestionPage root;
