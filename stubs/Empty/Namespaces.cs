@@ -37,3 +37,12 @@ namespace Questionnaire.Core.Utilities { internal static class NamespaceAnchor {
 namespace Android.Views { internal static class NamespaceAnchor { } }
 namespace Android.Views.InputMethods { internal static class NamespaceAnchor { } }
 namespace Xamarin.CommunityToolkit.UI.Views { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Models.Question { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Models.Question.Stratification { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Utilities.MediaAudio { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Utilities.Video { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Models.Location { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Models.MultimediaQuestion { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Models.PhotoSet { internal static class NamespaceAnchor { } }
+namespace Questionnaire.Core.Repository { internal static class NamespaceAnchor { } }
+namespace Xamarin.Forms.StyleSheets { internal static class NamespaceAnchor { } }

@@ -99,6 +99,10 @@ namespace Syncfusion.ListView.XForms
     {
     }
 
+    public class ItemSwipingEventArgs : EventArgs
+    {
+    }
+
     /// <summary>
     /// A list whose items are realized at once as cells (a template's View is wrapped in a ViewCell), one per
     /// displayed item with the item as BindingContext, and kept in step with the source collection and the filter.

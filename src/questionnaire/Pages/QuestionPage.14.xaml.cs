@@ -23,10 +23,6 @@ namespace Questionnaire.Core.Pages
             }
         }
 
-        private void Question_ItemSwiping(object sender, Syncfusion.ListView.XForms.ItemSwipingEventArgs e)
-        {
-        }
-
         private void QuestionDetailPage_Appearing(object sender, EventArgs e)
         {
             ViewModel.CanSwipe = true;

@@ -272,6 +272,12 @@ namespace Questionnaire.Core.Pages
             });
         }
 
+        // From questionnaire/Pages/QuestionPage.14.xaml.cs (its ctor() repeats the built one, its other handlers call
+        // QuestionViewModel members found nowhere).
+        private void Question_ItemSwiping(object sender, Syncfusion.ListView.XForms.ItemSwipingEventArgs e)
+        {
+        }
+
         // From questionnaire.Android/Pages/QuestionPage.xaml.cs (its CreateQuestionCell repeats the built one).
         private object FindResource(string key)
         {
