@@ -52,6 +52,7 @@ namespace Questionnaire.Tests
                 var output = phone.Refreshed(Phone.Then101("tap #2", "tap #4/dropdown.png", "tap #2/switch", "tap #3/switch", "tap Back"));
 
                 Assert.Contains("#3 Label: Guards | [x]", Phone.Screen(output, "tap #3/switch"));
+                Assert.Contains("Entry : Downspouts; Guards", Phone.Screen(output, "tap Back"));
                 Assert.Equal("1|2", (string)phone.Question(10114)["answer"]);
                 Assert.False((bool)phone.Question(10114)["incomplete"]);
 

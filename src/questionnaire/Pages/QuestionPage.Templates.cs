@@ -8,9 +8,9 @@ namespace Questionnaire.Core.Pages
     // The list shows the view model's questions, each with the CustomDataTemplate cell of its answerControl (with the
     // converters of Converters.xaml and the app's styles, which some cells index on the dictionary itself); the XAML's
     // own cell (question, canvas button, required icon) is the Canvas cell. Checkbox, GridLabel and GridRadio, which only
-    // the grid control draws, get a cell holding a BindableQuestionGroup of the one question; Multi-Select, which no
-    // piece draws, the plainest cell: its answer and a button for ShowMultiSelectCommand. Swiping right shows the
-    // question's options (N/A, failed, forward to next), swiping left removes note/photos or quick-accepts; the toolbar
+    // the grid control draws, get a cell holding a BindableQuestionGroup of the one question; Multi-Select takes the
+    // page's own LoadDataTemplate (answer text, a button for ShowMultiSelectCommand). Swiping right shows the question's
+    // options (N/A, failed, forward to next), swiping left removes note/photos or quick-accepts; the toolbar
     // opens the section menu (jump to a question).
     public partial class QuestionPage
     {
@@ -45,7 +45,7 @@ namespace Questionnaire.Core.Pages
                 RangeTextControl = (DataTemplate)cells["RangeTextControl"],
                 TimestampControl = (DataTemplate)cells["TimestampControl"],
                 GridQuestionControl = new DataTemplate(CreateGridQuestionCell),
-                MultiSelectControl = new DataTemplate(CreateMultiSelectCell),
+                MultiSelectControl = new DataTemplate(LoadDataTemplate),
                 SignatureControl = new DataTemplate(CreateSignatureQuestionCell),
             };
             MainListView.SetBinding(SfListView.ItemsSourceProperty, "QuestionList");
@@ -55,18 +55,6 @@ namespace Questionnaire.Core.Pages
             var menu = new ToolbarItem { Text = "Section Menu" };
             menu.SetBinding(MenuItem.CommandProperty, "SectionMenuCommand");
             ToolbarItems.Add(menu);
-        }
-
-        ViewCell CreateMultiSelectCell()
-        {
-            var question = new Label { FontAttributes = FontAttributes.Bold };
-            question.SetBinding(Label.TextProperty, "Question");
-            var answer = new Label();
-            answer.SetBinding(Label.TextProperty, "TextValue");
-            var choose = new Button { ImageSource = (FileImageSource)"dropdown.png" };
-            choose.SetBinding(Button.CommandProperty, new Binding("BindingContext.ShowMultiSelectCommand", source: MainListView));
-            choose.SetBinding(Button.CommandParameterProperty, new Binding("."));
-            return new ViewCell { View = new StackLayout { Children = { question, new StackLayout { Orientation = StackOrientation.Horizontal, Children = { answer, choose } } } } };
         }
 
         static ViewCell CreateGridQuestionCell()
