@@ -1,5 +1,4 @@
 // Stand-in for IntelliAbb.Xamarin.Controls (Checkbox): a check box view; a tap toggles IsChecked.
-using System;
 using Xamarin.Forms;
 
 namespace IntelliAbb.Xamarin.Controls
@@ -12,8 +11,7 @@ namespace IntelliAbb.Xamarin.Controls
 
     public class Checkbox : View
     {
-        public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(nameof(IsChecked), typeof(bool), typeof(Checkbox), false,
-            BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue) => ((Checkbox)bindable).IsCheckedChanged?.Invoke(bindable, new TappedEventArgs(newValue)));
+        public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(nameof(IsChecked), typeof(bool), typeof(Checkbox), false, BindingMode.TwoWay);
 
         public static readonly BindableProperty OutlineColorProperty = BindableProperty.Create(nameof(OutlineColor), typeof(Color), typeof(Checkbox), Color.Default);
 
@@ -29,8 +27,6 @@ namespace IntelliAbb.Xamarin.Controls
             tap.Tapped += (sender, e) => IsChecked = !IsChecked;
             GestureRecognizers.Add(tap);
         }
-
-        public event EventHandler<TappedEventArgs> IsCheckedChanged;
 
         public bool IsChecked
         {

@@ -15,9 +15,6 @@ namespace Syncfusion.SfPicker.XForms
 
     public class SelectionChangedEventArgs : EventArgs
     {
-        public object OldValue { get; internal set; }
-
-        public object NewValue { get; internal set; }
     }
 
     public class ColumnLoadedEventArgs : EventArgs
@@ -80,7 +77,7 @@ namespace Syncfusion.SfPicker.XForms
         /// <summary>For the host: the user pressed the dialog's OK button.</summary>
         public void PressOk()
         {
-            OkButtonClicked?.Invoke(this, new SelectionChangedEventArgs { NewValue = SelectedItem });
+            OkButtonClicked?.Invoke(this, new SelectionChangedEventArgs());
             IsOpen = false;
         }
     }

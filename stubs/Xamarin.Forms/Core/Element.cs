@@ -211,15 +211,12 @@ namespace Xamarin.Forms
         }
     }
 
-    /// <summary>An effect whose platform part is found by its name (here: the console host).</summary>
+    /// <summary>An effect whose platform part is found by its name (here: the console host finds it by type).</summary>
     public class RoutingEffect : Effect
     {
         protected RoutingEffect(string effectId)
         {
-            ResolveId = effectId;
         }
-
-        public string ResolveId { get; }
     }
 
     /// <summary>A collection that tells its owner when items come and go (layout children, gestures, behaviors...).</summary>

@@ -93,10 +93,7 @@ namespace Xamarin.Forms.Xaml
     {
         public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions)
         {
-            XamlCompilationOptions = xamlCompilationOptions;
         }
-
-        public XamlCompilationOptions XamlCompilationOptions { get; set; }
     }
 
     /// <summary>The XAML file a generated class came from (XamlG writes it; nothing reads it at run time).</summary>
@@ -105,10 +102,7 @@ namespace Xamarin.Forms.Xaml
     {
         public XamlFilePathAttribute(string filePath)
         {
-            FilePath = filePath;
         }
-
-        public string FilePath { get; }
     }
 }
 
