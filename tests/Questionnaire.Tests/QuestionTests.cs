@@ -50,12 +50,12 @@ namespace Questionnaire.Tests
         }
 
         [Fact]
-        public void ChoiceAnswersRadioCheckboxGridRadioAndTimestampAreSaved()
+        public void ChoiceAnswersRadioCheckboxGridRadioTimestampAndGridCommentAreSaved()
         {
             using (var phone = new Phone())
             {
                 var output = phone.Refreshed(Phone.Then101("tap #2", "tap #1/Yes", "back", "tap #1", "tap #7/checkbox", "type #6 08:30", "back",
-                    "tap #4", "tap #2/checkbox2"));
+                    "tap #4", "tap #2/checkbox2", "tap #5/notedefault.png", "type Editor Grout cracked", "back"));
 
                 Assert.Contains("[Not answered] | [*Yes] | [No]", Phone.Screen(output, "tap #1/Yes"));
                 Assert.Equal(1, (int)phone.Question(10111)["answer"]);
@@ -65,6 +65,9 @@ namespace Questionnaire.Tests
                 Assert.Contains("#2 Label: Condition | [ ] | [x] | [ ]", Phone.Screen(output, "tap #2/checkbox2"));
                 Assert.Equal(1, (int)phone.Question(10129)["answer"]);
                 Assert.False((bool)phone.Question(10129)["incomplete"]);
+                Assert.Contains("== QuestionSupplementPage ==", Phone.Screen(output, "tap #5/notedefault.png"));
+                Assert.Contains("#5 Label: Notes | [ImageButton notegreen.png]", Phone.Screen(output, "back"));
+                Assert.Equal("Grout cracked", (string)phone.Question(10142)["commentText"]);
             }
         }
 

@@ -1,5 +1,6 @@
 using Questionnaire.Core.CustomControls;
 using Questionnaire.Core.Models;
+using Questionnaire.Core.ViewModels;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 
@@ -57,11 +58,12 @@ namespace Questionnaire.Core.Pages
             ToolbarItems.Add(menu);
         }
 
-        static ViewCell CreateGridQuestionCell()
+        ViewCell CreateGridQuestionCell()
         {
             var question = new Label { FontAttributes = FontAttributes.Bold };
             question.SetBinding(Label.TextProperty, "Question");
             var group = new BindableQuestionGroup { NumberOfRows = 1, NumberOfColumns = 1 };
+            group.GotoComment += (sender, item) => ((QuestionViewModel)MainListView.BindingContext).GotoNotesCommand.Execute(item);
             group.UpdateCheckbox += (sender, isChecked) => ((QuestionCellModel)sender).CheckValue = isChecked;
             group.UpdateRadioSelection += (sender, index) =>
             {

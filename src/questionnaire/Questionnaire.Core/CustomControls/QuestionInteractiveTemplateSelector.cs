@@ -5,7 +5,7 @@ namespace Questionnaire.Core.CustomControls
 {
     // Picks a question's cell by its answerControl, from the templates the page hands it (QuestionInteractivePage.xaml
     // sets one property per kind; QuestionPage takes them from CustomDataTemplate). The grid kinds (Checkbox, GridLabel,
-    // GridRadio) have a cell of their own only on the question page.
+    // GridRadio, GridComment) have a cell of their own only on the question page.
     public class QuestionInteractiveTemplateSelector : DataTemplateSelector
     {
         public DataTemplate RadioControl { get; set; }
@@ -82,6 +82,7 @@ namespace Questionnaire.Core.CustomControls
                 case "Checkbox":
                 case "GridLabel":
                 case "GridRadio":
+                case "GridComment":
                     return GridQuestionControl;
                 default:
                     return null;
