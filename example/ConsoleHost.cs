@@ -115,6 +115,11 @@ namespace Example
                         return;
                     }
 
+                    if (Disabled(input))
+                    {
+                        return;
+                    }
+
                     if (input is SfPicker picker)
                     {
                         if (!picker.Select((typed.Length > 1 ? typed[1] : "").Split(' ')))
@@ -282,8 +287,31 @@ namespace Example
             }
         }
 
-        static bool Tap(Element element)
+        // A touch or typed text on a disabled control does nothing, as on the phone; the host says so.
+        bool Disabled(Element element)
         {
+            if (element is VisualElement visual && !visual.IsEnabled)
+            {
+                _out.WriteLine("?? " + (Describe(element) ?? element.GetType().Name) + " is disabled");
+                return true;
+            }
+
+            return false;
+        }
+
+        bool Tap(Element element)
+        {
+            // Tapping the label just before a switch toggles it.
+            if (element is Label label && label.Parent is Layout<View> layout && layout.Children.SkipWhile(c => c != label).Skip(1).FirstOrDefault() is Switch next)
+            {
+                element = next;
+            }
+
+            if (Disabled(element))
+            {
+                return true;
+            }
+
             switch (element)
             {
                 case Button button:
@@ -304,15 +332,17 @@ namespace Example
                 case SfCheckBox checkbox:
                     checkbox.SendTapped();
                     return true;
-                case Label label when label.Parent is Layout<View> layout && layout.Children.SkipWhile(c => c != label).Skip(1).FirstOrDefault() is Switch next:
-                    next.IsToggled = !next.IsToggled;
-                    return true;
             }
 
             for (var e = element; e != null; e = e.Parent)
             {
                 if (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
                 {
+                    if (Disabled(view))
+                    {
+                        return true;
+                    }
+
                     foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
                     {
                         tap.SendTapped(view);

@@ -49,8 +49,9 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed(Phone.Then101("tap #2", "tap #4/dropdown.png", "tap #2/switch", "tap #3/switch", "tap Back"));
+                var output = phone.Refreshed(Phone.Then101("tap #2", "tap #4/dropdown.png", "tap #1/switch", "tap #2/switch", "tap #3/switch", "tap Back"));
 
+                Assert.Contains("?? [ ] is disabled", Phone.Screen(output, "tap #1/switch"));
                 Assert.Contains("#3 Label: Guards | [x]", Phone.Screen(output, "tap #3/switch"));
                 Assert.Contains("Entry : Downspouts; Guards", Phone.Screen(output, "tap Back"));
                 Assert.Equal("1|2", (string)phone.Question(10114)["answer"]);
