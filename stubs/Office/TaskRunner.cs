@@ -133,6 +133,14 @@ namespace Onyx.Office
                         InquireInspections(message);
                         break;
 
+                    case "copyToDevice":
+                        CopyToDevice(message);
+                        break;
+
+                    case "sendOpenDoc":
+                        SendOpenDoc(message);
+                        break;
+
                     case "submit":
                         Submit(message);
                         break;
@@ -177,20 +185,64 @@ namespace Onyx.Office
             }
         }
 
-        // Every inspection assigned to the inspector: upload its attachments and its JSON, then tell the inspector's
-        // queue to add it (a device that has it already reports a duplicate).
-        void InquireInspections(JObject message)
+        OfficeUser Inspector(JObject message)
         {
             var inspectorId = (int?)message["inspectorId"];
             var user = _data.Users.FirstOrDefault(u => u.InspectorId == inspectorId);
             if (user == null)
             {
-                Log.Write($"inquire inspections: no user has inspectorId {inspectorId}");
+                Log.Write($"{message["action"]}: no user has inspectorId {inspectorId}");
+            }
+            return user;
+        }
+
+        static bool AssignedTo(Inspection inspection, OfficeUser user)
+        {
+            return string.Equals(inspection.Inspector, user.Name, StringComparison.OrdinalIgnoreCase);
+        }
+
+        // Every inspection assigned to the inspector, then the inspector's manager.
+        void InquireInspections(JObject message)
+        {
+            var user = Inspector(message);
+            if (user == null)
+            {
                 return;
             }
 
+            SendInspections(user);
+
+            // The office names the inspector's manager (from the master data's managers).
+            var manager = JObject.Parse(File.ReadAllText(Path.Combine(_data.DataDir, "masterdata.json")))["managers"]?
+                .FirstOrDefault(m => string.Equals((string)m["email"], user.Manager, StringComparison.OrdinalIgnoreCase));
+            if (manager != null)
+            {
+                _storage.Send(user.InboxQueue, new JObject
+                {
+                    ["action"] = "setMyManager",
+                    ["email"] = manager["email"],
+                    ["queueName"] = manager["queueName"],
+                    ["phone"] = manager["phone"]
+                });
+            }
+        }
+
+        // "Copy Inspections To This Tablet": the inspections assigned to the inspector, as an inquiry sends them.
+        void CopyToDevice(JObject message)
+        {
+            var user = Inspector(message);
+            if (user != null)
+            {
+                SendInspections(user);
+            }
+        }
+
+        // Each inspection assigned to the inspector: upload its attachments and its JSON, then tell the inspector's
+        // queue to add it (a device that has it already reports a duplicate).
+        void SendInspections(OfficeUser user)
+        {
             int sent = 0;
-            foreach (var inspection in _data.Inspections.Where(i => string.Equals(i.Inspector, user.Name, StringComparison.OrdinalIgnoreCase)))
+            foreach (var inspection in _data.Inspections.Where(i => AssignedTo(i, user)))
             {
                 var blob = _storage.Container.GetBlobClient(OfficeNames.InspectionBlob(inspection.Id));
                 foreach (var name in inspection.AttachmentNames())
@@ -215,20 +267,22 @@ namespace Onyx.Office
                 });
                 sent++;
             }
-            Log.Write($"inquire inspections from {user.Name}: {sent} inspection(s)");
+            Log.Write($"inspections for {user.Name}: {sent} inspection(s)");
+        }
 
-            // The office names the inspector's manager (from the master data's managers).
-            var manager = JObject.Parse(File.ReadAllText(Path.Combine(_data.DataDir, "masterdata.json")))["managers"]?
-                .FirstOrDefault(m => string.Equals((string)m["email"], user.Manager, StringComparison.OrdinalIgnoreCase));
-            if (manager != null)
+        // "Cleanup Request": of the inspections the device lists, each one the office no longer holds open for the
+        // queue's user (received, or not assigned to that user) is removed from the device.
+        void SendOpenDoc(JObject message)
+        {
+            var queueName = (string)message["queueName"];
+            var user = _data.Users.FirstOrDefault(u => u.InboxQueue == queueName);
+            foreach (var id in ((string)message["list"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(long.Parse))
             {
-                _storage.Send(user.InboxQueue, new JObject
+                var inspection = _data.Inspections.FirstOrDefault(i => i.Id == id);
+                if (Directory.Exists(Path.Combine(_data.ReceivedDir, OfficeNames.DocPrefix + id)) || inspection == null || user == null || !AssignedTo(inspection, user))
                 {
-                    ["action"] = "setMyManager",
-                    ["email"] = manager["email"],
-                    ["queueName"] = manager["queueName"],
-                    ["phone"] = manager["phone"]
-                });
+                    _storage.Send(queueName, new JObject { ["action"] = "remove", ["qqi_Id"] = id });
+                }
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Azure.Storage.Queues;
 using Xunit;
@@ -42,6 +43,26 @@ namespace Questionnaire.Tests
                 Assert.Contains("Inspection 104 was successfully processed.", refreshed);
                 Assert.Contains("Inspection 103 was deleted.", refreshed);
                 Assert.Contains("7 Birch Court - Foundation", Phone.Screen(output, "tap Completed Inspections"));
+            }
+        }
+
+        [Fact]
+        public void CopyInspectionsToThisTabletQueuesTheInspectorsInspections()
+        {
+            using (var phone = new Phone())
+            {
+                var queue = new QueueClient(Phone.Storage, "inspector1onyxexample");
+                queue.ClearMessages();
+                phone.SignIn("tap hamburgerwhite.png", "tap Copy Inspections To This Tablet", "wait");
+
+                var queued = queue.PeekMessages(32).Value.Select(m => Encoding.UTF8.GetString(Convert.FromBase64String(m.MessageText))).ToList();
+                foreach (var qqi_Id in new[] { 101, 103, 104 })
+                {
+                    Assert.Contains("{\"action\":\"add\",\"qqi_Id\":" + qqi_Id + ",\"inspector\":\"inspector1@onyx.example\"}", queued);
+                }
+                var listed = Phone.Screen(phone.Run("tap refresh.png"), "tap refresh.png");
+                Assert.Contains("12 Oak Lane - Roof", listed);
+                Assert.Contains("7 Birch Court - Foundation", listed);
             }
         }
 

@@ -177,6 +177,22 @@ namespace Questionnaire.Tests
         }
 
         [Fact]
+        public void CleanupRequestRemovesAnInspectionTheOfficeReceived()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Refreshed(new[] { "swipe MainListView#1 left", "tap MainListView#1/Cancel/NRI", "wait" }.Concat(SignCanceled).Append("tap refresh.png").Append("wait").ToArray());
+
+                var output = phone.Run("tap hamburgerwhite.png", "tap Cleanup Request", "wait", "tap refresh.png");
+
+                var refreshed = Phone.Screen(output, "tap refresh.png");
+                Assert.Contains("Inspection 104 was deleted.", refreshed);
+                Assert.DoesNotContain("7 Birch Court - Foundation", refreshed);
+                Assert.Null(phone.Doc("qqi_104"));
+            }
+        }
+
+        [Fact]
         public void NriCancelsTheOtherInspectionsOfTheSamplingGroup()
         {
             using (var phone = new Phone())
