@@ -210,10 +210,12 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var about = Phone.Screen(phone.SignIn("tap hamburgerwhite.png", "tap About"), "tap About");
+                var output = phone.SignIn("tap hamburgerwhite.png", "tap About", "tap Learn more");
 
+                var about = Phone.Screen(output, "tap About");
                 Assert.Contains("== About ==", about);
                 Assert.Contains("Label: AppName 1.0", about);
+                Assert.Contains("Open: https://xamarin.com/platform", Phone.Screen(output, "tap Learn more"));
             }
         }
     }

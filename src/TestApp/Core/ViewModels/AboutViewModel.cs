@@ -1,3 +1,6 @@
+using System;
+using System.Windows.Input;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace Questionnaire.Core.ViewModels
@@ -6,9 +9,12 @@ namespace Questionnaire.Core.ViewModels
     {
         public string Title { get; set; }
 
+        public ICommand OpenWebCommand { get; }
+
         public AboutViewModel()
         {
             Title = "About";
+            OpenWebCommand = new Command(async () => await Launcher.OpenAsync(new Uri("https://xamarin.com/platform")));
         }
     }
 }
