@@ -8,8 +8,9 @@ namespace Questionnaire.Core.Pages
 {
     // The list shows the view model's questions, each with the CustomDataTemplate cell of its answerControl (with the
     // converters of Converters.xaml and the app's styles, which some cells index on the dictionary itself); the XAML's
-    // own cell (question, canvas button, required icon) is the Canvas cell. Checkbox, GridLabel and GridRadio, which only
-    // the grid control draws, get a cell holding a BindableQuestionGroup of the one question; Multi-Select takes the
+    // own cell (question, canvas button, required icon) is the Canvas cell. Checkbox, GridLabel, GridRadio and GridComment
+    // (its note button opens the notes), which only the grid control draws, get a cell holding a BindableQuestionGroup
+    // of the one question; Multi-Select takes the
     // page's own LoadDataTemplate (answer text, a button for ShowMultiSelectCommand). Swiping right shows the question's
     // options (N/A, failed, forward to next), swiping left removes note/photos or quick-accepts; the toolbar
     // opens the section menu (jump to a question).
