@@ -303,7 +303,8 @@ namespace Questionnaire.Core.ViewModels
                     return;
 
                 var loadedDocument = new PdfLoadedDocument(PdfDocumentStream);
-                if (SelectedPdfLayer.Contains("Page"))
+                var isPage = SelectedPdfLayer.Contains("Page");
+                if (isPage)
                 {
                     loadedDocument.Pages.RemoveAt(currentPage - 1);
                 }
@@ -322,7 +323,7 @@ namespace Questionnaire.Core.ViewModels
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    if (SelectedPdfLayer.Contains("Page"))
+                    if (isPage)
                     {
                         if (currentPage > 1)
                             PdfCtrl.PageNumber = currentPage - 1;
