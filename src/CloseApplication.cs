@@ -14,7 +14,7 @@ namespace Questionnaire.Droid.Helpers
         public void Close()
         {
             System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
-            System.Diagnostics.Process.GetCurrentProcess().Close();
+            global::Android.OS.Process.KillProcess(global::Android.OS.Process.MyPid());
         }
 
 		public void Dispose()

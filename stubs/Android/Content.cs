@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Android's Android.Content (Context, Intent, ContentResolver), Android.Content.PM (PackageManager
-// reading the app's AndroidManifest.xml, Permission, ConfigChanges), Android.Net.Uri and Android.OS.Bundle.
+// reading the app's AndroidManifest.xml, Permission, ConfigChanges), Android.Net.Uri and Android.OS (Bundle, Process).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -259,5 +259,13 @@ namespace Android.OS
 {
     public class Bundle
     {
+    }
+
+    public static class Process
+    {
+        public static int MyPid() => Environment.ProcessId;
+
+        // Android ends the app's process at once: here the console phone ends with it.
+        public static void KillProcess(int pid) => System.Diagnostics.Process.GetProcessById(pid).Kill();
     }
 }

@@ -72,7 +72,7 @@ namespace Questionnaire.Tests
             using (var phone = new Phone())
             {
                 var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "tap hamburgerwhite.png", "tap Sort by Scheduled Date",
-                    "tap hamburgerwhite.png", "tap Completed Inspections");
+                    "tap hamburgerwhite.png", "tap Completed Inspections", "tap hamburgerwhite.png", "tap Exit", "show");
 
                 var byId = Phone.Screen(output, "tap Sort by ID");
                 Assert.True(byId.IndexOf("Label: 101") < byId.IndexOf("Label: 103") && byId.IndexOf("Label: 103") < byId.IndexOf("Label: 104"));
@@ -81,6 +81,8 @@ namespace Questionnaire.Tests
                 var completed = Phone.Screen(output, "tap Completed Inspections");
                 Assert.Contains("48 Elm Street - Final", completed);
                 Assert.DoesNotContain("Oak Lane", completed);
+                // Exit ends the app's process: no screen follows.
+                Assert.DoesNotContain("> show", output);
             }
         }
 
