@@ -41,6 +41,18 @@ namespace Questionnaire.Tests
         }
 
         [Fact]
+        public void TheTimestampDropdownListsTheEarlierTimesAndAppliesThePickedOne()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Refreshed(Then("tap #6/Arrival time", "type #6 08:30", "type #6 09:15", "tap #6/dropdown.png", "tap #2"));
+
+                Assert.Contains("== DropdownPage ==", Phone.Screen(output, "tap #6/dropdown.png"));
+                Assert.Equal(new[] { "user: 08:30", "user: 09:15", "user: 08:30" }, phone.Question(10106)["answer"].Select(a => (string)a));
+            }
+        }
+
+        [Fact]
         public void SectionCommandsHideTheSectionSetItNAAndEditItsName()
         {
             using (var phone = new Phone())

@@ -85,9 +85,9 @@ namespace Questionnaire.Core.Pages
 
             dropDownButton.Source = ImageSource.FromFile("dropdown.png");
             
-            dropDownButton.SetBinding(Xamarin.Forms.Button.CommandProperty, new Xamarin.Forms.Binding("BindingContext.ShowTimestampCommand", source: MainListView));
+            dropDownButton.SetBinding(Xamarin.Forms.ImageButton.CommandProperty, new Xamarin.Forms.Binding("BindingContext.ShowTimestampCommand", source: MainListView));
 
-            dropDownButton.SetBinding(Xamarin.Forms.Button.CommandParameterProperty, new Xamarin.Forms.Binding { Source = parent.BindingContext });
+            dropDownButton.SetBinding(Xamarin.Forms.ImageButton.CommandParameterProperty, new Xamarin.Forms.Binding { Source = parent.BindingContext });
            
             dropDownOutterLayout.Children.Add(dropDownButton);
             dropDownButtonLayout.Children.Add(dropDownOutterLayout);
