@@ -57,9 +57,12 @@ namespace Questionnaire.Tests
                 Assert.Equal("1|2", (string)phone.Question(10114)["answer"]);
                 Assert.False((bool)phone.Question(10114)["incomplete"]);
 
-                var again = Phone.Screen(phone.Run(Phone.Then101("tap #2", "tap #4/dropdown.png")), "tap #4/dropdown.png");
+                var again = Phone.Screen(phone.Run(Phone.Then101("tap #2", "tap #4/dropdown.png", "tap #2/switch", "tap #3/switch", "tap Back")), "tap #4/dropdown.png");
                 Assert.Contains("#2 Label: Downspouts | [x]", again);
                 Assert.Contains("#4 Label: Splash blocks | [ ]", again);
+                // Nothing picked any more: the answer is blank and incomplete again.
+                Assert.Equal("", (string)phone.Question(10114)["answer"]);
+                Assert.True((bool)phone.Question(10114)["incomplete"]);
             }
         }
 

@@ -1086,7 +1086,7 @@ namespace Questionnaire.Core.Models
         {
             var list = Source["answerControlDisplayList"].Array;
             var tmpChoice = list[0].String.Split('|');
-            if (tmpChoice.Length > 1)
+            if (tmpChoice.Length > 1 && RadioButtonSelection >= 0)
             {
                 tmpChoice = list[RadioButtonSelection].String.Split('|');
                 mutableItem.SetInt("answer", int.Parse(tmpChoice[1]));
@@ -1180,12 +1180,13 @@ namespace Questionnaire.Core.Models
         }
         private void UpdateMultiSelect(MutableDictionaryObject mutableItem)
         {
+            var selectedIds = (TextValue ?? "").Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
             mutableItem.SetString("answer", TextValue);
-            mutableItem.SetBoolean("itemFailed", Helpers.IsItemOf(RadioButtonSelection, FailedValue));
-            FailedInspectionByAnswer = Helpers.IsItemOf(RadioButtonSelection, ValuesToFailInspection);
+            mutableItem.SetBoolean("itemFailed", selectedIds.Any(id => Helpers.IsItemOf(id, FailedValue)));
+            FailedInspectionByAnswer = selectedIds.Any(id => Helpers.IsItemOf(id, ValuesToFailInspection));
             mutableItem.SetBoolean("failedInspectionByAnswer", FailedInspectionByAnswer);
             mutableItem.SetString("otherOptionText", OtherOptionText);
-            mutableItem.SetBoolean("incomplete", RadioButtonSelection == -1);
+            mutableItem.SetBoolean("incomplete", selectedIds.Length == 0);
         }
         private void UpdateFloat(MutableDictionaryObject mutableItem)
         {
@@ -1973,7 +1974,7 @@ namespace Questionnaire.Core.Models
         private int GetIndexByAnswerOptionId(string value)
         {
             var intValue = int.Parse(value);
-            if (RadioButtonSelection >= 0)
+            if (intValue >= 0)
             {
                 try
                 {
