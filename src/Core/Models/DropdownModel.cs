@@ -46,11 +46,17 @@ namespace Questionnaire.Core.Models
                             DictionaryObject question = null;
                             for (int i = 0; i < questions.Count; i++)
                             {
-                                question = questions.GetDictionary(i);
-                                if (question[Constants.QQ_IdProperty].Long == qq_Id)
+                                var candidate = questions.GetDictionary(i);
+                                if (candidate[Constants.QQ_IdProperty].Long == qq_Id)
                                 {
+                                    question = candidate;
                                     break;
                                 }
+                            }
+
+                            if (question == null)
+                            {
+                                continue;
                             }
 
                             array = question.GetArray(arrayName);
