@@ -36,11 +36,17 @@ namespace Questionnaire.Core.Models
                 DictionaryObject question = null;
                 for (int i = 0; i < lookupQuestions.Count; i++)
                 {
-                    question = lookupQuestions.GetDictionary(i);
-                    if (question["qq_Id"].Long == qq_Id)
+                    var candidate = lookupQuestions.GetDictionary(i);
+                    if (candidate["qq_Id"].Long == qq_Id)
                     {
+                        question = candidate;
                         break;
                     }
+                }
+
+                if (question == null)
+                {
+                    return new List<LookupCommentCellModel>();
                 }
 
                 var array = question.GetArray("predefinedCommentList");
@@ -60,11 +66,17 @@ namespace Questionnaire.Core.Models
                 DictionaryObject question = null;
                 for (int i = 0; i < lookupQuestions.Count; i++)
                 {
-                    question = lookupQuestions.GetDictionary(i);
-                    if (question["qq_Id"].Long == qq_Id)
+                    var candidate = lookupQuestions.GetDictionary(i);
+                    if (candidate["qq_Id"].Long == qq_Id)
                     {
+                        question = candidate;
                         break;
                     }
+                }
+
+                if (question == null)
+                {
+                    return new List<FailedReasonListCellModel>();
                 }
 
                 var array = question.GetArray("failedReasonList");
