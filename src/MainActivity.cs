@@ -24,6 +24,7 @@ namespace questionnaire.Droid
         static readonly int REQUEST_CAMERA = 0;
         static readonly int REQUEST_LOCATION = 1;
         static readonly int REQUEST_EXTERNALSTORAGE = 2;
+        private int _pendingPermissionRequest = REQUEST_CAMERA;
 
         internal static MainActivity Instance { get; private set; }
 
@@ -47,6 +48,11 @@ namespace questionnaire.Droid
         {
             Xamarin.Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            if (requestCode == _pendingPermissionRequest && requestCode < REQUEST_EXTERNALSTORAGE)
+            {
+                _pendingPermissionRequest = requestCode + 1;
+                RequestPermissions();
+            }
         }
 
         public static readonly int PickImageId = 1000;
@@ -89,6 +95,7 @@ namespace questionnaire.Droid
         private void RequestPermissions()
         {
 
+            if (_pendingPermissionRequest == REQUEST_CAMERA)
             ActivityCompat.RequestPermissions(this,
                         new string[]
                         {
@@ -97,6 +104,7 @@ namespace questionnaire.Droid
                         },
                                 REQUEST_CAMERA);
 
+            if (_pendingPermissionRequest == REQUEST_LOCATION)
             ActivityCompat.RequestPermissions(this,
                         new String[]
                         {
@@ -107,6 +115,7 @@ namespace questionnaire.Droid
                         },
                         REQUEST_LOCATION);
 
+            if (_pendingPermissionRequest == REQUEST_EXTERNALSTORAGE)
             ActivityCompat.RequestPermissions(this,
                         new String[]
                         {
