@@ -268,7 +268,7 @@ namespace Questionnaire.Core.ViewModels
             var page = loadedDocument.Pages[toPageNumber - 1] as PdfLoadedPage;
             for (int i = 0; i < page.Layers.Count; i++)
             {
-                var layer = loadedDocument.Layers[i].Name;
+                var layer = page.Layers[i].Name;
                 pageLayers.Add(layer);
             }
             loadedDocument = null;
@@ -296,10 +296,10 @@ namespace Questionnaire.Core.ViewModels
 
         private async Task DeletePage()
         {
-            await Task.Run(() =>
+            await Device.InvokeOnMainThreadAsync(async () =>
             {
                 var currentPage = PdfCtrl.PageNumber;
-                if (!UserDialogs.Instance.ConfirmAsync(new ConfirmConfig { Message = "Do you really want to delete " + SelectedPdfLayer + "?" }).GetAwaiter().GetResult())
+                if (!await UserDialogs.Instance.ConfirmAsync(new ConfirmConfig { Message = "Do you really want to delete " + SelectedPdfLayer + "?" }))
                     return;
 
                 var loadedDocument = new PdfLoadedDocument(PdfDocumentStream);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms.Internals;
 
@@ -18,6 +19,25 @@ namespace Xamarin.Forms
 
         /// <summary>Runs the action on the host's main loop (inline when no loop was installed).</summary>
         public static void BeginInvokeOnMainThread(Action action) => HostLoop.Post(action);
+
+        /// <summary>Starts the task on the host's main loop; the returned task ends when it does.</summary>
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask)
+        {
+            var done = new TaskCompletionSource<bool>();
+            BeginInvokeOnMainThread(async () =>
+            {
+                try
+                {
+                    await funcTask();
+                    done.SetResult(true);
+                }
+                catch (Exception ex)
+                {
+                    done.SetException(ex);
+                }
+            });
+            return done.Task;
+        }
 
         /// <summary>Android's sizes (dp) for the named font sizes.</summary>
         public static double GetNamedSize(NamedSize size, Type targetElementType)
