@@ -133,7 +133,7 @@ namespace Questionnaire.Core.Pages {
                 };
                 Grid.SetColumn(label, column);
                 label.SetBinding(Label.TextProperty, new Binding("UnitOfMeasure"));
-                label.SetBinding(VisualElement.IsVisibleProperty, new Binding("UnitOfMesure", converter: (IValueConverter)FindResource("NotVisibleIfBlankConverter")));
+                label.SetBinding(VisualElement.IsVisibleProperty, new Binding("UnitOfMeasure", converter: (IValueConverter)FindResource("NotVisibleIfBlankConverter")));
                 return label;
             }
 

@@ -91,7 +91,7 @@ namespace Questionnaire.Core.Pages {
                     fromUnitLabel.FontAttributes = FontAttributes.Bold;
                     fromUnitLabel.Margin = new Thickness(10d, 10d, 0d, 0d);
                     fromUnitLabel.SetBinding(VisualElement.IsVisibleProperty,
-                        new Binding("UnitOfMesure", converter: (IValueConverter)FindResource("NotVisibleIfBlankConverter")));
+                        new Binding("UnitOfMeasure", converter: (IValueConverter)FindResource("NotVisibleIfBlankConverter")));
                     rangeGrid.Children.Add(fromUnitLabel);
 
                     var dashLabel = new Label();
@@ -127,7 +127,7 @@ namespace Questionnaire.Core.Pages {
                     toUnitLabel.FontAttributes = FontAttributes.Bold;
                     toUnitLabel.Margin = new Thickness(10d, 10d, 0d, 0d);
                     toUnitLabel.SetBinding(VisualElement.IsVisibleProperty,
-                        new Binding("UnitOfMesure", converter: (IValueConverter)FindResource("NotVisibleIfBlankConverter")));
+                        new Binding("UnitOfMeasure", converter: (IValueConverter)FindResource("NotVisibleIfBlankConverter")));
                     rangeGrid.Children.Add(toUnitLabel);
 
                     expandedLayout.Children.Add(rangeGrid);
