@@ -307,7 +307,7 @@ namespace Questionnaire.Core.ViewModels
 
                 if (res != null)
                 {
-                    Helpers.CreateCanvasBitmap(CanvasControls, CanvasControls.Count, res.Stream, SelectionRect);
+                    Helpers.CreateCanvasBitmap(CanvasControls, NextControlIndex(), res.Stream, SelectionRect);
                 }
                 SelectionRect = new SKRect();
 
@@ -332,7 +332,7 @@ namespace Questionnaire.Core.ViewModels
                 
                 if (photoResp != null)
                 {
-                    Helpers.CreateCanvasBitmap(CanvasControls, CanvasControls.Count, photoResp.GetStream(), SelectionRect);
+                    Helpers.CreateCanvasBitmap(CanvasControls, NextControlIndex(), photoResp.GetStream(), SelectionRect);
                 }
                 SelectionRect = new SKRect();
 
@@ -354,7 +354,7 @@ namespace Questionnaire.Core.ViewModels
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    TouchManipulationText ctrl = new TouchManipulationText(DlgCanvasText, CanvasControls.Count, StartPoint, SKColor.Parse(SelectedColor.HexValue), float.Parse(SelectedFontSize));
+                    TouchManipulationText ctrl = new TouchManipulationText(DlgCanvasText, NextControlIndex(), StartPoint, SKColor.Parse(SelectedColor.HexValue), float.Parse(SelectedFontSize));
 
                     CanvasControls.Add(ctrl);
 
@@ -379,6 +379,17 @@ namespace Questionnaire.Core.ViewModels
             }
 
             return null;
+        }
+
+        private int NextControlIndex()
+        {
+            int next = 0;
+            foreach (TouchManipulationObject c in CanvasControls)
+            {
+                if (c.Index >= next)
+                    next = c.Index + 1;
+            }
+            return next;
         }
 
         void SetSelectionRect(SKPoint pt, bool isInit = false)
@@ -534,7 +545,7 @@ namespace Questionnaire.Core.ViewModels
                 case ACTION_TYPE.DRAW:
                     if (InProgressPaths.ContainsKey(args.Id))
                     {
-                        TouchManipulationPath ctrl = new TouchManipulationPath(InProgressPaths[args.Id], CanvasControls.Count, SKColor.Parse(SelectedColor.HexValue), 6);
+                        TouchManipulationPath ctrl = new TouchManipulationPath(InProgressPaths[args.Id], NextControlIndex(), SKColor.Parse(SelectedColor.HexValue), 6);
 
                         CanvasControls.Add(ctrl);
 
