@@ -76,7 +76,8 @@ namespace Questionnaire.Core.ViewModels
             string strValue = _date.ToString("dd/mm/yyy HH:mm:ss");
 
             selDate.Add(_date.Year.ToString());
-            selDate.Add(CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(_date.Month).Substring(0,3));
+            string monthName = CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(_date.Month);
+            selDate.Add(monthName.Substring(0, Math.Min(3, monthName.Length)));
             selDate.Add(_date.Day.ToString().PadLeft(2, '0'));
             selDate.Add(_date.Hour.ToString().PadLeft(2, '0'));
             selDate.Add(_date.Minute.ToString().PadLeft(2, '0'));
