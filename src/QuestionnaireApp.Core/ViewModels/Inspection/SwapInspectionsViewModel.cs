@@ -130,12 +130,14 @@ namespace Questionnaire.Core.ViewModels
 
         public async Task Refresh()
         {
-            await Task.Run(() => 
+            var list = await Task.Run(() => 
             {
-                ItemList = Model.GetInspectionList(Query);
-                SourceInspectionCellModel = ItemList.Find(x => x.Qqi_Id == Query.Qqi_Id);
-                ItemList.Remove(SourceInspectionCellModel);
+                var items = Model.GetInspectionList(Query);
+                SourceInspectionCellModel = items.Find(x => x.Qqi_Id == Query.Qqi_Id);
+                items.Remove(SourceInspectionCellModel);
+                return items;
                 });
+            ItemList = list;
 
         }
 
