@@ -25,6 +25,10 @@ namespace Questionnaire.Droid.Controls
         {
             base.OnElementChanged(e);
             var element = Element;
+            if (Control == null && e.NewElement != null)
+            {
+                SetNativeControl(new Android.Widget.RadioButton(Context));
+            }
         }
 
         private void ResizeText()
