@@ -48,9 +48,11 @@ namespace Questionnaire.Core.Models
             //Create task Completion with Bool
 
             var tcs = new TaskCompletionSource<bool>();
-            _query = query.GetQuery();
+            var liveQuery = query.GetQuery();
+            _query = liveQuery;
             Task<bool> source = tcs.Task;
-            _cancelToken = _query.AddChangeListener(null, (sender, args) =>
+            ListenerToken token = default(ListenerToken);
+            token = liveQuery.AddChangeListener(null, (sender, args) =>
             {
                 foreach (var row in args.Results)
                 {
@@ -62,8 +64,9 @@ namespace Questionnaire.Core.Models
 
                 TaskCompletionSource<bool> old = Interlocked.Exchange(ref tcs, null);
                 old?.SetResult(true);
-                _query.RemoveChangeListener(_cancelToken);
+                liveQuery.RemoveChangeListener(token);
             });
+            _cancelToken = token;
 
             return source;
         }
