@@ -83,7 +83,7 @@ namespace Questionnaire.Core.ViewModels
                     {
                         ItemList.Add(item);
                     }
-                    if (HasOtherOption)
+                    if (HasOtherOption && ItemList.Count > 0)
                     {
                         ItemList[0].IsOther = true;
                     }
