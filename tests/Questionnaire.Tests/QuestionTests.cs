@@ -60,6 +60,8 @@ namespace Questionnaire.Tests
                 Assert.Contains("[Not answered] | [*Yes] | [No]", Phone.Screen(output, "tap #1/Yes"));
                 Assert.Equal(1, (int)phone.Question(10111)["answer"]);
                 Assert.False((bool)phone.Question(10111)["incomplete"]);
+                // The lookup expression on that answer takes its text from the lookup question's own list.
+                Assert.Equal("Installed", (string)phone.Question(10126)["answer"]);
                 Assert.True((bool)phone.Question(10107)["answer"]);
                 Assert.Equal("user: 08:30", (string)phone.Question(10106)["answer"][0]);
                 Assert.Contains("#2 Label: Condition | [ ] | [x] | [ ]", Phone.Screen(output, "tap #2/checkbox2"));

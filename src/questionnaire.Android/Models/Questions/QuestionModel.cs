@@ -170,21 +170,31 @@ namespace Questionnaire.Core.Models
 
             _cancelToken = _query.AddChangeListener((sender, args) =>
             {
-                foreach (var res in args.Results)
+                try
                 {
-                    var itemArray = res.GetArray("questions");
-                    foreach (DictionaryObject item in itemArray)
+                    foreach (var res in args.Results)
                     {
-                        var qItem = query.QuestionItem(item);
-                        if (qItem != null)
-                            qList.Add(qItem);
+                        var itemArray = res.GetArray("questions");
+                        foreach (DictionaryObject item in itemArray)
+                        {
+                            var qItem = query.QuestionItem(item);
+                            if (qItem != null)
+                                qList.Add(qItem);
+                        }
                     }
-                }
 
-                QuestionList?.Invoke(this, new CollectionEventArgs<QuestionCellModel>(qList));
-                var t1 = Interlocked.Exchange(ref tcs, null);
-                t1?.SetResult(true);
-                _query.RemoveChangeListener(_cancelToken);
+                    QuestionList?.Invoke(this, new CollectionEventArgs<QuestionCellModel>(qList));
+                }
+                catch (Exception ex)
+                {
+                    Error?.Invoke(this, ex.Message);
+                }
+                finally
+                {
+                    var t1 = Interlocked.Exchange(ref tcs, null);
+                    t1?.SetResult(true);
+                    _query.RemoveChangeListener(_cancelToken);
+                }
             });
 
             return task;
@@ -559,6 +569,8 @@ namespace Questionnaire.Core.Models
                         var formulaDisplayFormat = listItems[ix]["formulaDisplayFormat"] == null ? "" : listItems[ix]["formulaDisplayFormat"].String;
                         var sources = listItems[ix]["formulaSourceQuestions"] == null ? new string[] { } : listItems[ix]["formulaSourceQuestions"].String.Split("|");
                         var answers = listItems[ix]["formulaSourceQuestionAnswers"] == null ? new string[] { } : listItems[ix]["formulaSourceQuestionAnswers"].String.Split("|");
+                        if (answers.Length < sources.Length)
+                            Array.Resize(ref answers, sources.Length);
 
                         for (int iz=0; iz < sources.Length; iz++)
                         {
@@ -592,13 +604,13 @@ namespace Questionnaire.Core.Models
 
                         for (int iz = 0; iz < sources.Length; iz++)
                         {
-                            var answer = answers[iz] == "" ? "0" : answers[iz];
+                            var answer = string.IsNullOrEmpty(answers[iz]) ? "0" : answers[iz];
                             formula = formula.Replace("{" + sources[iz] + "}", answer);
                         }
 
                         var item = listItems.GetDictionary(ix);
                         var mutableItem = item.ToMutable();
-                        var answer2 = EvaluateFormula(mutableItem, formula, formulaDisplayFormat, listItems[ix]["answerControl"].String, listItems[ix]["tgtField"].String, cell.Source["answerControlDisplayList"].Array);
+                        var answer2 = EvaluateFormula(mutableItem, formula, formulaDisplayFormat, listItems[ix]["answerControl"].String, listItems[ix]["tgtField"].String, listItems[ix]["answerControlDisplayList"].Array);
                         mutableItem.SetString("formulaSourceQuestionAnswers", String.Join("|", answers));
                         mutableListItems.SetDictionary(ix, mutableItem);
 
@@ -711,7 +723,7 @@ namespace Questionnaire.Core.Models
                     }
                     else
                     {
-                        res = lookupList[(int)res];
+                        res = lookupList[(int)res].String;
                     }
 
                     item.SetString("answer", res.ToString());
