@@ -67,6 +67,13 @@ namespace Questionnaire.Core.Models
                     if (item["qsi_Id"].Long != Qsi_Id)
                         continue;
 
+                    if (HideNAQuestion && item["na"].Boolean)
+                        continue;
+
+                    // Questions set to show in the submit view are hidden here, except NRI Photos
+                    if (item["showOnSubmitView"].Boolean && item["question"].String != "NRI Photos")
+                        continue;
+
                     if (item["na"].Boolean && item["naSetBySys"].Boolean)
                         continue;
 
