@@ -877,7 +877,7 @@ namespace Questionnaire.Core.ViewModels
 				ReplicationError = false;
 				ProgressVisible = true;
 				ProgressValue = 5;
-				MessageList.Clear();
+				Device.BeginInvokeOnMainThread(() => MessageList.Clear());
 				AddMessage("Getting inspections!", Color.Black);
 
 				InquireInspections();
