@@ -886,6 +886,16 @@ namespace Questionnaire.Core.ViewModels
 
             DropdownViewModel model = new DropdownViewModel(Model.UserSession, dropdownQuery, item.Qq_Id, "answer");
 
+            model.Selected += (object sender, EventArgs<DropdownCellModel> e) =>
+            {
+                DropdownCellModel ret = e.Value;
+                Device.BeginInvokeOnMainThread(new Action(() =>
+                {
+                    item.EditorText = ret.Text;
+                    item.UpdateData();
+                }));
+            };
+
             RequestNavigation(model);
         }
 
@@ -1014,7 +1024,20 @@ namespace Questionnaire.Core.ViewModels
                     byte[] orgBytes = Helpers.GetOriginalForm(Model.UserSession.DocDatabase, QuestionQuery.Qqi_Id, item.Qqii_Id);
                     if(orgBytes != null)
                     {
-                        item.Images[0].Content = orgBytes;
+                        Device.BeginInvokeOnMainThread(new Action(() =>
+                        {
+                            if (item.Images.Count == 0)
+                            {
+                                return;
+                            }
+
+                            item.Images[0].Content = orgBytes;
+                            item.SelectedImage = item.Images[0];
+                            item.SelectedImage.UpdatedId = "Img" + DateTime.Now.ToString("yyMMddHHmmss");
+                            item.SelectedImage.Mode = "update";
+                            item.SelectedImage.TagUpdateOnly = false;
+                            item.UpdateImageList();
+                        }));
                     }
                 }
             });            
