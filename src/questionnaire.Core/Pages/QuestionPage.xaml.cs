@@ -15,6 +15,7 @@ namespace Questionnaire.Core.Pages
     {
         public QuestionPage()
         {
+            InitializeComponent();
         }
 
         public async override void OnGroupValueChange(PropertyChangedEventArgs e, object[] parentValues, QuestionnaireRecord questionnaire)
