@@ -66,6 +66,7 @@ namespace Questionnaire.Core.CustomControls
             var control = bindable as BindableQuestionGroup;
             if (newvalue != null) {
                 control.StopFireEvent = true;
+                control.MainGrid.Children.Clear();
                 control.CreateGridDefinitions();
                 foreach (var item in (IEnumerable)newvalue)
                 {
