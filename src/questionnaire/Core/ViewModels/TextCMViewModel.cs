@@ -70,7 +70,7 @@ namespace Questionnaire.Core.ViewModels
 
             if (string.IsNullOrEmpty(msg))
             {
-                if(CMCellPhoneCurrent.Trim() != CMCellPhone.Trim())
+                if((CMCellPhoneCurrent ?? string.Empty).Trim() != (CMCellPhone ?? string.Empty).Trim())
                 {
                     string data = "{ 'action' : 'updateSuperPhone', 'iKey' : " + Model.UserSession.ProjectItem.IKey.ToString() + ", 'superPhone' : " + JsonConvert.ToString(CMCellPhone, '\'') + "}";
                     Helpers.SendMessageToQueue(Constants.TaskRunnerInspectionQueue, data);
