@@ -8,7 +8,11 @@ namespace Questionnaire.Core.Pages
     public partial class PhotoButtons : StackLayout
     {
         public static readonly BindableProperty ListViewProperty = BindableProperty.Create(propertyName: "ExternalListView", returnType: typeof(ExtendedListView), declaringType: typeof(PhotoButtons), defaultValue: default(string), defaultBindingMode: BindingMode.OneWay);
-        public ExtendedListView ExternalListView { get; set; }
+        public ExtendedListView ExternalListView
+        {
+            get { return (ExtendedListView)GetValue(ListViewProperty); }
+            set { SetValue(ListViewProperty, value); }
+        }
 
         public PhotoButtons()
         {
