@@ -88,8 +88,8 @@ namespace Questionnaire.Core.Pages {
             _ = App.CurrentMasterNavPage.PushAsync(page);
         }
 
-        void OnItemCompleted(QuestionnaireGroup group) {
-            BizActionUtil.SaveQuestionnaireDocumentAsync(ViewModel.LocalDbService, group, this).ConfigureAwait(true);
+        async void OnItemCompleted(QuestionnaireGroup group) {
+            await BizActionUtil.SaveQuestionnaireDocumentAsync(ViewModel.LocalDbService, group, this).ConfigureAwait(true);
 
             BizActionUtil.UploadQuestionnaireDocumentAsync(ViewModel.LocalDbService, surveyingQuestionnaireDocument, true);
         }
