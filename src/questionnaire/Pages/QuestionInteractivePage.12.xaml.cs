@@ -82,10 +82,13 @@ namespace Questionnaire.Core.Pages {
             {
                 this.Breadcrumb.BindingContext = this.ViewModel.CurrentForm;
                 this.Breadcrumb.InitBinding(Controls.Breadcrumbs.BreadcrumbTemplate);                
+                this.GridAndroidHeader.EventManager.PageEntering -= new EventHandler(PageEnteringHandler);
                 this.GridAndroidHeader.EventManager.PageEntering += new EventHandler(PageEnteringHandler);
+                this.GridAndroidHeader.EventManager.PageLeaving -= new EventHandler(PageLeavingHandler);
                 this.GridAndroidHeader.EventManager.PageLeaving += new EventHandler(PageLeavingHandler);
                 this.GridAndroidHeader.EventManager.PageEnter();
                 this.GridNavBar.EventManager.SetPageTitle();
+                this.ViewModel.EventManager.SaveFormEvent -= SyncService.GetSetSyncController().AddSyncTask;
                 this.ViewModel.EventManager.SaveFormEvent += SyncService.GetSetSyncController().AddSyncTask;
                 MessagingCenter.Subscribe<Object, String>(this, "SetupLocationListener", (source, parentValue) => {
                     string[] GPS = gpsController.GetCoordinates().Split(',');
