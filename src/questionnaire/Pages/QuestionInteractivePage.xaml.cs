@@ -199,8 +199,8 @@ namespace Questionnaire.Core.Pages
             // Add readonly Entry
             StackLayout entryFrame = new StackLayout { BackgroundColor = Color.LightGray, Padding = new Thickness(1) };
             Grid entryGrid = new Grid { Style = (Style)Application.Current.Resources["NoPaddingCellGridStyle"] };
-            dropdownGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-            dropdownGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            entryGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            entryGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
             CustomEntry entry = new CustomEntry() { BackgroundColor = Color.White, TextColor = Color.Black, MaxLength = 1000, IsEnabled = true };
             entry.SetBinding(Entry.TextProperty, "EditorTextReadOnly", BindingMode.TwoWay);
