@@ -106,7 +106,7 @@ namespace Questionnaire.Core.Pages
                 grid.Children.Add(GenerateEighthFrame(), 2, 4);
                 grid.Children.Add(GenerateNinthFrame(), 3, 4);
                 grid.Children.Add(GenerateAddPhoto(), 4, 4);
-                grid.Children.Add(GenerateAddPhoto1(), 5, 4);
+                grid.Children.Add(GenerateAddPhoto1(), 0, 5);
 
                 AddImageDialogBehavior addImageGridBehavior = new AddImageDialogBehavior() { Grid = grid };
             }
@@ -170,8 +170,8 @@ namespace Questionnaire.Core.Pages
 
             grid.Children.Add(yesButton);
             grid.Children.Add(noButton);
-            grid.SetValue(Grid.ColumnProperty, FlowDirection.RightToLeft.Equals(FlowDirection) ? 0 : 1);
-            grid.SetValue(Grid.ColumnProperty, FlowDirection.RightToLeft.Equals(FlowDirection) ? 1 : 2);
+            yesButton.SetValue(Grid.ColumnProperty, FlowDirection.RightToLeft.Equals(FlowDirection) ? 1 : 0);
+            noButton.SetValue(Grid.ColumnProperty, FlowDirection.RightToLeft.Equals(FlowDirection) ? 0 : 1);
             return grid;
         }
 
