@@ -19,7 +19,8 @@ namespace Questionnaire.Core.CustomControls
             Month = new ObservableCollection<object>();
             for (int month = 1; month <= 12; month++)
             {
-                Month.Add(CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month).Substring(0, 3));
+                var monthName = CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month);
+                Month.Add(monthName.Substring(0, Math.Min(3, monthName.Length)));
             }
             ItemsSource = new ObservableCollection<object> { years, Month, Numbers(1, 31), Numbers(0, 23), Numbers(0, 59) };
         }
