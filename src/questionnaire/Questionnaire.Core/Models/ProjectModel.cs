@@ -168,7 +168,7 @@ namespace Questionnaire.Core.Models
                 project.CanOpen = doc.Contains("canOpen") ? doc.GetBoolean("canOpen") : false;
                 project.DocVersion = doc.Contains("docVersion") ? Decimal.Parse(doc.GetValue("docVersion").ToString()) : (decimal)0.1;
                 project.MinAppVersion = doc.Contains("minAppVersion") ? Decimal.Parse(doc.GetValue("minAppVersion").ToString()) : (decimal)0.1;
-                project.CanOpen = true;
+                if (!doc.Contains("canOpen")) project.CanOpen = true;
 
                 if (project.SamplingGrpId > 0 && project.TestLotOrder == 0)
                 {
@@ -549,7 +549,7 @@ namespace Questionnaire.Core.Models
             {
                 using (var doc = db.GetDocument(Constants.DocPrefix + group.ToString()))
                 {
-                    var testLotOrder = doc.GetInt("testLotOrder");
+                    var testLotOrder = doc?.GetInt("testLotOrder") ?? 0;
                     if (testLotOrder > 0)
                     {
                         retValue++;
