@@ -45,7 +45,11 @@ namespace Questionnaire.Core.Models
         {
             for (int i = 0; i < items.Count; i++)
             {
-                yield return new QuestionCellModel(items.GetDictionary(i), "", true, false);
+                var model = QuestionItem(items.GetDictionary(i));
+                if (model != null)
+                {
+                    yield return model;
+                }
             }
         }
     }
