@@ -51,5 +51,18 @@ namespace Questionnaire.Core.Pages
             
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            Helpers.OnDeviceOrientationChanged -= Helpers_OnDeviceOrientationChanged;
+            Helpers.OnDeviceOrientationChanged += Helpers_OnDeviceOrientationChanged;
+        }
+
+        protected override void OnDisappearing()
+        {
+            Helpers.OnDeviceOrientationChanged -= Helpers_OnDeviceOrientationChanged;
+            base.OnDisappearing();
+        }
+
     }
 }
