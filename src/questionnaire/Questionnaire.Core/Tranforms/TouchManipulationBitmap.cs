@@ -11,7 +11,7 @@ namespace Questionnaire.Core.Tranforms
         public TouchManipulationBitmap(SKBitmap bitmap, int index, SKRect rect) : base(index)
         {
             Bitmap = bitmap;
-            _rect = rect.Width < 2 || rect.Height < 2
+            _rect = rect.Standardized.Width < 2 || rect.Standardized.Height < 2
                 ? SKRect.Create(rect.Left, rect.Top, bitmap.Width, bitmap.Height)
                 : rect.Standardized;
         }
