@@ -226,7 +226,7 @@ namespace Questionnaire.Core.Util
                 }
             }
 
-            return (count <= Constants.MaxImagesPerQuestion);
+            return (count <= Constants.MaxIncompleteQuestions);
         }
 
         public static void SaveToJson(Database db, string dropboxPath, long qqi_Id, bool useAttachmentDoc)
@@ -466,6 +466,7 @@ namespace Questionnaire.Core.Util
                 }
 
                 bool forceUpload = doc.Contains("forceUpload") ? doc.GetBoolean("forceUpload") : false;
+                bool uploadFailed = false;
 
 
 
@@ -523,6 +524,7 @@ namespace Questionnaire.Core.Util
                                         mutableCtrlArray.SetDictionary(k, mutableCtrl);
                                     }
                                 }
+                                mutableQuestion.SetArray("answer", mutableCtrlArray);
                             }
 
                             string commentText = ConvertFromSymbolCharacters(arrayFile.GetString("commentText"));
@@ -554,13 +556,13 @@ namespace Questionnaire.Core.Util
 
                                                 stream.Close();
                                             }
+
+                                            mutableFile.SetString("updatedId", dictFile.GetString("id"));
                                         }
                                         catch (Exception ex)
                                         {
-
+                                            uploadFailed = true;
                                         }
-
-                                        mutableFile.SetString("updatedId", dictFile.GetString("id"));
                                     }
 
                                     mutableFile.Remove("content");
@@ -602,7 +604,8 @@ namespace Questionnaire.Core.Util
 
                     mutableDoc.SetArray("questions", mutableQuestionArray);
 
-                    MarkFilesUploadedToAzureStorage(db, qqi_Id);
+                    if (!uploadFailed)
+                        MarkFilesUploadedToAzureStorage(db, qqi_Id);
 
                     string serializedJson = JsonConvert.SerializeObject(mutableDoc);
 
@@ -853,7 +856,7 @@ namespace Questionnaire.Core.Util
                                     {
                                         if (question["requireAttachment"].Boolean)
                                         {
-                                            if (question.GetArray("files")?.Count <= 0)
+                                            if ((question.GetArray("files")?.Count ?? 0) <= 0)
                                             {
                                                 result.ManadatoryQuestionsCompleted = false;
                                                 if (n <= 0)
@@ -2469,7 +2472,7 @@ namespace Questionnaire.Core.Util
                     db.Purge(docId);
             }
 
-            docId = docId.Replace(Constants.DocPrefix, Constants.ErrorDocPrefix);
+            docId = Constants.ErrorDocPrefix + qqi_Id.ToString();
             using (var doc = db.GetDocument(docId))
             {
                 if (doc != null)
