@@ -385,12 +385,15 @@ namespace Questionnaire.Core.ViewModels
             TheTimer.Stop();
             TheTimer.Dispose();
 
-            foreach (var item in ItemList)
+            Device.BeginInvokeOnMainThread(() =>
             {
-                item.SectionItem = Helpers.GetSectionItemInfo(Model.UserSession.DocDatabase, Model.UserSession.ProjectItem.Qqi_Id, item.Qsi_Id);
-                item.SectionItem.SetNotApplicable(item.NotApplicable);
-                item.RasiseSectionItemChanged();
-            }
+                foreach (var item in ItemList)
+                {
+                    item.SectionItem = Helpers.GetSectionItemInfo(Model.UserSession.DocDatabase, Model.UserSession.ProjectItem.Qqi_Id, item.Qsi_Id);
+                    item.SectionItem.SetNotApplicable(item.NotApplicable);
+                    item.RasiseSectionItemChanged();
+                }
+            });
         }
 
         void StartSection(SectionCellModel item)
