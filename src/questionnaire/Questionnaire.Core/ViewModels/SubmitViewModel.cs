@@ -868,14 +868,14 @@ namespace Questionnaire.Core.ViewModels
                         sendToManagerMsg.Append("{ 'action' : 'sendToManager', 'qqi_Id' : ");
                         sendToManagerMsg.Append(Model.UserSession.ProjectItem.Qqi_Id.ToString());
                         sendToManagerMsg.Append(", 'managerQueue' : '");
-                        sendToManagerMsg.Append(ManagerQueue);
+                        sendToManagerMsg.Append(EscapeQueueValue(ManagerQueue));
                         sendToManagerMsg.Append("', 'managerEmail' : '");
-                        sendToManagerMsg.Append(ManagerEmail);
+                        sendToManagerMsg.Append(EscapeQueueValue(ManagerEmail));
                         sendToManagerMsg.Append("', 'managerPhone' : '");
-                        sendToManagerMsg.Append(ManagerPhone);
+                        sendToManagerMsg.Append(EscapeQueueValue(ManagerPhone));
                         sendToManagerMsg.Append("', 'textMessage' : '");
                         sendToManagerMsg.Append("An inspection is waiting for your review: ");
-                        sendToManagerMsg.Append(Model.UserSession.ProjectItem.ProjectName);
+                        sendToManagerMsg.Append(EscapeQueueValue(Model.UserSession.ProjectItem.ProjectName));
                         sendToManagerMsg.Append(".  If you do not see this inspection in your list, please contact IT providing ID=");
                         sendToManagerMsg.Append(Model.UserSession.ProjectItem.Qqi_Id.ToString());
                         sendToManagerMsg.Append(".'} ");
@@ -913,6 +913,11 @@ namespace Questionnaire.Core.ViewModels
                     Helpers.SendSMSViaTwilio(new string[] { managerPhone }, message);
                 }
             });
+        }
+
+        private static string EscapeQueueValue(string value)
+        {
+            return (value ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'");
         }
 
         private void SendToOffice()
@@ -1005,6 +1010,7 @@ namespace Questionnaire.Core.ViewModels
                 }
                 else
                 {
+                    SendToOfficeProcessing(Model.UserSession.ProjectItem.ProjectDocId, Statuses[StatusSelection]);
                     UserDialogs.Instance.HideLoading();
 
                     Thread.Sleep((1000 * SubmitDelayInSeconds));
@@ -1244,6 +1250,7 @@ namespace Questionnaire.Core.ViewModels
             }
             catch (Exception ex1)
             {
+                UserDialogs.Instance.HideLoading();
                 UserDialogs.Instance.Alert(ex1.Message);
             }
             SwitchCopyToDropbox = false;
@@ -1262,6 +1269,7 @@ namespace Questionnaire.Core.ViewModels
             }
             catch (Exception ex1)
             {
+                UserDialogs.Instance.HideLoading();
                 UserDialogs.Instance.Alert(ex1.Message);
             }
             SwitchCopyToDropbox = false;
