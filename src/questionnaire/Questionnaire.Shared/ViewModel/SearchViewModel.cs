@@ -59,7 +59,7 @@ namespace Questionnaire.Core.ViewModels
 
         private void LoadSearchImagesResult(ArrayObject items)
         {
-            SearchResults.Clear();
+            Device.BeginInvokeOnMainThread(() => SearchResults.Clear());
           
             for (var j = 0; j < items.Count; j++)
             {
@@ -68,14 +68,15 @@ namespace Questionnaire.Core.ViewModels
 
                 if (files.Count > Constants.MaxImagesPerQuestion)
                 {
-                    SearchResults.Add(item.GetString("question"));   
+                    var text = item.GetString("question");
+                    Device.BeginInvokeOnMainThread(() => SearchResults.Add(text));
                 }
             }
         }
 
         private void LoadSearhResult(ArrayObject items)
         {
-            SearchResults.Clear();
+            Device.BeginInvokeOnMainThread(() => SearchResults.Clear());
           
             for (var j = 0; j < items.Count; j++)
             {
@@ -83,7 +84,8 @@ namespace Questionnaire.Core.ViewModels
                 var question = item["question"];
                 if (question.String.Contains(SearchText))
                 {
-                    SearchResults.Add(item.GetString("question"));   
+                    var text = item.GetString("question");
+                    Device.BeginInvokeOnMainThread(() => SearchResults.Add(text));
                 }
             }
         }
