@@ -8,7 +8,7 @@ namespace Questionnaire.Core.Pages
     // Members moved (lines kept) from left-out QuestionPage pieces whose other members repeat built ones.
     public partial class QuestionPage : BasePage<QuestionViewModel>
     {
-        // From Pages/QuestionPage.2.xaml.cs (its CreateQuestionCell repeats the built one).
+        // From questionnaire/Pages/QuestionPage.RadioCommentCell.cs (its CreateQuestionCell repeats the built one).
         private static readonly Color UnansweredSelectedColor = Color.FromRgb(255, 223, 117);
         private static readonly Color SelectedColor = Color.FromRgb(184, 224, 180);
         private static readonly Color FailedSelectedColor = Color.FromRgb(255, 183, 191);
@@ -37,7 +37,7 @@ namespace Questionnaire.Core.Pages
             return button;
         }
 
-        // From Pages/QuestionPage.3.xaml.cs (its GetResource<T> repeats the built one).
+        // From questionnaire/Pages/QuestionPage.GetResource.cs (its GetResource<T> repeats the built one).
         private DataTemplate CreateQuestionItemTemplate()
         {
             return new DataTemplate(() =>
@@ -272,13 +272,13 @@ namespace Questionnaire.Core.Pages
             });
         }
 
-        // From questionnaire/Pages/QuestionPage.14.xaml.cs (its ctor() repeats the built one, its other handlers call
+        // From questionnaire/Pages/QuestionPage.SwipeScrollHandlers.cs (its ctor() repeats the built one, its other handlers call
         // QuestionViewModel members found nowhere).
         private void Question_ItemSwiping(object sender, Syncfusion.ListView.XForms.ItemSwipingEventArgs e)
         {
         }
 
-        // From questionnaire.Android/Pages/QuestionPage.xaml.cs (its CreateQuestionCell repeats the built one).
+        // From questionnaire/Pages/QuestionPage.HyperlinkCell.cs (its CreateQuestionCell repeats the built one).
         private object FindResource(string key)
         {
             if (Resources != null && Resources.TryGetValue(key, out var value))
@@ -289,7 +289,7 @@ namespace Questionnaire.Core.Pages
         }
     }
 
-    // From questionnaire/Pages/QuestionPage.xaml.android.cs (its FindTemplateResource and LoadDataTemplate repeat built ones).
+    // From questionnaire/Pages/QuestionPage.CustomQuestionCell.cs (its FindTemplateResource and LoadDataTemplate repeat built ones).
     internal static class QuestionTemplateExtensions
     {
         public static T WithBinding<T>(this T bindable, BindableProperty property, string path = ".", BindingMode mode = BindingMode.Default, IValueConverter converter = null, object source = null)

@@ -16,8 +16,8 @@ namespace Questionnaire.Core.Pages
     // opens the section menu (jump to a question).
     public partial class QuestionPage
     {
-        // The XamlC loader lm (mobile-center-crashes dump) is the only loader no holder piece is left for: its parentValues.
-        sealed partial class lm
+        // The XamlC loader PdfCellTemplateLoader (mobile-center-crashes dump) is the only loader no holder piece is left for: its parentValues.
+        sealed partial class PdfCellTemplateLoader
         {
             internal object[] parentValues;
         }

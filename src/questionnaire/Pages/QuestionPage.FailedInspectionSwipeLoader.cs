@@ -10,7 +10,7 @@ namespace Questionnaire.Core.Pages
 {
     public partial class QuestionPage : BasePage<QuestionViewModel>
     {
-        private sealed partial class md
+        private sealed partial class FailedInspectionSwipeTemplateLoader
         {
             internal object[] parentValues;
 

@@ -6,7 +6,7 @@ namespace Questionnaire.Core.Pages
 {
 	public partial class QuestionPage: global::Questionnaire.Core.Pages.BasePage<global::Questionnaire.Core.ViewModels.QuestionViewModel>
 	{
-		private sealed partial class lm
+		private sealed partial class PdfCellTemplateLoader
 		{
 			internal global::System.Object LoadDataTemplate ()
 			{

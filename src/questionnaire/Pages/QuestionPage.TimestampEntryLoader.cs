@@ -10,7 +10,7 @@ namespace Questionnaire.Core.Pages
 {
 	public partial class QuestionPage : BasePage<QuestionViewModel>
 	{
-		private sealed partial class ly
+		private sealed partial class TimestampEntryTemplateLoader
 		{
 			internal object LoadDataTemplate()
 			{

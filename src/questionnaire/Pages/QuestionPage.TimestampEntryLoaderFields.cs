@@ -4,7 +4,7 @@ namespace Questionnaire.Core.Pages
 {
 public partial class QuestionPage : BasePage<QuestionViewModel>
 {
-    private sealed partial class ly
+    private sealed partial class TimestampEntryTemplateLoader
     {
         internal object[] parentValues;
         internal QuestionPage root;
