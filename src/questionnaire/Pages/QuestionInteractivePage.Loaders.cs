@@ -10,12 +10,12 @@ namespace Questionnaire.Core.Pages
             internal QuestionInteractivePage root;
         }
 
-        sealed partial class jo : TemplateLoader { }
-        sealed partial class jt : TemplateLoader { }
-        sealed partial class jv : TemplateLoader { }
-        sealed partial class jw : TemplateLoader { }
-        sealed partial class jx : TemplateLoader { }
-        sealed partial class jr : TemplateLoader { }
+        sealed partial class HyperlinkItemTemplateLoader : TemplateLoader { }
+        sealed partial class RadioAnswerItemTemplateLoader : TemplateLoader { }
+        sealed partial class TextAnswerItemTemplateLoader : TemplateLoader { }
+        sealed partial class EditorAnswerItemTemplateLoader : TemplateLoader { }
+        sealed partial class FloatAnswerItemTemplateLoader : TemplateLoader { }
+        sealed partial class GridQuestionItemTemplateLoader : TemplateLoader { }
         sealed partial class QuestionItemTemplate : TemplateLoader { }
     }
 }

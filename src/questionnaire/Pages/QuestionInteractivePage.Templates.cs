@@ -18,7 +18,7 @@ namespace Questionnaire.Core.Pages
             MainListView.SetBinding(SfListView.ItemsSourceProperty, "QuestionList");
         }
 
-        // Moved from QuestionnairePage/QuestionInteractivePage.xaml.cs (its ctor, a repeat, calls MakeDataTemplate).
+        // Moved from questionnaire/Pages/QuestionInteractivePage.MakeDataTemplateConstructor.cs (its ctor, a repeat, calls MakeDataTemplate).
 
         void MakeDataTemplate()
         {
@@ -66,7 +66,7 @@ namespace Questionnaire.Core.Pages
             return Application.Current.Resources [key];
         }
 
-        // Moved from questionnaire/Pages/QuestionInteractivePage.9.xaml.cs.
+        // Moved from questionnaire/Pages/QuestionInteractivePage.IntegerCellConstructor.cs.
 
         private T FindResource<T>(string key)
         {
@@ -77,7 +77,7 @@ namespace Questionnaire.Core.Pages
             return default(T);
         }
 
-        // Moved from questionnaire/Pages/QuestionInteractivePage.12.xaml.cs.
+        // Moved from questionnaire/Pages/QuestionInteractivePage.FormInstanceVariant.cs.
         private bool EventsSet = false;
 		private string now()
 		{
@@ -97,7 +97,7 @@ namespace Questionnaire.Core.Pages
            Debug.WriteLine("Marker: QuestionInteractivePage.DoSave");
         }
 
-        // Moved from questionnaire/Questionnaire.Core/Pages/QuestionInteractivePage.xaml.cs.
+        // Moved from questionnaire/Pages/QuestionInteractivePage.DeviceOrientation.cs.
         //Current cell tapped
         private ViewCell _ViewCellTapped = null;
        
@@ -109,7 +109,7 @@ namespace Questionnaire.Core.Pages
         {
         }
 
-        // Moved from Pages/QuestionInteractivePage.3.xaml.cs.
+        // Moved from questionnaire/Pages/QuestionInteractivePage.ActivityStreamAlias.cs.
         #region Private Fields
         private bool isRefreshing = false;
         private double screenWidth;
@@ -253,7 +253,7 @@ namespace Questionnaire.Core.Pages
             });
         }
 
-        // Moved from sharedcode/Pages/QuestionInteractivePage.xaml.cs.
+        // Moved from questionnaire/Pages/QuestionInteractivePage.HelpersUsing.cs.
         private object GetTemplateResource(string key)
         {
             if (Resources != null && Resources.TryGetValue(key, out var value))

@@ -7,7 +7,7 @@ namespace Questionnaire.Core.Pages
 {
 	public partial class QuestionInteractivePage : BasePage<QuestionInteractiveViewModel>
 	{
-		private sealed partial class jt
+		private sealed partial class RadioAnswerItemTemplateLoader
 		{
 			internal object LoadDataTemplate()
 			{

@@ -6,7 +6,7 @@ using Xamarin.Forms.Xaml;
 namespace Questionnaire.Core.Pages {
     public partial class QuestionInteractivePage : global::Questionnaire.Core.Pages.BasePage<global::Questionnaire.Core.ViewModels.QuestionInteractiveViewModel> {
 
-        private sealed partial class jr {
+        private sealed partial class GridQuestionItemTemplateLoader {
 
             internal object LoadDataTemplate() {
                 object listView = FindListView();

@@ -6,7 +6,7 @@ namespace Questionnaire.Core.Pages
 {
 	public partial class QuestionInteractivePage : BasePage<ViewModels.QuestionInteractiveViewModel>
 	{
-		private sealed partial class jv
+		private sealed partial class TextAnswerItemTemplateLoader
 		{
 			internal object LoadDataTemplate ()
 			{

@@ -6,7 +6,7 @@ using Xamarin.Forms;
 namespace Questionnaire.Core.Pages {
     public partial class QuestionInteractivePage : BasePage<QuestionInteractiveViewModel> {
 
-        private sealed partial class jx {
+        private sealed partial class FloatAnswerItemTemplateLoader {
 
             internal object LoadDataTemplate() {
                 var listView = root.FindByName("MainListView");

@@ -10,7 +10,7 @@ namespace Questionnaire.Core.Pages
     /// </summary>
     public partial class QuestionInteractivePage : BasePage<QuestionInteractiveViewModel>
     {
-        private sealed partial class jo
+        private sealed partial class HyperlinkItemTemplateLoader
         {
             internal object LoadDataTemplate()
             {

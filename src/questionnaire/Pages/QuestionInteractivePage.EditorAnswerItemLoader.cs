@@ -5,7 +5,7 @@ using Questionnaire.Core.CustomControls;
 namespace Questionnaire.Core.Pages
 {
     public partial class QuestionInteractivePage : BasePage<Questionnaire.Core.ViewModels.QuestionInteractiveViewModel> {
-private sealed partial class jw {
+private sealed partial class EditorAnswerItemTemplateLoader {
 internal object LoadDataTemplate()
 {
 var mainListView = root.FindByName<object>("MainListView");
