@@ -4,7 +4,7 @@ using Xamarin.Forms;
 namespace Questionnaire.Core.Pages
 {
     // The loaders InitializeComponent names, joined to the answer cells of the other CustomDataTemplate pieces (renamed
-    // there); Label and DynamicExpression show the same read-only text cell (kk), Canvas and Dropdown are built by
+    // there); Label and DynamicExpression show the same read-only text cell (ReadOnlyTextTemplateLoader), Canvas and Dropdown are built by
     // this dictionary's own CreateQuestionViewCell and LoadDataTemplate.
     public partial class CustomDataTemplate
     {
@@ -30,12 +30,12 @@ namespace Questionnaire.Core.Pages
 
         sealed partial class LabelControlTemplateLoader
         {
-            internal object LoadDataTemplate() => new kk { parentValues = parentValues }.LoadDataTemplate();
+            internal object LoadDataTemplate() => new ReadOnlyTextTemplateLoader { parentValues = parentValues }.LoadDataTemplate();
         }
 
         sealed class DynamicExpressionControlTemplateLoader : Loader
         {
-            internal object LoadDataTemplate() => new kk { parentValues = parentValues }.LoadDataTemplate();
+            internal object LoadDataTemplate() => new ReadOnlyTextTemplateLoader { parentValues = parentValues }.LoadDataTemplate();
         }
 
         sealed class CanvasControlTemplateLoader : Loader
@@ -48,7 +48,7 @@ namespace Questionnaire.Core.Pages
             internal object LoadDataTemplate() => ((DataTemplate)root.LoadDataTemplate()).CreateContent();
         }
 
-        sealed partial class kk : Loader { }
+        sealed partial class ReadOnlyTextTemplateLoader : Loader { }
         sealed partial class HyperlinkControlTemplateLoader : Loader { }
         sealed partial class TextboxControlTemplateLoader : Loader { }
         sealed partial class EditorControlTemplateLoader : Loader { }

@@ -4,7 +4,7 @@ using Xamarin.Forms.Internals;
 
 namespace Questionnaire.Core.Pages {
     public partial class CustomDataTemplate {
-        private sealed partial class kk {
+        private sealed partial class ReadOnlyTextTemplateLoader {
             internal object LoadDataTemplate() {
                 var cell = new ViewCell();
                 NameScope.SetNameScope(cell, new NameScope());
