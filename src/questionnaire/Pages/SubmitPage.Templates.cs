@@ -14,7 +14,7 @@ namespace Questionnaire.Core.Pages
     {
         private sealed partial class QuestionItemTemplate : SubmitContext
         {
-            // from Core/Pages/SubmitPage.2.xaml.cs
+            // from questionnaire/Pages/SubmitPage.CanvasCellLoader.cs
             private object FindByName(string name)
             {
                 if (parentValues == null)
@@ -47,10 +47,10 @@ namespace Questionnaire.Core.Pages
         {
         }
 
-        // from net.ralsavio.ixledex.droid/Core/Pages/SubmitPage.xaml.cs
+        // from questionnaire/Pages/SubmitPage.SubmitCancelGestures.cs
         public static Guid TempSubmissionId { get; set; } = Guid.NewGuid();
 
-        // from Core/Pages/SubmitPage.xaml.cs
+        // from questionnaire/Pages/SubmitPage.QueryPropertyConstructor.cs
         #region Item template
 
         private DataTemplate CreateItemTemplate()
@@ -128,7 +128,7 @@ namespace Questionnaire.Core.Pages
 
         #endregion
 
-        // from Ixledex.Inspect/IxledexInspect/questionnaire/Pages/SubmitPage.xaml.cs
+        // from questionnaire/Pages/SubmitPage.CreateTemplateConstructor.cs
         private void CreateTemplate()
         {
             var dataTemplate = new DataTemplate(() =>
@@ -271,7 +271,7 @@ namespace Questionnaire.Core.Pages
 
         }
 
-        // from Pages/SubmitPage.4.xaml.cs
+        // from questionnaire/Pages/SubmitPage.FindStaticResourceConstructor.cs
 		private object LoadQuestionItemTemplate()
 		{
 			var sectionHeaderLabel = new Label
@@ -405,7 +405,7 @@ namespace Questionnaire.Core.Pages
 			return button;
 		}
 
-        // from Core/Pages/SubmitPage.3.xaml.cs
+        // from questionnaire/Pages/SubmitPage.GridCell.cs
         private object FindStaticResource(string key)
         {
             if (Resources != null && Resources.TryGetValue(key, out var value))
@@ -417,7 +417,7 @@ namespace Questionnaire.Core.Pages
             return null;
         }
 
-        // from Pages/SubmitPage.6.xaml.cs
+        // from questionnaire/Pages/SubmitPage.XamlCompilationRepeat.cs
 		private static DataTemplate CreateSpacerCellTemplate()
 		{
 			return new DataTemplate(() => new ViewCell
@@ -429,7 +429,7 @@ namespace Questionnaire.Core.Pages
 			});
 		}
 
-        // from questionnaire/Pages/SubmitPage.4.xaml.cs
+        // from questionnaire/Pages/SubmitPage.PlatformItemSizeConstructor.cs
         void InitView()
         {
         }
@@ -708,7 +708,7 @@ namespace Questionnaire.Core.Pages
  
         }
 
-        // from questionnaire/Pages/SubmitPage.6.xaml.cs
+        // from questionnaire/Pages/SubmitPage.FindResourceConstructor.cs
         private ViewCell CreateCustomQuestionCell()
         {
             var listView = this.FindByName<object>("MainListView");
