@@ -39,7 +39,7 @@ namespace Questionnaire.Core.Pages
             }
         }
 
-        // Moved from Xamarin_Forms/Question/Pages/GridSectionListPage.xaml.cs (the rest of that piece stays out).
+        // Moved from questionnaire/Pages/GridSectionListPage.SectionDetailNavigation.cs (the rest of that piece stays out).
         void ButtonNA_Clicked(Object sender, EventArgs e)
         {
 

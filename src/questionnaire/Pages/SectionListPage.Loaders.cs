@@ -13,7 +13,7 @@ namespace Questionnaire.Core.Pages
     }
 
     // The swipe templates the XAML names and leaves empty, joined to the page's loaders: left is the N/A button
-    // (LoadDataTemplate), right is hg (Edit, Q/A), which finds the page's elements through parentValues.
+    // (LoadDataTemplate), right is RightSwipeTemplateLoader (Edit, Q/A), which finds the page's elements through parentValues.
     public partial class SectionListPage
     {
         internal static View CreateSectionItem() => (View)new SectionItemTemplate().LoadDataTemplate();
@@ -21,11 +21,11 @@ namespace Questionnaire.Core.Pages
         void JoinSwipeTemplates()
         {
             ((IDataTemplate)LeftSwipeTemplate).LoadTemplate = LoadDataTemplate;
-            var rightLoader = new hg { parentValues = new object[] { RightSwipeTemplate, MainListView, this } };
+            var rightLoader = new RightSwipeTemplateLoader { parentValues = new object[] { RightSwipeTemplate, MainListView, this } };
             ((IDataTemplate)RightSwipeTemplate).LoadTemplate = rightLoader.LoadDataTemplate;
         }
 
-        sealed partial class hg
+        sealed partial class RightSwipeTemplateLoader
         {
             internal object[] parentValues;
         }

@@ -6,7 +6,7 @@ namespace Questionnaire.Core.Pages
 {
 	public partial class SectionListPage : BasePage<SectionListViewModel>
 	{
-		private sealed partial class hg
+		private sealed partial class RightSwipeTemplateLoader
 		{
 			internal object LoadDataTemplate()
 			{
