@@ -104,9 +104,9 @@ namespace Questionnaire.Core.ViewModels
 
         public async Task Refresh()
         {
-            await Task.Run(() =>
+            ItemList = await Task.Run(() =>
             {
-                ItemList = Model.GetInspectorList(Query);
+                return Model.GetInspectorList(Query);
             });
         }
 
