@@ -4,7 +4,7 @@ using Xamarin.Forms;
 namespace Questionnaire.Core.Pages
 {
     // The template loaders InitializeComponent names, joined to the page's loaders: the item is SectionItemTemplate,
-    // the right swipe is the Edit and Q/A loader, the left swipe the N/A button of GridSectionListPage.xaml.
+    // the right swipe is the Edit and Q/A loader, the left swipe the N/A button of GridSectionListPage.NASwipe.xaml.
     public partial class GridSectionListPage
     {
         Syncfusion.ListView.XForms.SfListView MainListView;

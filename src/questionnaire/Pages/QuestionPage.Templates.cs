@@ -16,7 +16,7 @@ namespace Questionnaire.Core.Pages
     // opens the section menu (jump to a question).
     public partial class QuestionPage
     {
-        // The XamlC loader PdfCellTemplateLoader (mobile-center-crashes dump) is the only loader no holder piece is left for: its parentValues.
+        // The XamlC loader PdfCellTemplateLoader (QuestionPage.PdfCellLoader.cs) is the only loader no holder piece is left for: its parentValues.
         sealed partial class PdfCellTemplateLoader
         {
             internal object[] parentValues;
