@@ -1,6 +1,7 @@
-// Stand-in for Xamarin.Essentials device APIs (Geolocation, Connectivity, DeviceDisplay, FilePicker, Sms): the phone's
+// Stand-in for Xamarin.Essentials device APIs (Geolocation, Connectivity, DeviceDisplay, FilePicker, Sms, SecureStorage): the phone's
 // GPS fix comes from $ONYX_GPS ("lat,lon"; none set = no fix yet), networks from the host's own network interfaces
-// ($ONYX_OFFLINE=1 = none), picked files from $ONYX_PICK_DIR, and the SMS composer prints what it would send.
+// ($ONYX_OFFLINE=1 = none), picked files from $ONYX_PICK_DIR, and the SMS composer prints what it would send. The device's
+// keystore is a folder of the app's storage, apart from its databases: the console has no key to encrypt with.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -155,6 +156,26 @@ namespace Xamarin.Essentials
         public static Task OpenAsync(Uri uri)
         {
             Console.WriteLine("Open: " + uri);
+            return Task.CompletedTask;
+        }
+    }
+
+    public static class SecureStorage
+    {
+        static string PathOf(string key)
+        {
+            return Path.Combine(new Couchbase.Lite.DI.DefaultDirectoryResolver().DefaultDirectory(), "securestorage", key);
+        }
+
+        public static Task<string> GetAsync(string key)
+        {
+            return Task.FromResult(File.Exists(PathOf(key)) ? File.ReadAllText(PathOf(key)) : null);
+        }
+
+        public static Task SetAsync(string key, string value)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(PathOf(key)));
+            File.WriteAllText(PathOf(key), value);
             return Task.CompletedTask;
         }
     }

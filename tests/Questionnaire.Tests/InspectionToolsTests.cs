@@ -143,12 +143,14 @@ namespace Questionnaire.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "hold MainListView#2", "tap Set Sampling Test Lot",
-                    "hold MainListView#1", "tap Set Next Sample", "answer Fix", "hold MainListView#1", "tap Reset To Sample Lot");
-
-                var moved = Phone.Screen(output, "tap Set Sampling Test Lot");
+                var moved = Phone.Screen(phone.Refreshed("tap hamburgerwhite.png", "tap Sort by ID", "hold MainListView#2", "tap Set Sampling Test Lot"),
+                    "tap Set Sampling Test Lot");
                 Assert.Contains("Label: 12 Oak Lane - Roof | Label: Sample", moved);
                 Assert.Contains("Label: 14 Oak Lane - Framing | Label: Test Lot 1", moved);
+
+                // After a restart the office still takes the signed-in inspector's stored password.
+                var output = phone.Run("tap hamburgerwhite.png", "tap Sort by ID", "hold MainListView#1", "tap Set Next Sample", "answer Fix",
+                    "hold MainListView#1", "tap Reset To Sample Lot");
                 Assert.Contains("DIALOG confirm: : The first test sampling inspection is not failed.", Phone.Screen(output, "tap Set Next Sample"));
                 Assert.Equal(0, (int)phone.Doc("qqi_103")["testLotOrder"]);
                 Assert.Contains("Label: 12 Oak Lane - Roof | Label: Sample", Phone.Screen(output, "tap Reset To Sample Lot"));

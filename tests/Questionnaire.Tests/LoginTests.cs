@@ -41,6 +41,7 @@ namespace Questionnaire.Tests
                 var userDir = Path.Combine(phone.DataDir, "inspector1@onyx.example", "questionnaire.cblite2", "db.json");
                 Assert.True(File.Exists(userDir));
                 Assert.Contains("\"masterdata\"", File.ReadAllText(userDir));
+                Assert.DoesNotContain("secret1", File.ReadAllText(Path.Combine(phone.DataDir, "userinfo.cblite2", "db.json")));
 
                 var restarted = phone.Run("show");
                 Assert.DoesNotContain("LoginPage", restarted);

@@ -4,6 +4,7 @@ using System.Linq;
 using Couchbase.Lite;
 using Couchbase.Lite.DI;
 using Questionnaire.Core.Util;
+using Xamarin.Essentials;
 
 namespace Questionnaire.Core.Models {
 
@@ -76,7 +77,7 @@ namespace Questionnaire.Core.Models {
                     if (userDoc != null) {
                         InspectorId = userDoc.GetInt("inspectorId");
                         Username = userDoc.GetString("username");
-                        Password = userDoc.GetString("password");
+                        Password = SecureStorage.GetAsync("password").Result ?? userDoc.GetString("password");
                         IsManager = userDoc.GetBoolean("isManager");
                         IsAdmin = userDoc.Contains("isAdmin") ? userDoc.GetBoolean("isAdmin") : false;
                         TextFontSize = userDoc.Contains("textFontSize") ? userDoc.GetDouble("textFontSize") : Constants.DefaultTextFontSize;
@@ -177,7 +178,7 @@ namespace Questionnaire.Core.Models {
                 using (var doc = new MutableDocument(Constants.UserDbDocId)) {
                     doc.SetInt("inspectorId", InspectorId);
                     doc.SetString("username", Username);
-                    doc.SetString("password", Password);
+                    SecureStorage.SetAsync("password", Password).Wait();
                     doc.SetBoolean("isManager", IsManager);
                     doc.SetBoolean("isAdmin", userInfo.IsAdmin);
                     doc.SetInt("gatewayIndex", GatewayIndex);
