@@ -1272,7 +1272,7 @@ namespace Questionnaire.Core.ViewModels
                 {
                     switch (item.AnswerControl)
                     {
-                        case "Radio":
+                        case "Radio" when item.RadioButtonSelection == 0:
                             item.RadioButtonSelection = int.Parse(item.QuickAcceptValue);
                             item.UpdateData();
                             break;
